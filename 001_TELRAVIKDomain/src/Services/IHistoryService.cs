@@ -1,0 +1,12 @@
+namespace TELRAVIK.Domain.Services
+{
+    using TELRAVIK.Domain.Models;
+
+    /// <summary>
+    /// Authentication history.
+    /// </summary>
+    public interface IHistoryService
+    {
+        void CreateHistory(User user);
+    }
+}

@@ -1,0 +1,14 @@
+namespace TELRAVIK.Domain.Services
+{
+    using TELRAVIK.Domain.Models;
+
+    /// <summary>
+    /// Restriction updates.
+    /// </summary>
+    public interface INutritionalRestrictionsUpdateService
+    {
+        void DoBackup(NutritionalRestrictionsUpdate backup);
+
+        NutritionalRestrictionsUpdate GetLastVersion();
+    }
+}

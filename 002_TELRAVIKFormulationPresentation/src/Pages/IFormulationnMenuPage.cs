@@ -1,0 +1,10 @@
+namespace TELRAVIK.Formulation.Presentation.Pages
+{
+    /// <summary>
+    /// Menu dialog for formulations.
+    /// </summary>
+    public interface IFormulationnMenuPage
+    {
+        void ShowDialog();
+    }
+}
