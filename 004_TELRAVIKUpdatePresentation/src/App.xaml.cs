@@ -1,7 +1,6 @@
-using Microsoft.Practices.Unity;
+using Unity;
 using TELRAVIK.Domain.Repository;
 using TELRAVIK.Domain.Repository.Implementation.SQLite;
-using TELRAVIK.Domain.Repository.Implementation.SQLServer;
 using TELRAVIK.Domain.Services;
 using TELRAVIK.Domain.Services.Implementation;
 using TELRAVIK.Infrastructure.IO;
@@ -43,7 +42,10 @@ namespace TELRAVIK.Update.Presentation {
             container.RegisterType<ICryptographyKeyRepository, CryptographyKeyRepository>();
             container.RegisterType<IRestrictionDefaultRepository, RestrictionDefaultRepository>();
             container.RegisterType<INutritionalRestrictionsUpdateRepositorySQLite, NutritionalRestrictionsUpdateRepositorySQLite>();
-            container.RegisterType<INutritionalRestrictionsUpdateRepositorySQLServer, NutritionalRestrictionsUpdateRepositorySQLServer>();
+            container.RegisterType<INutritionalRestrictionsUpdateRepositorySQLServer, TELRAVIK.Domain.Repository.Implementation.SQLServer.NutritionalRestrictionsUpdateRepositorySQLServer>();
+            container.RegisterType<IRestrictionDietDefaultRepository, RestrictionDietDefaultRepository>();
+            container.RegisterType<IRestrictionRationDefaultRepository, RestrictionRationDefaultRepository>();
+            container.RegisterType<IRestrictionSupplementDefaultRepository, RestrictionSupplementDefaultRepository>();
 
 
 

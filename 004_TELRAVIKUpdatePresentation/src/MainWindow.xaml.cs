@@ -1,4 +1,4 @@
-using Microsoft.Practices.Unity;
+using Unity;
 using TELRAVIK.Update.Presentation.Pages;
 using TELRAVIK.Update.Presentation.Pages.Implementation;
 using TELRAVIK.Update.Presentation.Util;

@@ -1,7 +1,11 @@
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Shapes;
-using MigraDoc.DocumentObjectModel.Tables;
-using MigraDoc.Rendering;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.MigraDoc.DocumentObjectModel.Shapes;
+using MigraDocCore.DocumentObjectModel.Shapes;
+using MigraDocCore.DocumentObjectModel.Tables;
+using MigraDocCore.Rendering;
+using PdfSharpCore.Fonts;
+using PdfSharpCore.Utils;
+using SixLabors.ImageSharp.PixelFormats;
 using TELRAVIK.Domain.Enums;
 using TELRAVIK.Domain.Exceptions;
 using TELRAVIK.Domain.Models;
@@ -65,6 +69,16 @@ namespace TELRAVIK.Domain.DTO
         #region Methods
 
         /// <summary>
+        /// Registers, once and before the first report renders, how images are read and which font
+        /// files stand for the font names the reports use.
+        /// </summary>
+        static BasePDFReportDTO()
+        {
+            ImageSource.ImageSourceImpl = new ImageSharpImageSource<Rgba32>();
+            GlobalFontSettings.FontResolver = new PDFFontResolver();
+        }
+
+        /// <summary>
         /// This method wil create the report document.
         /// </summary>
         public abstract Document CreateDocument();
@@ -113,7 +127,7 @@ namespace TELRAVIK.Domain.DTO
         {
             return new Font
             {
-                Color = new Color { R = 55, G = 181, B = 81 },
+                Color = new Color(55, 181, 81),
                 Name = "Arial",
                 Size = 20
             };
@@ -126,7 +140,7 @@ namespace TELRAVIK.Domain.DTO
         {
             return new Font
             {
-                Color = new Color { R = 000, G = 000, B = 000 },
+                Color = new Color(000, 000, 000),
                 Name = "Arial",
                 Size = 9,
                 Bold = true
@@ -226,7 +240,7 @@ namespace TELRAVIK.Domain.DTO
 
             // Table structure
             var table = lastSection.AddTable();
-            table.Borders = new Borders { Color = new Color { R = 000, G = 000, B = 000 }, Width = 1 };
+            table.Borders = new Borders { Color = new Color(000, 000, 000), Width = 1 };
             // The three columns add up to 0.15 + 0.70 + 0.15 = 1, the full usable width, with
             // logos in the outer cells.
             table.AddColumn(GetWidthPercent(lastSection, 0.15));
@@ -251,9 +265,9 @@ namespace TELRAVIK.Domain.DTO
             rowMaster.Cells[1].Borders.Right.Visible = false;
             rowMaster.Cells[0].Borders.Right.Visible = false;
 
-            var imageLogoSyradexSmall = rowMaster.Cells[0].AddImage(Path.Combine(System.AppContext.BaseDirectory, "logo-syradex-xxdpi.jpg"));
+            var imageLogoSyradexSmall = rowMaster.Cells[0].AddImage(ImageSource.FromFile(Path.Combine(System.AppContext.BaseDirectory, "logo-syradex-xxdpi.jpg"), 100));
 
-            var imageLogoSyradexEnterprise = rowMaster.Cells[2].AddImage(Path.Combine(System.AppContext.BaseDirectory, "logo-syradex-enterprise.png"));
+            var imageLogoSyradexEnterprise = rowMaster.Cells[2].AddImage(ImageSource.FromFile(Path.Combine(System.AppContext.BaseDirectory, "logo-syradex-enterprise.png"), 100));
         }
 
         /// <summary>
@@ -268,8 +282,8 @@ namespace TELRAVIK.Domain.DTO
 
             // Table structure
             var table = lastSection.AddTable();
-            table.Shading = new Shading { Color = new Color { R = 55, G = 181, B = 81 } };
-            table.Borders = new Borders { Color = new Color { R = 000, G = 000, B = 000 }, Width = 1 };
+            table.Shading = new Shading { Color = new Color(55, 181, 81) };
+            table.Borders = new Borders { Color = new Color(000, 000, 000), Width = 1 };
             var column = table.AddColumn(GetWidthPercent(lastSection, 1));
             column.Format.Alignment = ParagraphAlignment.Center;
             column.Format.Font = GetSubtitleFont();
@@ -301,7 +315,7 @@ namespace TELRAVIK.Domain.DTO
         /// This method wil gerar a table title.
         /// </summary>
         /// <param name="columns">Description columns.</param>
-        protected void CreateTableTitle(ICollection<string> columns, double[] percent)
+        protected void CreateTableTitle(ICollection<string> columns, params double[] percent)
         {
             var table = Document.LastSection.AddTable();
             this.AddColumn(table, percent);
@@ -510,7 +524,7 @@ namespace TELRAVIK.Domain.DTO
         /// <summary>
         /// This method wil gerar table column.
         /// </summary>
-        protected void AddColumn(Table table, double[] percent)
+        protected void AddColumn(Table table, params double[] percent)
         {
             for (int index = 0; index < percent.Length; index++)
             {
@@ -555,7 +569,7 @@ namespace TELRAVIK.Domain.DTO
             // striped.
             if (currentRow % 2 == 1)
             {
-                row.Shading = new Shading { Color = new Color { R = 222, G = 222, B = 222 } };
+                row.Shading = new Shading { Color = new Color(222, 222, 222) };
             }
         }
 
@@ -575,7 +589,7 @@ namespace TELRAVIK.Domain.DTO
             try
             {
                 CreateDocument();
-                var pdfRenderer = new PdfDocumentRenderer(true, PdfSharp.Pdf.PdfFontEmbedding.Default) { Document = Document};
+                var pdfRenderer = new PdfDocumentRenderer(true) { Document = Document};
                 pdfRenderer.RenderDocument();
                 pdfRenderer.PdfDocument.Save(path);
             }
@@ -623,7 +637,7 @@ namespace TELRAVIK.Domain.DTO
                 }
 
                 CreateDocument();
-                var pdfRenderer = new PdfDocumentRenderer(true, PdfSharp.Pdf.PdfFontEmbedding.Default) { Document = Document };
+                var pdfRenderer = new PdfDocumentRenderer(true) { Document = Document };
                 pdfRenderer.RenderDocument();
                 pdfRenderer.PdfDocument.Save(path);
             }

@@ -1,5 +1,6 @@
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Tables;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.MigraDoc.DocumentObjectModel.Shapes;
+using MigraDocCore.DocumentObjectModel.Tables;
 using TELRAVIK.Domain.Enums;
 using TELRAVIK.Domain.Exceptions;
 using TELRAVIK.Domain.Models;
@@ -60,7 +61,7 @@ namespace TELRAVIK.Domain.DTO
         public override Document CreateDocument()
         {
             this.Document = new Document();
-            this.DocumentRenderer = new MigraDoc.Rendering.DocumentRenderer(this.Document);
+            this.DocumentRenderer = new MigraDocCore.Rendering.DocumentRenderer(this.Document);
 
             this.Document.Info.Title = this.DietFormulationn.Name;
             this.Document.Info.Subject = this.DietFormulationn.Name;
@@ -702,8 +703,8 @@ namespace TELRAVIK.Domain.DTO
                     }
                     table = this.Document.LastSection.AddTable();
                     this.AddColumn(table, 1);
-                    table.AddRow()[0].AddImage(chart.CreateChart(ChartEnum.Cost));
-                    table.SetEdge(0, 0, table.Columns.Count, table.Rows.Count, Edge.Box, BorderStyle.Single, MigraDoc.DocumentObjectModel.Unit.CreateWithPoint(1));
+                    table.AddRow()[0].AddImage(ImageSource.FromFile(chart.CreateChart(ChartEnum.Cost), 100));
+                    table.SetEdge(0, 0, table.Columns.Count, table.Rows.Count, Edge.Box, BorderStyle.Single, MigraDocCore.DocumentObjectModel.Unit.FromPoint(1));
                     diffCount = this.Document.LastSection.Elements.Count - iniCount;
                     changedPage = this.ChangedPage(diffCount);
                     // After a page change the subtitle flag is cleared, so the next pass prints
@@ -735,10 +736,10 @@ namespace TELRAVIK.Domain.DTO
                     Row row = table.AddRow();
                     // Box and interior edges draw the outer border and the divider between the two
                     // pies.
-                    table.SetEdge(0, 0, table.Columns.Count, table.Rows.Count, Edge.Box, BorderStyle.Single, MigraDoc.DocumentObjectModel.Unit.CreateWithPoint(1));
-                    table.SetEdge(0, 0, table.Columns.Count, table.Rows.Count, Edge.Interior, BorderStyle.Single, MigraDoc.DocumentObjectModel.Unit.CreateWithPoint(1));
-                    row[0].AddImage(chart.CreateChart(ChartEnum.NaturalMatterPieChart));
-                    row[1].AddImage(chart.CreateChart(ChartEnum.DryMatterPieChart));
+                    table.SetEdge(0, 0, table.Columns.Count, table.Rows.Count, Edge.Box, BorderStyle.Single, MigraDocCore.DocumentObjectModel.Unit.FromPoint(1));
+                    table.SetEdge(0, 0, table.Columns.Count, table.Rows.Count, Edge.Interior, BorderStyle.Single, MigraDocCore.DocumentObjectModel.Unit.FromPoint(1));
+                    row[0].AddImage(ImageSource.FromFile(chart.CreateChart(ChartEnum.NaturalMatterPieChart), 100));
+                    row[1].AddImage(ImageSource.FromFile(chart.CreateChart(ChartEnum.DryMatterPieChart), 100));
                     diffCount = this.Document.LastSection.Elements.Count - iniCount;
                     changedPage = this.ChangedPage(diffCount);
                     firstPageChart = !changedPage;
@@ -763,8 +764,8 @@ namespace TELRAVIK.Domain.DTO
 
                         chart.SetLayout(750, 450);
 
-                        table.AddRow()[0].AddImage(chart.CreateChart(ChartEnum.NaturalMatterPieChart));
-                        table.SetEdge(0, 0, table.Columns.Count, table.Rows.Count, Edge.Box, BorderStyle.Single, MigraDoc.DocumentObjectModel.Unit.CreateWithPoint(1));
+                        table.AddRow()[0].AddImage(ImageSource.FromFile(chart.CreateChart(ChartEnum.NaturalMatterPieChart), 100));
+                        table.SetEdge(0, 0, table.Columns.Count, table.Rows.Count, Edge.Box, BorderStyle.Single, MigraDocCore.DocumentObjectModel.Unit.FromPoint(1));
                         diffCount = this.Document.LastSection.Elements.Count - iniCount;
                         changedPage = this.ChangedPage(diffCount);
                         firstPageChart = !changedPage;
@@ -787,8 +788,8 @@ namespace TELRAVIK.Domain.DTO
 
                         chart.SetLayout(750, 450);
 
-                        table.AddRow()[0].AddImage(chart.CreateChart(ChartEnum.DryMatterPieChart));
-                        table.SetEdge(0, 0, table.Columns.Count, table.Rows.Count, Edge.Box, BorderStyle.Single, MigraDoc.DocumentObjectModel.Unit.CreateWithPoint(1));
+                        table.AddRow()[0].AddImage(ImageSource.FromFile(chart.CreateChart(ChartEnum.DryMatterPieChart), 100));
+                        table.SetEdge(0, 0, table.Columns.Count, table.Rows.Count, Edge.Box, BorderStyle.Single, MigraDocCore.DocumentObjectModel.Unit.FromPoint(1));
                         diffCount = this.Document.LastSection.Elements.Count - iniCount;
                         changedPage = this.ChangedPage(diffCount);
                         firstPageChart = !changedPage;
@@ -813,8 +814,8 @@ namespace TELRAVIK.Domain.DTO
 
                     table = this.Document.LastSection.AddTable();
                     this.AddColumn(table, 1);
-                    table.AddRow()[0].AddImage(chart.CreateChart(ChartEnum.NutrientFoodPercent));
-                    table.SetEdge(0, 0, table.Columns.Count, table.Rows.Count, Edge.Box, BorderStyle.Single, MigraDoc.DocumentObjectModel.Unit.CreateWithPoint(1));
+                    table.AddRow()[0].AddImage(ImageSource.FromFile(chart.CreateChart(ChartEnum.NutrientFoodPercent), 100));
+                    table.SetEdge(0, 0, table.Columns.Count, table.Rows.Count, Edge.Box, BorderStyle.Single, MigraDocCore.DocumentObjectModel.Unit.FromPoint(1));
                     diffCount = this.Document.LastSection.Elements.Count - iniCount;
                     changedPage = this.ChangedPage(diffCount);
                     firstPageChart = !changedPage;

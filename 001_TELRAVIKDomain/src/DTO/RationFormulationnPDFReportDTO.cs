@@ -1,6 +1,7 @@
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Tables;
-using MigraDoc.Rendering;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.MigraDoc.DocumentObjectModel.Shapes;
+using MigraDocCore.DocumentObjectModel.Tables;
+using MigraDocCore.Rendering;
 using TELRAVIK.Infrastructure.Convert;
 using TELRAVIK.Infrastructure.Enum;
 using TELRAVIK.Domain.Enums;
@@ -683,7 +684,7 @@ namespace TELRAVIK.Domain.DTO
                     AddColumn(tableChart, 1);
                     // Each chart sits in its own one-column, one-row table, so the box border
                     // below frames just that image.
-                    tableChart.AddRow()[0].AddImage(rationFormulationnChartDTO.CreateChart(ChartEnum.NaturalMatterPieChart));
+                    tableChart.AddRow()[0].AddImage(ImageSource.FromFile(rationFormulationnChartDTO.CreateChart(ChartEnum.NaturalMatterPieChart), 100));
                     tableChart.SetEdge(0, 0, tableChart.Columns.Count, tableChart.Rows.Count, Edge.Box, BorderStyle.Single, 1);
                 }
                 while (this.ChangedPage(alredWriteTitle));
@@ -701,7 +702,7 @@ namespace TELRAVIK.Domain.DTO
 
                     tableChart = this.Document.LastSection.AddTable();
                     AddColumn(tableChart, 1);
-                    tableChart.AddRow()[0].AddImage(rationFormulationnChartDTO.CreateChart(ChartEnum.NutrientFoodPercent));
+                    tableChart.AddRow()[0].AddImage(ImageSource.FromFile(rationFormulationnChartDTO.CreateChart(ChartEnum.NutrientFoodPercent), 100));
                     tableChart.SetEdge(0, 0, tableChart.Columns.Count, tableChart.Rows.Count, Edge.Box, BorderStyle.Single, 1);
                 }
                 while (this.ChangedPage(alredWriteTitle));

@@ -1,6 +1,7 @@
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Tables;
-using MigraDoc.Rendering;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.MigraDoc.DocumentObjectModel.Shapes;
+using MigraDocCore.DocumentObjectModel.Tables;
+using MigraDocCore.Rendering;
 using TELRAVIK.Domain.Enums;
 using TELRAVIK.Domain.Exceptions;
 using TELRAVIK.Domain.Models;
@@ -561,7 +562,7 @@ namespace TELRAVIK.Domain.DTO
                     AddColumn(table, 1);
 
                     Row row = table.AddRow();
-                    row[0].AddImage(supplementFormulationnChartDTO.CreateChart(ChartEnum.NaturalMatterPieChart));
+                    row[0].AddImage(ImageSource.FromFile(supplementFormulationnChartDTO.CreateChart(ChartEnum.NaturalMatterPieChart), 100));
 
                     table.SetEdge(0, 0, table.Columns.Count, table.Rows.Count, Edge.Box, BorderStyle.Single, 1);
                 } while (ChangedPage(contador));
@@ -580,7 +581,7 @@ namespace TELRAVIK.Domain.DTO
                     AddColumn(table, 1);
 
                     Row row = table.AddRow();
-                    row[0].AddImage(supplementFormulationnChartDTO.CreateChart(ChartEnum.NutrientFoodPercent));
+                    row[0].AddImage(ImageSource.FromFile(supplementFormulationnChartDTO.CreateChart(ChartEnum.NutrientFoodPercent), 100));
 
                     table.SetEdge(0, 0, table.Columns.Count, table.Rows.Count, Edge.Box, BorderStyle.Single, 1);
                 } while (ChangedPage(contador));

@@ -57,6 +57,16 @@ namespace TELRAVIK.Domain.Enums
         /// Alimentos Editados
         /// </summary>
         [Description("Alimentos Editados")]
-        Edited_Food
+        Edited_Food,
+        /// <summary>
+        /// Sem categoria: reports mark the food like an edited one
+        /// </summary>
+        [Description("Sem categoria")]
+        Null,
+        /// <summary>
+        /// Retirado da biblioteca: reports mark the food like an edited one
+        /// </summary>
+        [Description("Retirado da biblioteca")]
+        Droped
     }
 }

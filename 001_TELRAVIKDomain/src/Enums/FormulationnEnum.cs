@@ -14,6 +14,11 @@ namespace TELRAVIK.Domain.Enums
         [Description("Ração")]
         Ration,
         [Description("Suplemento")]
-        Supplement
+        Supplement,
+        /// <summary>
+        /// Food analysis: no formulation kind, so the nutrient list is not filtered by one.
+        /// </summary>
+        [Description("Análise")]
+        Analyze
     }
 }

@@ -51,6 +51,11 @@ namespace TELRAVIK.Domain.Enums
         /// Bloqueado por falta de login
         /// </summary>
         [Description("Bloqueado por falta de acesso")]
-        NoLogin
+        NoLogin,
+        /// <summary>
+        /// Não definido: a query given it does not filter by status. No licence is stored with it.
+        /// </summary>
+        [Description("Não definido")]
+        NotDefined = -1
     }
 }

@@ -18,6 +18,11 @@ namespace TELRAVIK.Domain.Enums
         /// Secas
         /// </summary>
         [Description("Secas")]
-        Dry
+        Dry,
+        /// <summary>
+        /// No period chosen; the same value as Default.
+        /// </summary>
+        [Description("Default")]
+        NotSelected = Default
     }
 }

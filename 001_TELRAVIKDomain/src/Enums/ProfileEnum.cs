@@ -17,6 +17,21 @@ namespace TELRAVIK.Domain.Enums
         [Description("Nível 2")]
         Coordinator,
         [Description("Nível 1")]
-        TradeRepresentative
+        TradeRepresentative,
+        /// <summary>
+        /// No profile chosen; the same value as Default.
+        /// </summary>
+        [Description("Default")]
+        NONE = Default,
+        /// <summary>
+        /// The three profiles of the formulation program, by the names its login uses; each is
+        /// the same value as the profile it names.
+        /// </summary>
+        [Description("Nível 3")]
+        SUPER = Nutritionist,
+        [Description("Nível 2")]
+        ADMINISTRATOR = Coordinator,
+        [Description("Nível 1")]
+        USER = TradeRepresentative
     }
 }

@@ -18,6 +18,11 @@ namespace TELRAVIK.Domain.Enums
         /// Recria e engorda
         /// </summary>
         [Description("Recria e Engorda")]
-        ReproductionFattening
+        ReproductionFattening,
+        /// <summary>
+        /// No category chosen; the same value as Default.
+        /// </summary>
+        [Description("Default")]
+        NotDefined = Default
     }
 }

@@ -31,6 +31,11 @@ namespace TELRAVIK.Domain.Enums
         /// Engorda
         /// </summary>
         [Description("Engorda")]
-        Fattening
+        Fattening,
+        /// <summary>
+        /// No category chosen; the same value as Default.
+        /// </summary>
+        [Description("Default")]
+        NotSelected = Default
     }
 }

@@ -1,6 +1,5 @@
 using TELRAVIK.Domain.Enums;
 using TELRAVIK.Domain.Exceptions;
-using TELRAVIK.Domain.Models.ValueObjects;
 using TELRAVIK.Infrastructure.Enum;
 using System;
 using System.Collections.Generic;

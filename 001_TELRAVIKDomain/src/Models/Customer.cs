@@ -18,6 +18,11 @@ namespace TELRAVIK.Domain.Models {
 
         public bool Active { get; set; }
 
+        /// <summary>
+        /// True when the customer has formulations, so it cannot be deleted.
+        /// </summary>
+        public bool Locked { get; set; }
+
         public string Observation { get; set; }
 
         /// <summary>

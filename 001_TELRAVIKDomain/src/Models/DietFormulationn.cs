@@ -1,6 +1,5 @@
 using TELRAVIK.Domain.Enums;
 using TELRAVIK.Infrastructure.Convert;
-using TELRAVIK.Infrastructure.Exception;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -52,5 +52,10 @@ namespace TELRAVIK.Domain.Models
 
         public Backup Backup { get; set; }
 
+        /// <summary>
+        /// Position of the user in a paged list.
+        /// </summary>
+        public int Number { get; set; }
+
     }
 }

@@ -2,7 +2,6 @@ using TELRAVIK.Domain.Models;
 using System.Collections.Generic;
 using TELRAVIK.Domain.DTO;
 using Resources.Languages;
-using Resources.Messages;
 using TELRAVIK.Infrastructure;
 using TELRAVIK.Domain.Enums;
 

@@ -1,6 +1,5 @@
 using TELRAVIK.Domain.DTO;
 using TELRAVIK.Domain.Models;
-using TELRAVIK.Domain.Utils;
 using System.Collections.Generic;
 
 namespace TELRAVIK.Domain.Parsers

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Text;
 using Resources.Languages;
 
@@ -12,6 +13,24 @@ namespace TELRAVIK.Infrastructure.Enum
       var description = StringsWords.ResourceManager.GetString($"{e.GetType().Name}_{e}");
 
       return !string.IsNullOrWhiteSpace(description) ? description : $"[[{e}]]";
+    }
+
+    /// <summary>
+    /// The text of the member's [Description] attribute, or the member name when it has none.
+    /// </summary>
+    public static string GetDescription(this System.Enum e)
+    {
+      var member = e.GetType().GetMember(e.ToString());
+      if (member.Length > 0)
+      {
+        var attribute = (DescriptionAttribute)Attribute.GetCustomAttribute(member[0], typeof(DescriptionAttribute), false);
+        if (attribute != null)
+        {
+          return attribute.Description;
+        }
+      }
+
+      return e.ToString();
     }
   }
 }

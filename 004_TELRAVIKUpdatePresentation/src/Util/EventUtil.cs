@@ -1,4 +1,3 @@
-using Microsoft.Practices.ObjectBuilder2;
 
 using System;
 using System.Collections.Generic;
@@ -112,7 +111,7 @@ namespace TELRAVIK.Update.Presentation.Util
                 {
                     var width = (int)Math.Floor((dataGrid.ActualWidth - 15) / dataGrid.Columns.Count) - 1;
 
-                    dataGrid.Columns.ForEach(c => c.Width = width);
+                    foreach (var c in dataGrid.Columns) c.Width = width;
                 }
             }
         }

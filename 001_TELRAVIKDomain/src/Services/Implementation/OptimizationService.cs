@@ -313,11 +313,11 @@ namespace TELRAVIK.Domain.Services.Implementation
                     }
                 }
 
-                model.AddGoal("objective_function", GoalKind.Maximize, objectiveFunction);
+                model.AddGoal("objective_function", GoalKind.Minimize, objectiveFunction);
 
                 SimplexDirective directive = new SimplexDirective { Algorithm = SimplexAlgorithm.Primal, Arithmetic = Arithmetic.Double, Pricing = SimplexPricing.ReducedCost, GetInfeasibility = true, GetSensitivity = true };
                 Solution solution = context.Solve(directive);
-                result.Quality = solution.Quality;
+                result.Quality = (OptimizationQualityEnum)solution.Quality;
 
                 LinearReport currentReport = null;
                 // Any quality other than Optimal takes this path, not only infeasible ones.
@@ -413,7 +413,7 @@ namespace TELRAVIK.Domain.Services.Implementation
                 }
             }
 
-            model.AddGoal("objective_function", GoalKind.Maximize, newObjectiveFunction.ToString());
+            model.AddGoal("objective_function", GoalKind.Minimize, newObjectiveFunction.ToString());
             reportFile.AppendLine(newObjectiveFunction.ToString());
         }
 
@@ -447,7 +447,7 @@ namespace TELRAVIK.Domain.Services.Implementation
 
                 // The goal is added only when the model has decisions. Otherwise the model is left
                 // with no goal.
-                model.AddGoal("objective_function", GoalKind.Maximize, sbOriginalObjectiveFunction.ToString());
+                model.AddGoal("objective_function", GoalKind.Minimize, sbOriginalObjectiveFunction.ToString());
                 reportFile.AppendLine(sbOriginalObjectiveFunction.ToString());
             }
         }
@@ -519,7 +519,7 @@ namespace TELRAVIK.Domain.Services.Implementation
                     LinearSolverSensitivityRange? objCoefLinearSolverSensitivityRange = null;
                     // result.Quality holds the quality of the first solve. After a relaxation it
                     // is not Optimal, so no sensitivity is read and no reduced cost is shown.
-                    if (result.Quality == SolverQuality.Optimal)
+                    if (result.Quality == OptimizationQualityEnum.Optimal)
                     {
                         object[] parms = new object[] { };
                         objCoefLinearSolverSensitivityRange = linearReport.GetGoalCoefficientSensitivity(d, parms);

@@ -3,7 +3,6 @@ using TELRAVIK.Domain.Enums;
 using TELRAVIK.Domain.Models;
 using TELRAVIK.Domain.Repository;
 using TELRAVIK.Infrastructure.Enum;
-using TELRAVIK.Infrastructure.UnitOfWork;
 using System.Collections.Generic;
 
 namespace TELRAVIK.Domain.Services.Implementation

@@ -78,7 +78,7 @@ namespace TELRAVIK.Update.Presentation.Pages.Implementation
 
         public void CheckUpdates()
         {
-            _userActive = _userRepository.GetLastLoginActive(LicenseStatusTypeEnum.Activated);
+            _userActive = _userRepository.GetLastLoginActive(LicenseStatusTypeEnum.Active);
 
             var message = new System.Text.StringBuilder();
 
@@ -88,14 +88,14 @@ namespace TELRAVIK.Update.Presentation.Pages.Implementation
 
                 ApplicationUpdate application = null;
 
-                ApplicationUpdate lastVersionApplication = _applicationUpdateRepository.GetLastVersion(ApplicationEnum.Formulation);
+                ApplicationUpdate lastVersionApplication = _applicationUpdateRepository.GetLastVersion(ApplicationEnum.Formulationn);
 
                 using (var service = new NIApplicationUpdateWebService.ApplicationUpdateContractClient())
                 {
                     service.ClientCredentials.UserName.UserName = _userActive.Username;
                     service.ClientCredentials.UserName.Password = _userActive.Password;
 
-                    application = service.GetVersion(ApplicationEnum.Formulation);
+                    application = service.GetVersion(ApplicationEnum.Formulationn);
                 }
 
                 if (application != null && lastVersionApplication != null &&
@@ -202,7 +202,7 @@ namespace TELRAVIK.Update.Presentation.Pages.Implementation
                                 _client.ClientCredentials.UserName.UserName = _userActive.Username;
                                 _client.ClientCredentials.UserName.Password = _userActive.Password;
 
-                                stream = _client.GetByApplicationType(ApplicationEnum.Formulation);
+                                stream = _client.GetByApplicationType(ApplicationEnum.Formulationn);
                             }
 
                             tempFilePath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "NS.msi");

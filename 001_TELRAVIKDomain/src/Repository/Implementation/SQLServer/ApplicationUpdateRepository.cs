@@ -125,6 +125,42 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLServer
 
 
         /// <summary>
+        /// The insert of Create, with the versions the object already carries, on a connection the
+        /// caller owns and keeps open. A SqlException reaches the caller unchanged.
+        /// </summary>
+        public void CreateVersionCmd(ApplicationUpdate applicationUpdate, DbConnection conn)
+        {
+            using (SqlCommand cmd = (conn as SqlConnection).CreateCommand())
+            {
+                string query = @"INSERT INTO dbo.[ApplicationUpdate]
+                                            (UserId
+                                            ,MajorVersion
+                                            ,LastUpdate
+                                            ,MediumVersion
+                                            ,MinorVersion
+                                            ,ApplicationTypeId)
+                                        VALUES
+                                            (@userId 
+                                            ,@majorVersion
+                                            ,@lastUpdate
+                                            ,@mediumVersion
+                                            ,@minorVersion
+                                            ,@applicationTypeId);
+                                        SELECT SCOPE_IDENTITY();";
+
+                cmd.CommandText = query;
+                cmd.Parameters.AddWithValue("userId", applicationUpdate.User != null ? (object)applicationUpdate.User.Id : DBNull.Value);
+                cmd.Parameters.AddWithValue("majorVersion", applicationUpdate.MajorVersion);
+                cmd.Parameters.AddWithValue("lastUpdate", applicationUpdate.LastUpdate.HasValue ? (object)applicationUpdate.LastUpdate.Value : DBNull.Value);
+                cmd.Parameters.AddWithValue("applicationTypeId", applicationUpdate.ApplicationType);
+                cmd.Parameters.AddWithValue("minorVersion", applicationUpdate.MinorVersion);
+                cmd.Parameters.AddWithValue("mediumVersion", applicationUpdate.MediumVersion);
+
+                applicationUpdate.Id = Convert.ToInt32(cmd.ExecuteScalar());
+            }
+        }
+
+        /// <summary>
         /// Runs on the caller's connection and transaction; the cast expects a SqlConnection, and
         /// the transaction must belong to that connection.
         /// </summary>

@@ -1,7 +1,6 @@
 using TELRAVIK.Domain.Enums;
 using TELRAVIK.Domain.Exceptions;
 using TELRAVIK.Domain.Models;
-using TELRAVIK.Domain.Repository.Interface;
 using System;
 using System.Data.SqlClient;
 using System.Data.Common;
@@ -139,6 +138,47 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLServer
                 {
                     CloseResources(conn);
                 }
+            }
+        }
+
+        /// <summary>
+        /// The insert of Create, without its version check, on a connection the caller owns and
+        /// keeps open. A SqlException reaches the caller unchanged.
+        /// </summary>
+        public void CreateVersionCmd(FoodUpdate foodUpdate, DbConnection conn)
+        {
+            using (SqlCommand cmd = ((SqlConnection)conn).CreateCommand())
+            {
+                cmd.CommandText = @"INSERT INTO dbo.[FoodUpdate]
+                                                (UserId
+                                                ,ListSeparator
+                                                ,GroupSeparator
+                                                ,DecimalSeparator
+                                                ,LastUpdate
+                                                ,Text
+                                                ,MatrizVersion
+                                                ,NutrientVersion)
+                                            VALUES
+                                                (@userId
+                                                ,@listSeparator
+                                                ,@groupSeparator
+                                                ,@decimalSeparator
+                                                ,@lastUpdate
+                                                ,@text
+                                                ,@matrizVersion
+                                                ,@nutrientVersion);
+                                            SELECT SCOPE_IDENTITY();";
+
+                cmd.Parameters.AddWithValue("userId", foodUpdate.User != null ? (object)foodUpdate.User.Id : DBNull.Value);
+                cmd.Parameters.AddWithValue("listSeparator", (object)foodUpdate.ListSeparator ?? DBNull.Value);
+                cmd.Parameters.AddWithValue("groupSeparator", (object)foodUpdate.GroupSeparator ?? DBNull.Value);
+                cmd.Parameters.AddWithValue("decimalSeparator", (object)foodUpdate.DecimalSeparator ?? DBNull.Value);
+                cmd.Parameters.AddWithValue("lastUpdate", foodUpdate.LastUpdate.HasValue ? (object)foodUpdate.LastUpdate.Value : DBNull.Value);
+                cmd.Parameters.AddWithValue("text", (object)foodUpdate.Text ?? DBNull.Value);
+                cmd.Parameters.AddWithValue("matrizVersion", foodUpdate.MatrizVersion);
+                cmd.Parameters.AddWithValue("nutrientVersion", foodUpdate.NutrientVersion);
+
+                foodUpdate.Id = Convert.ToInt32(cmd.ExecuteScalar());
             }
         }
 

@@ -1,8 +1,8 @@
 using TELRAVIK.Domain.Enums;
 using TELRAVIK.Domain.Exceptions;
 using TELRAVIK.Domain.Models;
-using TELRAVIK.Domain.Repository.Interface;
 using System;
+using System.Collections.Generic;
 using System.Data.SqlClient;
 
 namespace TELRAVIK.Domain.Repository.Implementation.SQLServer
@@ -387,6 +387,180 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLServer
                 }
             }
             return license;
+        }
+
+        /// <summary>
+        /// Copies the status and blocking fields from the given license onto every row whose status
+        /// is currently Active. Null values in the license clear the matching columns.
+        /// </summary>
+        public void UpdateAllActiveLicenses(License license)
+        {
+            using (SqlConnection conn = new SqlConnection(GetConnectionString(_connectionName)))
+            {
+                try
+                {
+                    conn.Open();
+                    using (SqlCommand cmd = conn.CreateCommand())
+                    {
+                        cmd.CommandText = @"UPDATE dbo.[License] SET 
+                                                LicenseStatusId = @licenseStatusId
+                                                ,BlockedSerialNumber = @blockedSerialNumber
+                                                ,BlockedIP = @blockedIP
+                                                ,BlockedDate = @blockedDate
+                                            WHERE LicenseStatusId = @currentLicenseStatusId";
+
+                        cmd.Parameters.AddWithValue("licenseStatusId", license.LicenseStatusTypeEnum);
+                        cmd.Parameters.AddWithValue("blockedSerialNumber", license.BlockedSerialNumber != null ? license.BlockedSerialNumber : (object)DBNull.Value);
+                        cmd.Parameters.AddWithValue("blockedIP", license.BlockedIP != null ? license.BlockedIP : (object)DBNull.Value);
+                        cmd.Parameters.AddWithValue("blockedDate", !license.BlockedDate.HasValue ? DBNull.Value : (object)license.BlockedDate);
+                        cmd.Parameters.AddWithValue("currentLicenseStatusId", LicenseStatusTypeEnum.Active);
+
+                        cmd.ExecuteNonQuery();
+                    }
+                }
+                catch (SqlException sql)
+                {
+                    throw new RepositoryException(sql.Message, sql);
+                }
+                finally
+                {
+                    CloseResources(conn);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Returns every Active license row across all users, with only the user's Id on User; the
+        /// result is empty, never null, when none match.
+        /// </summary>
+        public ICollection<License> GetAllActivatedLicense()
+        {
+            ICollection<License> list = new List<License>();
+
+            using (SqlConnection conn = new SqlConnection(GetConnectionString(_connectionName)))
+            {
+                try
+                {
+                    conn.Open();
+                    using (SqlCommand cmd = conn.CreateCommand())
+                    {
+                        cmd.CommandText = @"SELECT
+                                                l.Id 
+                                                ,l.UserId
+                                                ,l.StartDate
+                                                ,l.FinishDate
+                                                ,l.LastLogin
+                                                ,l.LoginSerialNumber
+                                                ,l.BlockedSerialNumber
+                                                ,l.BlockedDate
+                                                ,l.IPLastLogin
+                                                ,l.BlockedIP
+                                                ,l.LicenseStatusId
+                                                ,l.CreatedDate
+                                                ,l.LifeTime
+                                                ,l.LifeTimeClock
+                                            FROM 
+                                                dbo.[License] l
+                                            WHERE 
+                                                l.LicenseStatusId = @licenseStatusId";
+
+                        cmd.Parameters.AddWithValue("licenseStatusId", LicenseStatusTypeEnum.Active);
+
+                        using (SqlDataReader rd = cmd.ExecuteReader())
+                        {
+                            while (rd.Read())
+                            {
+                                var license = new License();
+                                license.Id = rd["Id"] == DBNull.Value ? 0 : Convert.ToInt32(rd["Id"]);
+
+                                if (rd["StartDate"] != DBNull.Value)
+                                    license.StartDate = Convert.ToDateTime(rd["StartDate"].ToString());
+                                if (rd["FinishDate"] != DBNull.Value)
+                                    license.FinishDate = Convert.ToDateTime(rd["FinishDate"].ToString());
+                                if (rd["LastLogin"] != DBNull.Value)
+                                    license.LastLogin = Convert.ToDateTime(rd["LastLogin"].ToString());
+                                if (rd["CreatedDate"] != DBNull.Value)
+                                    license.CreatedDate = Convert.ToDateTime(rd["CreatedDate"].ToString());
+                                if (rd["BlockedDate"] != DBNull.Value)
+                                    license.BlockedDate = Convert.ToDateTime(rd["BlockedDate"].ToString());
+
+                                license.LoginSerialNumber = rd["LoginSerialNumber"] == DBNull.Value ? null : rd["LoginSerialNumber"].ToString();
+                                license.BlockedSerialNumber = rd["BlockedSerialNumber"] == DBNull.Value ? null : rd["BlockedSerialNumber"].ToString();
+                                license.IPLastLogin = rd["IPLastLogin"] == DBNull.Value ? null : rd["IPLastLogin"].ToString();
+                                license.BlockedIP = rd["BlockedIP"] == DBNull.Value ? null : rd["BlockedIP"].ToString();
+                                license.LicenseStatusTypeEnum = rd["LicenseStatusId"] == DBNull.Value ? 0 : (LicenseStatusTypeEnum)Convert.ToInt32(rd["LicenseStatusId"].ToString());
+                                license.LifeTime = rd["LifeTime"] == DBNull.Value ? null : rd["LifeTime"].ToString();
+                                license.LifeTimeClock = rd["LifeTimeClock"] == DBNull.Value ? null : rd["LifeTimeClock"].ToString();
+
+                                license.User = new User()
+                                {
+                                    Id = rd["UserId"] == DBNull.Value ? 0 : Convert.ToInt32(rd["UserId"])
+                                };
+
+                                list.Add(license);
+                            }
+                        }
+                    }
+                }
+                catch (SqlException sql)
+                {
+                    throw new RepositoryException(sql.Message, sql);
+                }
+                finally
+                {
+                    CloseResources(conn);
+                }
+            }
+            return list;
+        }
+
+        public void UpdateLifeTime(License license)
+        {
+            UpdateColumn("LifeTime", license.LifeTime, license.Id);
+        }
+
+        public void UpdateLifeTimeClock(License license)
+        {
+            UpdateColumn("LifeTimeClock", license.LifeTimeClock, license.Id);
+        }
+
+        public void UpdateStatus(License license)
+        {
+            UpdateColumn("LicenseStatusId", (int)license.LicenseStatusTypeEnum, license.Id);
+        }
+
+        /// <summary>
+        /// Sets one column of the row with this Id; the column name comes only from the callers
+        /// above, the value is a parameter (null clears the column).
+        /// </summary>
+        private void UpdateColumn(string column, object value, int id)
+        {
+            using (SqlConnection conn = new SqlConnection(GetConnectionString(_connectionName)))
+            {
+                try
+                {
+                    conn.Open();
+                    using (SqlCommand cmd = conn.CreateCommand())
+                    {
+                        cmd.CommandText = $@"UPDATE dbo.[License] SET
+                                                {column} = @value
+                                            WHERE Id = @id";
+
+                        cmd.Parameters.AddWithValue("value", value ?? DBNull.Value);
+                        cmd.Parameters.AddWithValue("id", id);
+
+                        cmd.ExecuteNonQuery();
+                    }
+                }
+                catch (SqlException sql)
+                {
+                    throw new RepositoryException(sql.Message, sql);
+                }
+                finally
+                {
+                    CloseResources(conn);
+                }
+            }
         }
     }
 }

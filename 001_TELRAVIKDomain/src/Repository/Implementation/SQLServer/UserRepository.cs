@@ -1,11 +1,9 @@
 using Microsoft.SqlServer.Server;
 using Newtonsoft.Json.Linq;
-using TELRAVIK.Domain.EntityConfiguration.SQLServer;
 using TELRAVIK.Domain.Enums;
 using TELRAVIK.Domain.Exceptions;
 using TELRAVIK.Domain.Models;
 using TELRAVIK.Domain.Repository.Implementation.SQLite;
-using TELRAVIK.Domain.Repository.Interface;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;

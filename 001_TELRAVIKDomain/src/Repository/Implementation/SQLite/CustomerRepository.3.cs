@@ -6,7 +6,6 @@ using System.Linq;
 using TELRAVIK.Domain.Enums;
 using TELRAVIK.Domain.Exceptions;
 using TELRAVIK.Domain.Models;
-using TELRAVIK.Domain.Models.Report;
 
 namespace TELRAVIK.Domain.Repository.Implementation.SQLite
 {

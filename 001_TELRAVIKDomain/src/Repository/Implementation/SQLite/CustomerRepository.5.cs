@@ -7,7 +7,7 @@ using TELRAVIK.Domain.Models;
 
 namespace TELRAVIK.Domain.Repository.Implementation.SQLite
 {
-	public class CustomerRepository : SQLiteBaseRepository, ICustomerRepository
+	public partial class CustomerRepository : SQLiteBaseRepository, ICustomerRepository
 	{
 		public ICollection<Customer> List(TELRAVIK.Domain.Models.User user, string search)
 		{

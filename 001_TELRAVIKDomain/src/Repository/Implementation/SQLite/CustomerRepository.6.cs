@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using TELRAVIK.Domain.Enums;
 using TELRAVIK.Domain.Exceptions;
 using TELRAVIK.Domain.Models;
-using TELRAVIK.Domain.Util;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -27,7 +26,7 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLite
             // and every FoodNutrient for that id points at the same object.
             IDictionary<int, Nutrient> lNutrientById = new Dictionary<int, Nutrient>();
 
-            using (SQLiteConnection vConnection = new SQLiteConnection(SQLiteBaseRepository.GetConnectionString(_connectionName)))
+            using (SQLiteConnection vConnection = new SQLiteConnection(GetConnectionString(_connectionName)))
             {
                 try
                 {

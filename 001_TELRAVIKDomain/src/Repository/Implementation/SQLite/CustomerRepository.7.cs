@@ -1,6 +1,5 @@
 using TELRAVIK.Domain.Exceptions;
 using TELRAVIK.Domain.Models;
-using TELRAVIK.Domain.Repository.Interface;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;

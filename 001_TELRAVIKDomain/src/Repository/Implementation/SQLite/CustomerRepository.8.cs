@@ -8,7 +8,7 @@ using System.Linq;
 
 namespace TELRAVIK.Domain.Repository.Implementation.SQLite
 {
-    public class CustomerRepository : SQLiteBaseRepository, ICustomerRepository
+    public partial class CustomerRepository : SQLiteBaseRepository, ICustomerRepository
     {
         /// <summary>
         /// Builds the whole customer tree for one user from a single flat query. Customers are

@@ -4,7 +4,6 @@ using System.Data.Common;
 using System.Data.SQLite;
 using TELRAVIK.Domain.Exceptions;
 using TELRAVIK.Domain.Models;
-using TELRAVIK.Domain.Repository.Interface;
 
 namespace TELRAVIK.Domain.Repository.Implementation.SQLite
 {

@@ -1,3 +1,4 @@
+using TELRAVIK.Domain.Enums;
 using TELRAVIK.Domain.Exceptions;
 using TELRAVIK.Domain.Models;
 using TELRAVIK.Domain.Repository;
@@ -183,6 +184,126 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLite
                     CloseResources(conn);
                 }
             }
+            return foodUpdate;
+        }
+
+        /// <summary>
+        /// Returns the newest stored version with its Id; this table keeps one row per download, so
+        /// the same order as GetLastVersion is used. Returns null when the table is empty.
+        /// </summary>
+        public FoodUpdate Get()
+        {
+            FoodUpdate foodUpdate = null;
+            using (SQLiteConnection conn = new SQLiteConnection(GetConnectionString(_connectionName)))
+            {
+                try
+                {
+                    conn.Open();
+
+                    using (SQLiteCommand cmd = conn.CreateCommand())
+                    {
+                        cmd.CommandText = @"SELECT Id
+                                                    ,LastUpdate
+                                                    ,MatrizVersion
+                                                    ,NutrientVersion
+                                                    ,DownloadDate
+                                                FROM
+                                                    FoodUpdate
+                                                ORDER BY
+                                                    MatrizVersion DESC
+                                                    ,NutrientVersion DESC
+                                                    ,DownloadDate DESC LIMIT 1";
+
+                        using (SQLiteDataReader reader = cmd.ExecuteReader())
+                        {
+                            if (reader.Read())
+                            {
+                                foodUpdate = ReadFoodUpdate(reader);
+                                foodUpdate.Id = reader["Id"] == DBNull.Value ? 0 : Convert.ToInt32(reader["Id"]);
+                                foodUpdate.BackupTypeEnum = BackupTypeEnum.Food;
+                            }
+                        }
+                    }
+                }
+                catch (DbException dbex)
+                {
+                    throw new RepositoryException(dbex.Message, dbex);
+                }
+                finally
+                {
+                    CloseResources(conn);
+                }
+            }
+            return foodUpdate;
+        }
+
+        /// <summary>
+        /// Deletes every version row on the caller's connection and transaction; a DbException reaches
+        /// the caller unchanged, so the caller decides whether to roll back.
+        /// </summary>
+        public void DeleteCmd(DbConnection conn, DbTransaction trans)
+        {
+            using (SQLiteCommand cmd = ((SQLiteConnection)conn).CreateCommand())
+            {
+                cmd.CommandText = @"DELETE FROM FoodUpdate";
+                cmd.Transaction = (SQLiteTransaction)trans;
+
+                cmd.ExecuteNonQuery();
+            }
+        }
+
+        /// <summary>
+        /// GetLastVersion on the caller's connection and transaction, which stay open. Returns null
+        /// when the table is empty.
+        /// </summary>
+        public FoodUpdate GetLastVersionCmd(DbConnection conn, DbTransaction trans)
+        {
+            FoodUpdate foodUpdate = null;
+            using (SQLiteCommand cmd = ((SQLiteConnection)conn).CreateCommand())
+            {
+                cmd.Transaction = (SQLiteTransaction)trans;
+                cmd.CommandText = @"SELECT LastUpdate
+                                            ,MatrizVersion
+                                            ,NutrientVersion
+                                            ,DownloadDate
+                                        FROM
+                                            FoodUpdate
+                                        ORDER BY
+                                            MatrizVersion DESC
+                                            ,NutrientVersion DESC
+                                            ,DownloadDate DESC LIMIT 1";
+
+                using (SQLiteDataReader reader = cmd.ExecuteReader())
+                {
+                    if (reader.Read())
+                    {
+                        foodUpdate = ReadFoodUpdate(reader);
+                    }
+                }
+            }
+            return foodUpdate;
+        }
+
+        /// <summary>
+        /// Reads the version columns as GetLastVersion does.
+        /// </summary>
+        private FoodUpdate ReadFoodUpdate(SQLiteDataReader reader)
+        {
+            var foodUpdate = new FoodUpdate();
+
+            foodUpdate.NutrientVersion = reader["NutrientVersion"] == DBNull.Value ? 0 : Convert.ToInt32(reader["NutrientVersion"]);
+            foodUpdate.MatrizVersion = reader["MatrizVersion"] == DBNull.Value ? 0 : Convert.ToInt32(reader["MatrizVersion"]);
+
+            if (reader["LastUpdate"] != DBNull.Value)
+            {
+                foodUpdate.LastUpdate = (Convert.ToDateTime(reader["LastUpdate"])).ToUniversalTime();
+            }
+
+            if (reader["DownloadDate"] != DBNull.Value)
+            {
+                foodUpdate.DownloadDate = Convert.ToDateTime(reader["DownloadDate"]).ToUniversalTime();
+            }
+
             return foodUpdate;
         }
     }

@@ -5,7 +5,6 @@ using System.Linq;
 using TELRAVIK.Domain.Enums;
 using TELRAVIK.Domain.Exceptions;
 using TELRAVIK.Domain.Models;
-using TELRAVIK.Domain.Repository.Interfaces;
 using System.Data.SQLite;
 using System.Data.Common;
 

@@ -1,7 +1,6 @@
 using TELRAVIK.Domain.Enums;
 using TELRAVIK.Domain.Exceptions;
 using TELRAVIK.Domain.Models;
-using TELRAVIK.Domain.Repository.Interface;
 using TELRAVIK.Infrastructure.Enum;
 using System;
 using System.Collections.Generic;

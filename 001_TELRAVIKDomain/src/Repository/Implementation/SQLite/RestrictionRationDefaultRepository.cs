@@ -2,7 +2,6 @@ using TELRAVIK.Domain.DTO;
 using TELRAVIK.Domain.Enums;
 using TELRAVIK.Domain.Exceptions;
 using TELRAVIK.Domain.Models;
-using TELRAVIK.Domain.Repository.Interface;
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;

@@ -3,9 +3,12 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using Resources.Languages;
+using TELRAVIK.Domain.Exceptions;
+using TELRAVIK.Infrastructure.IO;
 
 namespace TELRAVIK.Domain.Repository.Implementation.SQLite
 {
@@ -15,6 +18,40 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLite
         public delegate void EventLog(string message, EventLogEntryType type);
 
         #region public methods
+
+        /// <summary>
+        /// Creates the folder and the database from the embedded Schema.sql when the file is
+        /// missing, then brings the file up to date with MigrateToV3. Progress goes to the log file;
+        /// a failure throws, since nothing works without the database.
+        /// </summary>
+        public void InitializeDatabase(string connectionName)
+        {
+            EventLog eventLog = (message, type) => Log.Write($"{type}: {message}");
+
+            var strPath = GetDataSource(connectionName);
+            if (!File.Exists(strPath))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(strPath));
+
+                var assembly = typeof(SQLiteRepository).Assembly;
+                string schema;
+                using (var stream = assembly.GetManifestResourceStream(assembly.GetManifestResourceNames().First(n => n.EndsWith(".Schema.sql"))))
+                using (var reader = new StreamReader(stream))
+                {
+                    schema = reader.ReadToEnd();
+                }
+
+                // A half-made file would pass for a database on the next start, so it is removed.
+                if (!ApplyMigrateToV3(GetConnectionString(connectionName), new List<string> { schema }, eventLog))
+                {
+                    ClearDatabase(connectionName);
+                    throw new RepositoryException(StringsWords.ErrorInternal);
+                }
+            }
+
+            if (!MigrateToV3(connectionName, eventLog))
+                throw new RepositoryException(StringsWords.ErrorInternal);
+        }
 
         /// <summary>
         /// Upgrades the SQLite file to the V3 model. Returns true when the file or its folder is

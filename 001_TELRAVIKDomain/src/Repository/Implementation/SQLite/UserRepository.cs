@@ -194,6 +194,214 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLite
         }
 
         /// <summary>
+        /// Returns the non-deleted user with this name and password, with the newest licence
+        /// attached, or null when none matches. Unlike the overload with profiles, it needs no
+        /// authentication history.
+        /// </summary>
+        public User Authenticate(string username, string password)
+        {
+            User user = null;
+            using (var conn = new System.Data.SQLite.SQLiteConnection(GetConnectionString(_connectionName)))
+            {
+                try
+                {
+                    conn.Open();
+                    using (var cmd = conn.CreateCommand())
+                    {
+                        cmd.CommandText = @"SELECT
+                                                u.Id
+                                                ,u.Username
+                                                ,u.Password
+                                                ,u.FirstName
+                                                ,u.LastName
+                                                ,u.Email
+                                                ,u.PhoneNumber
+                                                ,u.Enterprise
+                                                ,u.ProfileId
+                                                ,u.Status
+                                                ,u.IsBlockedByPassword
+                                                ,l.Id AS LicenseId 
+                                                ,l.StartDate AS LicenseStartDate
+                                                ,l.FinishDate AS LicenseFinishDate 
+                                                ,l.LastLogin AS LicenseLastLogin
+                                                ,l.LoginSerialNumber AS LicenseLoginSerialNumber
+                                                ,l.BlockedSerialNumber AS LicenseBlockedSerialNumber
+                                                ,l.BlockedDate AS LicenseBlockedDate
+                                                ,l.IPLastLogin AS LicenseIPLastLogin
+                                                ,l.BlockedIP AS LicenseBlockedIP
+                                                ,l.LicenseStatusId AS LicenseStatusId
+                                                ,l.CreatedDate AS LicenseCreatedDate
+                                            FROM 
+                                                User u
+                                                LEFT JOIN License l
+                                                ON l.UserId = u.Id 
+                                                AND l.Id = (SELECT Id FROM License WHERE UserId = u.Id ORDER BY CreatedDate DESC LIMIT 1)
+                                            WHERE 
+                                                u.Password = @password AND 
+                                                u.Username = @username AND
+                                                u.IsDeleted = 0
+                                            LIMIT 1;";
+
+                        cmd.Parameters.AddWithValue("username", username);
+                        cmd.Parameters.AddWithValue("password", password);
+
+                        using (System.Data.SQLite.SQLiteDataReader dr = cmd.ExecuteReader())
+                        {
+                            if (dr.Read())
+                            {
+                                user = new User();
+                                user.Id = dr["Id"] == DBNull.Value ? 0 : Convert.ToInt32(dr["Id"]);
+                                user.Profile = (ProfileEnum)(dr["ProfileId"] == DBNull.Value ? 0 : Convert.ToInt32(dr["ProfileId"]));
+                                user.Username = dr["Username"] == DBNull.Value ? null : dr["Username"].ToString();
+                                user.Password = dr["Password"] == DBNull.Value ? null : dr["Password"].ToString();
+                                user.FirstName = dr["FirstName"] == DBNull.Value ? null : dr["FirstName"].ToString();
+                                user.LastName = dr["LastName"] == DBNull.Value ? null : dr["LastName"].ToString();
+                                user.Email = dr["Email"] == DBNull.Value ? null : dr["Email"].ToString();
+                                user.PhoneNumber = dr["PhoneNumber"] == DBNull.Value ? null : dr["PhoneNumber"].ToString();
+                                user.Enterprise = dr["Enterprise"] == DBNull.Value ? null : dr["Enterprise"].ToString();
+                                user.Status = (StatusUserEnum)(dr["Status"] == DBNull.Value ? 0 : Convert.ToInt32(dr["Status"].ToString()));
+                                user.IsBlockedByPassword = dr["IsBlockedByPassword"] != DBNull.Value && Convert.ToBoolean(dr["IsBlockedByPassword"].ToString());
+
+                                int licenseId = dr["LicenseId"] == DBNull.Value ? 0 : Convert.ToInt32(dr["LicenseId"]);
+                                if (licenseId > 0)
+                                {
+                                    var license = new License();
+                                    license.Id = licenseId;
+                                    if (dr["LicenseStartDate"] != DBNull.Value)
+                                        license.StartDate = Convert.ToDateTime(dr["LicenseStartDate"].ToString());
+                                    if (dr["LicenseFinishDate"] != DBNull.Value)
+                                        license.FinishDate = Convert.ToDateTime(dr["LicenseFinishDate"].ToString());
+                                    if (dr["LicenseLastLogin"] != DBNull.Value)
+                                        license.LastLogin = Convert.ToDateTime(dr["LicenseLastLogin"].ToString());
+                                    if (dr["LicenseCreatedDate"] != DBNull.Value)
+                                        license.CreatedDate = Convert.ToDateTime(dr["LicenseCreatedDate"].ToString());
+                                    if (dr["LicenseBlockedDate"] != DBNull.Value)
+                                        license.BlockedDate = Convert.ToDateTime(dr["LicenseBlockedDate"].ToString());
+                                    license.LoginSerialNumber = dr["LicenseLoginSerialNumber"] == DBNull.Value ? null : dr["LicenseLoginSerialNumber"].ToString();
+                                    license.BlockedSerialNumber = dr["LicenseBlockedSerialNumber"] == DBNull.Value ? null : dr["LicenseBlockedSerialNumber"].ToString();
+                                    license.LicenseStatusTypeEnum = (LicenseStatusTypeEnum)(dr["LicenseStatusId"] == DBNull.Value ? 0 : Convert.ToInt32(dr["LicenseStatusId"].ToString()));
+                                    license.IPLastLogin = dr["LicenseIPLastLogin"] == DBNull.Value ? null : dr["LicenseIPLastLogin"].ToString();
+                                    license.BlockedIP = dr["LicenseBlockedIP"] == DBNull.Value ? null : dr["LicenseBlockedIP"].ToString();
+                                    user.CurrentLicense = license;
+                                }
+                            }
+                        }
+                    }
+                }
+                catch (System.Data.Common.DbException ex)
+                {
+                    throw new RepositoryException(ex.Message, ex);
+                }
+                finally
+                {
+                    CloseResources(conn);
+                }
+            }
+            return user;
+        }
+
+        /// <summary>
+        /// One page of the non-deleted users matching search, ordered by name: rows numbered from
+        /// start, at most offset of them. Number is the row's position and TotalRows the number of
+        /// matching users. The local database holds no profile/status names nor backups, so the
+        /// search covers the user's own columns.
+        /// </summary>
+        public ICollection<User> List(int start, int offset, string search)
+        {
+            ICollection<User> result = new List<User>();
+            using (var conn = new System.Data.SQLite.SQLiteConnection(GetConnectionString(_connectionName)))
+            {
+                try
+                {
+                    conn.Open();
+                    using (var cmd = conn.CreateCommand())
+                    {
+                        cmd.CommandText = @"WITH UserCTE AS (
+                                                SELECT
+                                                    u.Id
+                                                    ,u.Username
+                                                    ,u.FirstName
+                                                    ,u.LastName
+                                                    ,u.Email
+                                                    ,u.PhoneNumber
+                                                    ,u.Enterprise
+                                                    ,u.ProfileId
+                                                    ,u.Status
+                                                    ,u.IsBlockedByPassword
+                                                    ,l.Id AS LicenseId
+                                                    ,l.LastLogin AS LicenseLastLogin
+                                                    ,l.LicenseStatusId
+                                                    ,ROW_NUMBER() OVER(ORDER BY u.FirstName, u.LastName) AS Number
+                                                FROM
+                                                    User u
+                                                    LEFT JOIN License l
+                                                        ON l.UserId = u.Id
+                                                        AND l.Id = (SELECT MAX(Id) FROM License WHERE UserId = u.Id)
+                                                WHERE
+                                                    (u.Username LIKE @search
+                                                    OR u.FirstName LIKE @search
+                                                    OR u.LastName LIKE @search
+                                                    OR u.Email LIKE @search
+                                                    OR u.PhoneNumber LIKE @search
+                                                    OR u.Enterprise LIKE @search) AND
+                                                    u.IsDeleted = 0
+                                            )
+                                            SELECT *, (SELECT MAX(Number) FROM UserCTE) AS TotalRows
+                                            FROM UserCTE WHERE Number >= @start
+                                            ORDER BY Number
+                                            LIMIT @offset";
+
+                        cmd.Parameters.AddWithValue("search", string.Format("%{0}%", search));
+                        cmd.Parameters.AddWithValue("start", start);
+                        cmd.Parameters.AddWithValue("offset", offset);
+
+                        using (System.Data.SQLite.SQLiteDataReader dr = cmd.ExecuteReader())
+                        {
+                            while (dr.Read())
+                            {
+                                var user = new User();
+                                user.Id = dr["Id"] == DBNull.Value ? 0 : Convert.ToInt32(dr["Id"]);
+                                user.Profile = (ProfileEnum)(dr["ProfileId"] == DBNull.Value ? 0 : Convert.ToInt32(dr["ProfileId"]));
+                                user.Username = dr["Username"] == DBNull.Value ? null : dr["Username"].ToString();
+                                user.FirstName = dr["FirstName"] == DBNull.Value ? null : dr["FirstName"].ToString();
+                                user.LastName = dr["LastName"] == DBNull.Value ? null : dr["LastName"].ToString();
+                                user.Email = dr["Email"] == DBNull.Value ? null : dr["Email"].ToString();
+                                user.PhoneNumber = dr["PhoneNumber"] == DBNull.Value ? null : dr["PhoneNumber"].ToString();
+                                user.Enterprise = dr["Enterprise"] == DBNull.Value ? null : dr["Enterprise"].ToString();
+                                user.Number = dr["Number"] == DBNull.Value ? 0 : Convert.ToInt32(dr["Number"]);
+                                user.TotalRows = dr["TotalRows"] == DBNull.Value ? 0 : Convert.ToInt32(dr["TotalRows"]);
+                                user.Status = (StatusUserEnum)(dr["Status"] == DBNull.Value ? 0 : Convert.ToInt32(dr["Status"].ToString()));
+                                user.IsBlockedByPassword = dr["IsBlockedByPassword"] != DBNull.Value && Convert.ToBoolean(dr["IsBlockedByPassword"].ToString());
+
+                                if (dr["LicenseId"] != DBNull.Value)
+                                {
+                                    var license = new License();
+                                    license.Id = Convert.ToInt32(dr["LicenseId"]);
+                                    if (dr["LicenseStatusId"] != DBNull.Value)
+                                        license.LicenseStatusTypeEnum = (LicenseStatusTypeEnum)Convert.ToInt32(dr["LicenseStatusId"]);
+                                    if (dr["LicenseLastLogin"] != DBNull.Value)
+                                        license.LastLogin = Convert.ToDateTime(dr["LicenseLastLogin"].ToString());
+                                    user.CurrentLicense = license;
+                                }
+
+                                result.Add(user);
+                            }
+                        }
+                    }
+                }
+                catch (System.Data.Common.DbException ex)
+                {
+                    throw new RepositoryException(ex.Message, ex);
+                }
+                finally
+                {
+                    CloseResources(conn);
+                }
+            }
+            return result;
+        }
+
+        /// <summary>
         /// Be carefully to don't create a new User repeat if exists username from parameter.
         /// </summary>
         /// <param name="user"></param>

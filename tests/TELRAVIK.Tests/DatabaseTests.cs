@@ -1,0 +1,58 @@
+using System.Collections.Generic;
+using TELRAVIK.Domain.Enums;
+using TELRAVIK.Domain.Models;
+using TELRAVIK.Domain.Repository.Implementation.SQLite;
+using Xunit;
+
+namespace TELRAVIK.Tests
+{
+  [Collection("Database")]
+  public class DatabaseTests
+  {
+    [Fact]
+    public void NewDatabaseStoresUserAndCustomerAndKeepsThemOnNextStart()
+    {
+      TestDatabase.Reset();
+      var users = new UserRepository(new HistoryUserAuthenticatedRepository());
+      // Only the contact and address pieces are used when a customer without farms is written and read.
+      var customers = new CustomerRepository(new ContactRepository(), new CustomerContactRepository(), new AddressRepository(),
+        new CustomerAddressRepository(), null, null, null, null, null);
+      var user = new User { Id = 7, Username = "ana", Password = "x", FirstName = "Ana", LastName = "Lima", Profile = ProfileEnum.Coordinator, Status = StatusUserEnum.Active };
+      users.Create(user);
+      var customer = new Customer
+      {
+        Name = "Boa Vista", Code = "C1", Active = true, User = user,
+        Contact = new Dictionary<int, Contact> { { 1, new Contact { Name = "João", RepositoryMethod = RepositoryMethodEnum.Create } } }
+      };
+      customers.Create(customer);
+
+      new SQLiteRepository().InitializeDatabase(TestDatabase.ConnectionName);
+
+      var storedUser = users.GetById(7);
+      Assert.Equal("ana", storedUser.Username);
+      Assert.False(storedUser.IsBlockedByPassword);
+      var storedCustomer = customers.GetById(customer.Id);
+      Assert.Equal("Boa Vista", storedCustomer.Name);
+      Assert.True(storedCustomer.Active);
+      Assert.Equal("João", storedCustomer.Contact[1].Name);
+    }
+
+    [Fact]
+    public void NutrientListsHoldTheNutrientsTheFormulationsUseById()
+    {
+      TestDatabase.Reset();
+      var nutrients = new NutrientRepository();
+
+      var ration = nutrients.GetAll(FormulationnEnum.Ration);
+      var diet = nutrients.GetAll(FormulationnEnum.Diet);
+
+      Assert.Equal(44, ration["NDT (%)"].Id);
+      Assert.Equal(UnitEnum.Percentage, ration["NDT (%)"].Unit);
+      Assert.Equal(52, ration["Umidade (%)"].Id);
+      Assert.False(ration["Umidade (%)"].IsEditable);
+      Assert.True(diet.ContainsKey("Matéria Seca (%)"));
+      Assert.Equal(NutrientTypeEnum.MetabolizableProtein, diet["Proteina metabolizável (g/kg)"].NutrientTypeEnum);
+      Assert.False(diet.ContainsKey("Umidade (%)"));
+    }
+  }
+}

@@ -1,0 +1,112 @@
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using TELRAVIK.Domain.DTO;
+using TELRAVIK.Domain.Enums;
+using TELRAVIK.Domain.Models;
+using TELRAVIK.Domain.Parsers;
+using TELRAVIK.Domain.Services.Implementation;
+using Xunit;
+
+namespace TELRAVIK.Tests
+{
+  public class OptimizationTests
+  {
+    private readonly User user = new User { Id = 7, Username = "ana", Profile = ProfileEnum.Nutritionist };
+
+    // Protein comes on dry matter and every food has 80% of it, so the ration sees corn 10%,
+    // soybean meal 50% and cottonseed meal 30% protein, at 0.80, 2.00 and 1.50 a kilo.
+    private static RationFormulationn NewRation()
+    {
+      return new RationFormulationn { Food = new List<Food> { NewFood("Milho", 12.5, 0.8), NewFood("Farelo de soja", 62.5, 2.0), NewFood("Farelo de algodão", 37.5, 1.5) } };
+    }
+
+    private static Food NewFood(string name, double protein, double price)
+    {
+      var food = new Food
+      {
+        Name = name, IsSelected = true, FoodCategory = new FoodCategory { FoodCategoryTypeEnum = FoodCategoryTypeEnum.Energy_Concentrates },
+        FoodAttribute = new Dictionary<FoodAttributeTypeEnum, FoodAttribute>
+        {
+          { FoodAttributeTypeEnum.DryMatter, new FoodAttribute(80) },
+          { FoodAttributeTypeEnum.NaturalMatterValue, new FoodAttribute(price) },
+          { FoodAttributeTypeEnum.RationPercent, new FoodAttribute(0) }
+        }
+      };
+      food.Nutrient = new Dictionary<string, FoodNutrient> { { "Proteína Bruta (%)", new FoodNutrient { Food = food, Nutrient = Protein(null), Quantity = protein } } };
+      return food;
+    }
+
+    private static Nutrient Protein(double? min)
+    {
+      return new Nutrient
+      {
+        Id = 2, Name = "Proteína Bruta", ColumnName = "Proteína Bruta (%)", NutrientTypeEnum = NutrientTypeEnum.GrossProtein, MultiplicationFactor = 0.01,
+        IsRestriction = min != null, Min = min,
+        Restriction = new Restriction { Id = 2, Nutrient = new Dictionary<string, Nutrient>(), RestrictionNonLinearityPoint = RestrictionNonLinearityPointEnum.Linear }
+      };
+    }
+
+    // As the ration page does: food rows, the optimizer input with a minimum protein, the solve.
+    private OptimizationDTO Optimize(RationFormulationn ration, double minProtein)
+    {
+      var food = new ObservableCollection<FoodDTO>(FoodDTOParser.Parse(ration.Food, user.Profile, FormulationnEnum.Ration, ration.Consumption));
+      var nutrient = new Dictionary<string, Nutrient> { { "Proteína Bruta (%)", Protein(minProtein) } };
+      OptimizationDTO optimization = OptimizationParser.ToOptimizationDTO(food, nutrient, FormulationnEnum.Ration, user);
+      new OptimizationService().Optimize(optimization, FormulationnEnum.Ration);
+      return optimization;
+    }
+
+    private static double[] Shares(RationFormulationn ration)
+    {
+      return ration.Food.Select(f => f.FoodAttribute[FoodAttributeTypeEnum.RationPercent].Quantity.Value).ToArray();
+    }
+
+    [Fact]
+    public void RationIsFormulatedToTheLeastCostMix()
+    {
+      // Corn + soybean reach 20% protein at 75/25 for 1.10 a kilo; corn + cottonseed need
+      // 50/50 for 1.15; so the least-cost mix leaves cottonseed out.
+      RationFormulationn ration = NewRation();
+
+      OptimizationDTO optimization = Optimize(ration, 20);
+
+      Assert.Equal(OptimizationQualityEnum.Optimal, optimization.Result.Quality);
+      double[] shares = Shares(ration);
+      Assert.Equal(75, shares[0], 9);
+      Assert.Equal(25, shares[1], 9);
+      Assert.Equal(0, shares[2]);
+      Assert.Equal(100, ration.SumRationPercent(), 9);
+    }
+
+    [Fact]
+    public void FoodLeftOutShowsThePriceAtWhichItWouldEnter()
+    {
+      // The shadow prices are 0.50 for the share total and 0.03 per protein point, so
+      // cottonseed (30 points) would enter at 0.50 + 30 * 0.03 = 1.40 instead of 1.50.
+      RationFormulationn ration = NewRation();
+
+      OptimizationDTO optimization = Optimize(ration, 20);
+
+      FoodDTO cottonseed = optimization.Decision["f2"].FoodDTO;
+      Assert.True(cottonseed.VisibilityReduceCost);
+      Assert.Equal(1.4, ration.Food.ElementAt(2).FoodAttribute[FoodAttributeTypeEnum.ReduceCost].Quantity);
+      Assert.False(optimization.Decision["f0"].FoodDTO.VisibilityReduceCost);
+      Assert.Null(ration.Food.ElementAt(1).FoodAttribute[FoodAttributeTypeEnum.ReduceCost].Quantity);
+    }
+
+    [Fact]
+    public void InfeasibleRationIsRelaxedAndStillGetsShares()
+    {
+      // No mix of these foods reaches 60% protein: the protein row is relaxed and solved again.
+      RationFormulationn ration = NewRation();
+
+      OptimizationDTO optimization = Optimize(ration, 60);
+
+      Assert.Equal(OptimizationQualityEnum.Infeasible, optimization.Result.Quality);
+      Assert.Equal(100, ration.SumRationPercent(), 9);
+      Assert.All(Shares(ration), s => Assert.InRange(s, 0, 100));
+      Assert.All(optimization.Decision.Values, d => Assert.False(d.FoodDTO.VisibilityReduceCost));
+    }
+  }
+}

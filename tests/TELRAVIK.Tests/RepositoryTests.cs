@@ -1,0 +1,73 @@
+using System.Collections.Generic;
+using System.Linq;
+using TELRAVIK.Domain.Enums;
+using TELRAVIK.Domain.Models;
+using TELRAVIK.Domain.Repository.Implementation.SQLite;
+using Xunit;
+
+namespace TELRAVIK.Tests
+{
+  [Collection("Database")]
+  public class RepositoryTests
+  {
+    private readonly User user = new User { Id = 7, Username = "ana", Password = "x", FirstName = "Ana", LastName = "Lima", Profile = ProfileEnum.Coordinator, Status = StatusUserEnum.Active };
+
+    // The customer pieces this test touches (contacts, addresses, farms without formulations) need no formulation repositories.
+    private CustomerRepository NewCustomerRepository()
+    {
+      var address = new AddressRepository();
+      var farmAddress = new FarmAddressRepository();
+      var farms = new FarmRepository(address, farmAddress, null, null, null, null, null);
+      return new CustomerRepository(new ContactRepository(), new CustomerContactRepository(), address,
+        new CustomerAddressRepository(), farms, farmAddress, null, null, null);
+    }
+
+    private Customer NewCustomer(string name, string code, string contact)
+    {
+      return new Customer
+      {
+        Name = name, Code = code, Active = true, User = user,
+        Contact = new Dictionary<int, Contact> { { 1, new Contact { Name = contact, RepositoryMethod = RepositoryMethodEnum.Create } } }
+      };
+    }
+
+    [Fact]
+    public void CustomerListSearchesContactsAndDeleteRemovesTheCustomer()
+    {
+      TestDatabase.Reset();
+      new UserRepository(new HistoryUserAuthenticatedRepository()).Create(user);
+      var customers = NewCustomerRepository();
+      var boaVista = NewCustomer("Boa Vista", "C1", "João");
+      customers.Create(boaVista);
+      customers.Create(NewCustomer("Santa Fé", "C2", "Maria"));
+
+      Assert.Equal("Boa Vista", customers.List(user, "JOÃO").Single().Name);
+      Assert.Equal(new[] { "C1", "C2" }, customers.GetAllCodeOfCustomerByUser(user).OrderBy(c => c));
+
+      customers.Delete(customers.GetById(boaVista.Id));
+
+      Assert.Null(customers.GetById(boaVista.Id));
+      Assert.Equal("Santa Fé", customers.List(user, null).Single().Name);
+    }
+
+    [Fact]
+    public void CustomerWithFarmIsReadWholeForExportAndBackupAndDeletedByUser()
+    {
+      TestDatabase.Reset();
+      new UserRepository(new HistoryUserAuthenticatedRepository()).Create(user);
+      var customers = NewCustomerRepository();
+      var customer = NewCustomer("Boa Vista", "C1", "João");
+      customer.Farm = new List<Farm> { new Farm { Name = "Retiro", Address = new Address { City = "Goiânia" } } };
+      customers.Create(customer);
+
+      Assert.True(customers.GetById(customer.Id).Farm.Count == 1);
+      Assert.Equal("Retiro", customers.GetById(new[] { customer.Id })["C1"].Farm.Single().Name);
+      Assert.Equal("João", customers.GetByIds(new[] { customer.Id })[customer.Id].Contact[1].Name);
+      Assert.Equal("Goiânia", customers.GetAllLevelByCode(user)["C1"].Farm.Single().Address.City);
+
+      customers.Delete(customers.GetAllLevelById(user));
+
+      Assert.Empty(customers.List(user, null));
+    }
+  }
+}

@@ -1,0 +1,228 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using TELRAVIK.Domain.DTO;
+using TELRAVIK.Domain.Enums;
+using TELRAVIK.Domain.Models;
+using TELRAVIK.Domain.Repository;
+using TELRAVIK.Domain.Repository.Implementation.SQLite;
+using TELRAVIK.Domain.Services.Implementation;
+using Xunit;
+
+namespace TELRAVIK.Tests
+{
+  [Collection("Database")]
+  public class SqliteRepositoryTests
+  {
+    /// <summary>The SQLite repositories joined as the program's container joins them.</summary>
+    private sealed class Repositories
+    {
+      public readonly FoodRepository Food;
+      public readonly BlendRepository Blend;
+      public readonly MixerRepository Mixer;
+      public readonly FormulationnRepository Formulationn;
+      public readonly SupplementFormulationnRepository Supplement;
+      public readonly CustomerRepository Customer;
+
+      public Repositories()
+      {
+        var customer = new Lazy<ICustomerRepository>(() => Customer);
+        var formulationn = new Lazy<IFormulationnRepository>(() => Formulationn);
+        var foodAttribute = new FoodAttributeRepository();
+        var nutrient = new NutrientRepository();
+        var foodNutrient = new FoodNutrientRepository();
+        Blend = new BlendRepository(foodAttribute, nutrient, foodNutrient, new Lazy<IFoodRepository>(() => Food), formulationn, customer);
+        Food = new FoodRepository(foodAttribute, nutrient, foodNutrient, Blend);
+        Mixer = new MixerRepository(new MixerAttributeRepository(), Food, foodAttribute, formulationn, customer);
+        Formulationn = new FormulationnRepository(new FoodUserDefaultRepository(), Mixer);
+        var restriction = new RestrictionRepository();
+        Supplement = new SupplementFormulationnRepository(Formulationn, Food, restriction, Mixer, customer);
+        var diet = new DietFormulationnRepository(Formulationn, Food, restriction, foodAttribute, Mixer, customer);
+        var ration = new RationFormulationnRepository(Formulationn, Food, restriction, foodAttribute, Mixer, customer);
+        var address = new AddressRepository();
+        var farmAddress = new FarmAddressRepository();
+        var farm = new FarmRepository(address, farmAddress, ration, diet, Supplement, Formulationn, customer);
+        Customer = new CustomerRepository(new ContactRepository(), new CustomerContactRepository(), address,
+          new CustomerAddressRepository(), farm, farmAddress, diet, Supplement, ration);
+      }
+    }
+
+    private static Food NewFood(string name, double percent)
+    {
+      return new Food
+      {
+        Name = name,
+        Number = name.Substring(0, 3),
+        ViewerName = name,
+        IsSelected = true,
+        FoodCategory = new FoodCategory { FoodCategoryTypeEnum = FoodCategoryTypeEnum.Energy_Concentrates, FoodCategoryDefaultTypeEnum = FoodCategoryTypeEnum.Energy_Concentrates },
+        FoodAttribute = new Dictionary<FoodAttributeTypeEnum, FoodAttribute>
+        {
+          { FoodAttributeTypeEnum.SupplementPercent, new FoodAttribute(percent) },
+          { FoodAttributeTypeEnum.DryMatter, new FoodAttribute(0.9) }
+        },
+        Nutrient = new Dictionary<string, FoodNutrient>
+        {
+          { "Proteína Bruta (%)", new FoodNutrient { Quantity = 10 + percent / 10 } }
+        }
+      };
+    }
+
+    /// <summary>A customer with its default farm, and a supplement with two foods (60% and 40%) on it.</summary>
+    private static SupplementFormulationn NewSupplement(Repositories repositories)
+    {
+      var farm = new Farm { Name = "Fazenda", IsDefault = true };
+      var customer = new Customer
+      {
+        Name = "Cliente", Code = "C1", Active = true,
+        Contact = new Dictionary<int, Contact> { { 1, new Contact { Name = "Ana", RepositoryMethod = RepositoryMethodEnum.Create } } },
+        Address = new Address { City = "Goiânia" },
+        Farm = new List<Farm> { farm }
+      };
+      repositories.Customer.Create(customer);
+
+      var supplement = new SupplementFormulationn
+      {
+        Name = "Proteinado", Farm = farm,
+        SupplementCategory = SupplementCategoryEnum.Production, PeriodFormulationn = PeriodFormulationnEnum.Dry,
+        Consumption = 100, MixTotal = 1000, ExpirationDate = new DateTime(2030, 1, 31),
+        Food = new List<Food> { NewFood("Milho", 60), NewFood("Farelo de soja", 40) },
+        Restriction = new Dictionary<int, Restriction>
+        {
+          { 2, new Restriction { Min = 12, Max = 18, RestrictionValueType = RestrictionValueTypeEnum.MinMax } }
+        }
+      };
+      repositories.Supplement.Create(supplement);
+      return supplement;
+    }
+
+    [Fact]
+    public void ApplicationVersionRecordedAtStartIsReadBackAndReplacedByANewerOne()
+    {
+      TestDatabase.Reset();
+      var repository = new ApplicationUpdateRepository();
+      Assert.Null(repository.GetLastVersion(ApplicationEnum.Formulationn));
+
+      repository.Create(new ApplicationUpdate(1, 2, 3, ApplicationEnum.Formulationn, new DateTime(2017, 10, 30), 0));
+      var stored = repository.GetLastVersion(ApplicationEnum.Formulationn);
+      Assert.Equal("1.2.3", $"{stored.MajorVersion}.{stored.MediumVersion}.{stored.MinorVersion}");
+      Assert.True(stored.CheckNewUpdate(new ApplicationUpdate(1, 3, 0, ApplicationEnum.Formulationn, DateTime.Today, 0)));
+
+      repository.Create(new ApplicationUpdate(1, 3, 0, ApplicationEnum.Formulationn, DateTime.Today, 0));
+      Assert.Equal(3, repository.GetLastVersion(ApplicationEnum.Formulationn).MediumVersion);
+      Assert.Single(repository.Get());
+    }
+
+    [Fact]
+    public void EachPostponedUpdateRaisesTheCountOfItsOwnVersion()
+    {
+      TestDatabase.Reset();
+      var service = new ApplicationUpdateService(new ApplicationUpdateRepository(), new ApplicationUpdateRequestRepository());
+
+      Assert.Equal(1, service.IncreaseRequest(new ApplicationUpdate(2, 0, 0, ApplicationEnum.Formulationn, DateTime.Today, 0)));
+      Assert.Equal(2, service.IncreaseRequest(new ApplicationUpdate(2, 0, 0, ApplicationEnum.Formulationn, DateTime.Today, 0)));
+      Assert.Equal(1, service.IncreaseRequest(new ApplicationUpdate(2, 0, 1, ApplicationEnum.Formulationn, DateTime.Today, 0)));
+    }
+
+    [Fact]
+    public void LanguagesAreListedWithTheIdsUsersStore()
+    {
+      TestDatabase.Reset();
+      var cultures = new LanguageService(new LanguageRepository()).GetCulturesNames().CulturesNames;
+
+      Assert.Equal(new Dictionary<string, int> { { "pt-BR", 1 }, { "es-ES", 2 } }, cultures);
+    }
+
+    [Fact]
+    public void DownloadedRestrictionsReplaceTheDefaultsAndRecordTheirVersion()
+    {
+      TestDatabase.Reset();
+      var versions = new NutritionalRestrictionsUpdateRepositorySQLite();
+      var service = new RestrictionDefaultService(new RestrictionDietDefaultRepository(), new RestrictionRationDefaultRepository(),
+        new RestrictionSupplementDefaultRepository(), new RestrictionDefaultRepository(), new ExcelService(), versions);
+
+      var restrictions = service.GetAll();
+      restrictions.Single(r => r.RestrictionId == 2).Min = 0.5;
+      restrictions.Single(r => r.RestrictionId == 2).Max = 2;
+      service.UpdateRestrictions(restrictions, new NutritionalRestrictionsUpdate { RestrictionVersion = 3, DownloadDate = DateTime.UtcNow });
+
+      var stored = service.GetAll().Single(r => r.RestrictionId == 2);
+      Assert.Equal(0.5, stored.Min);
+      Assert.Equal(2, stored.Max);
+
+      // An older version recorded later does not hide the newest one.
+      versions.DoBackup(new NutritionalRestrictionsUpdate { RestrictionVersion = 2, DownloadDate = DateTime.UtcNow });
+      Assert.Equal(3, versions.GetLastVersion().RestrictionVersion);
+      Assert.True(versions.GetLastVersion().IsOutdated(new NutritionalRestrictionsUpdate { RestrictionVersion = 4 }));
+    }
+
+    [Fact]
+    public void SupplementFormulationIsSavedAndReadBackWithItsFoodsAndRestrictions()
+    {
+      TestDatabase.Reset();
+      var repositories = new Repositories();
+      var created = NewSupplement(repositories);
+
+      var stored = repositories.Supplement.GetById(created.SupplementFormulationnId);
+
+      Assert.Equal("Proteinado", stored.Name);
+      Assert.Equal(SupplementCategoryEnum.Production, stored.SupplementCategory);
+      Assert.Equal(PeriodFormulationnEnum.Dry, stored.PeriodFormulationn);
+      Assert.Equal(100, stored.Consumption);
+      Assert.Equal("Cliente", stored.Farm.Customer.Name);
+      Assert.Equal(new[] { "Farelo de soja", "Milho" }, stored.Food.Select(f => f.Name));
+      Assert.Equal(60, stored.Food.Single(f => f.Name == "Milho").FoodAttribute[FoodAttributeTypeEnum.SupplementPercent].Quantity);
+      Assert.Equal(16, stored.Food.Single(f => f.Name == "Milho").Nutrient["Proteína Bruta (%)"].Quantity);
+      Assert.Equal(12, stored.Restriction[2].Min);
+      Assert.Equal(18, stored.Restriction[2].Max);
+      Assert.Equal("Proteinado", repositories.Supplement.GetByFarm(created.Farm.Id).Single().Name);
+    }
+
+    [Fact]
+    public void BlendIsCreatedFromStoredFoodsAndDeletedBackIntoThem()
+    {
+      TestDatabase.Reset();
+      var repositories = new Repositories();
+      var supplement = repositories.Supplement.GetById(NewSupplement(repositories).SupplementFormulationnId);
+      var blendService = new BlendService(repositories.Blend);
+
+      var blend = new Blend { Name = "Mistura", Formulationn = supplement, Food = supplement.Food.ToDictionary(f => f.Unique()) };
+      blendService.Create(blend);
+
+      var withBlend = repositories.Supplement.GetById(supplement.SupplementFormulationnId);
+      var storedBlend = Assert.IsType<Blend>(Assert.Single(withBlend.Food));
+      Assert.Equal("Mistura", storedBlend.ViewerName);
+      Assert.Equal(100, storedBlend.FoodAttribute[FoodAttributeTypeEnum.SupplementPercent].Quantity);
+      Assert.Equal(0.6, storedBlend.Food.Values.Single(f => f.Name == "Milho").FoodAttribute[FoodAttributeTypeEnum.BlendPercent].Quantity.Value, 6);
+
+      blendService.Delete(storedBlend);
+
+      var foods = repositories.Supplement.GetById(supplement.SupplementFormulationnId).Food;
+      Assert.Equal(2, foods.Count);
+      Assert.All(foods, f => Assert.False(f is Blend || f.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.BlendPercent)));
+    }
+
+    [Fact]
+    public void MixerPlanIsSavedAndReadBackWithTheQuantitiesItComputed()
+    {
+      TestDatabase.Reset();
+      var repositories = new Repositories();
+      var supplement = repositories.Supplement.GetById(NewSupplement(repositories).SupplementFormulationnId);
+      var mixerService = new MixerService(repositories.Mixer);
+
+      mixerService.AddMixer(supplement, 500);
+      foreach (var food in supplement.Food.ToList())
+      {
+        mixerService.AddFood(supplement, 1, food);
+      }
+      mixerService.Save(supplement, false);
+
+      var stored = repositories.Supplement.GetById(supplement.SupplementFormulationnId);
+      mixerService.GetByFormulationnId(stored);
+      var mixer = Assert.Single(stored.Mixer.Values);
+      Assert.Equal(500, mixer.MixerAttribute[MixerAttributeTypeEnum.Capacity].Quantity);
+      Assert.Equal(2, mixer.Food.Count);
+      Assert.Equal(300, stored.Food.Single(f => f.Name == "Milho").FoodAttribute[FoodAttributeTypeEnum.MixerMN].Quantity.Value, 6);
+    }
+  }
+}
