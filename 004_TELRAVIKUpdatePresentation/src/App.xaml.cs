@@ -1,8 +1,4 @@
 using Unity;
-using TELRAVIK.Domain.Repository;
-using TELRAVIK.Domain.Repository.Implementation.SQLite;
-using TELRAVIK.Domain.Services;
-using TELRAVIK.Domain.Services.Implementation;
 using TELRAVIK.Infrastructure.IO;
 using TELRAVIK.Update.Presentation.Pages;
 using TELRAVIK.Update.Presentation.Pages.Implementation;
@@ -27,38 +23,7 @@ namespace TELRAVIK.Update.Presentation {
             // MainWindow caches pages itself to keep their state.
             container.RegisterType<IUpdatePage, UpdatePage>();
 
-            container.RegisterType<IUserRepository, UserRepository>();
-            container.RegisterType<IHistoryUserAuthenticatedRepository, HistoryUserAuthenticatedRepository>();
-            container.RegisterType<ILicenseRepository, LicenseRepository>();
-            container.RegisterType<IFoodUserDefaultRepository, FoodUserDefaultRepository>();
-            container.RegisterType<IFoodUpdateRepository, FoodUpdateRepository>();
-           
-            container.RegisterType<IApplicationUpdateRepository, ApplicationUpdateRepository>();
-            container.RegisterType<IFoodDefaultRepository, FoodDefaultRepository>();
-            container.RegisterType<IFoodDefaultAttributeRepository, FoodDefaultAttributeRepository>();
-            container.RegisterType<INutrientRepository, NutrientRepository>();
-            container.RegisterType<IFoodDefaultNutrientRepository, FoodDefaultNutrientRepository>();
-            container.RegisterType<IFoodCategoryRepository, FoodCategoryRepository>();
-            container.RegisterType<ICryptographyKeyRepository, CryptographyKeyRepository>();
-            container.RegisterType<IRestrictionDefaultRepository, RestrictionDefaultRepository>();
-            container.RegisterType<INutritionalRestrictionsUpdateRepositorySQLite, NutritionalRestrictionsUpdateRepositorySQLite>();
-            container.RegisterType<INutritionalRestrictionsUpdateRepositorySQLServer, TELRAVIK.Domain.Repository.Implementation.SQLServer.NutritionalRestrictionsUpdateRepositorySQLServer>();
-            container.RegisterType<IRestrictionDietDefaultRepository, RestrictionDietDefaultRepository>();
-            container.RegisterType<IRestrictionRationDefaultRepository, RestrictionRationDefaultRepository>();
-            container.RegisterType<IRestrictionSupplementDefaultRepository, RestrictionSupplementDefaultRepository>();
-
-
-
-           
-            
-            container.RegisterType<IFoodDefaultService, FoodDefaultService>();
-            container.RegisterType<IUserService, UserService>();            
-            container.RegisterType<ILicenseService, LicenseService>();
-            container.RegisterType<IFoodUpdateService, FoodUpdateService>();
-            container.RegisterType<IFoodCategoryService, FoodCategoryService>();
-            container.RegisterType<INutritionalRestrictionsUpdateService, NutritionalRestrictionsUpdateService>();
-            container.RegisterType<IRestrictionDefaultService, RestrictionDefaultService>();
-            container.RegisterType<IExcelService, ExcelService>();
+            DomainContainer.Register(container);
          
             // Must be assigned before MainWindow is resolved. Its constructor calls SetContent,
             // which resolves through App.Container and would hit null otherwise.

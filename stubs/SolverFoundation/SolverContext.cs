@@ -130,6 +130,8 @@ namespace Microsoft.SolverFoundation.Services
     /// <summary>
     /// The solver always runs a primal simplex in double arithmetic, choosing the entering
     /// variable by its reduced cost; GetSensitivity asks for the objective-coefficient ranges.
+    /// GetInfeasibility is taken but adds nothing: the report holds no infeasible set, as no
+    /// caller reads one.
     /// </summary>
     public class SimplexDirective : Directive
     {

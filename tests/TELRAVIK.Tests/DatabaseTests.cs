@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using TELRAVIK.Domain.Enums;
 using TELRAVIK.Domain.Models;
 using TELRAVIK.Domain.Repository.Implementation.SQLite;
@@ -53,6 +54,20 @@ namespace TELRAVIK.Tests
       Assert.True(diet.ContainsKey("Matéria Seca (%)"));
       Assert.Equal(NutrientTypeEnum.MetabolizableProtein, diet["Proteina metabolizável (g/kg)"].NutrientTypeEnum);
       Assert.False(diet.ContainsKey("Umidade (%)"));
+    }
+
+    [Fact]
+    public void DietDefaultsGiveEnergyByProfileAndMetabolizableProtein()
+    {
+      TestDatabase.Reset();
+      var diet = new DietFormulationn { PhaseEnum = PhaseEnum.Adaptation, DryMatterConsumption = 9, StartWeight = 400, EndWeight = 500, AverageDailyGain = 1.5 };
+      var defaults = new RestrictionDietDefaultRepository();
+
+      var coordinator = defaults.List(ProfileEnum.Coordinator, diet).Values.Select(r => r.ToNutrient().Id);
+      var tradeRepresentative = defaults.List(ProfileEnum.TradeRepresentative, diet).Values.Select(r => r.ToNutrient().Id);
+
+      Assert.Equal(new[] { 46, 8 }, coordinator);
+      Assert.Equal(new[] { 45, 8 }, tradeRepresentative);
     }
   }
 }

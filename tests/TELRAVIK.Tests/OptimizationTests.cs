@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -5,14 +6,48 @@ using TELRAVIK.Domain.DTO;
 using TELRAVIK.Domain.Enums;
 using TELRAVIK.Domain.Models;
 using TELRAVIK.Domain.Parsers;
+using TELRAVIK.Domain.Repository;
+using TELRAVIK.Domain.Repository.Implementation.SQLite;
 using TELRAVIK.Domain.Services.Implementation;
 using Xunit;
 
 namespace TELRAVIK.Tests
 {
+  /// <summary>Least-cost formulation: a ration's foods go through the optimizer input built by the ration page, the solve, and the ration service's save.</summary>
+  [Collection("Database")]
   public class OptimizationTests
   {
-    private readonly User user = new User { Id = 7, Username = "ana", Profile = ProfileEnum.Nutritionist };
+    private readonly User user = new User { Id = 7, Username = "ana", Password = "x", FirstName = "Ana", LastName = "Lima", Profile = ProfileEnum.Nutritionist, Status = StatusUserEnum.Active };
+
+    // The SQLite repositories as App.OnStartup wires them, with a farm to hold the ration.
+    private RationFormulationnRepository NewRationRepository(out Farm farm)
+    {
+      TestDatabase.Reset();
+      new UserRepository(new HistoryUserAuthenticatedRepository()).Create(user);
+      CustomerRepository customers = null;
+      FoodRepository foods = null;
+      FormulationnRepository formulationns = null;
+      var lazyCustomers = new Lazy<ICustomerRepository>(() => customers);
+      var lazyFormulationns = new Lazy<IFormulationnRepository>(() => formulationns);
+      var attributes = new FoodAttributeRepository();
+      var nutrients = new NutrientRepository();
+      var blends = new BlendRepository(attributes, nutrients, new FoodNutrientRepository(), new Lazy<IFoodRepository>(() => foods), lazyFormulationns, lazyCustomers);
+      foods = new FoodRepository(attributes, nutrients, new FoodNutrientRepository(), blends);
+      var mixers = new MixerRepository(new MixerAttributeRepository(), foods, attributes, lazyFormulationns, lazyCustomers);
+      formulationns = new FormulationnRepository(new FoodUserDefaultRepository(), mixers);
+      var rations = new RationFormulationnRepository(formulationns, foods, new RestrictionRepository(), attributes, mixers, lazyCustomers);
+      var farms = new FarmRepository(new AddressRepository(), new FarmAddressRepository(), rations, null, null, formulationns, lazyCustomers);
+      customers = new CustomerRepository(new ContactRepository(), new CustomerContactRepository(), new AddressRepository(), new CustomerAddressRepository(), farms, new FarmAddressRepository(), null, null, null);
+      var customer = new Customer
+      {
+        Name = "Boa Vista", Code = "C1", Active = true, User = user, Address = new Address { City = "Goiânia" },
+        Contact = new Dictionary<int, Contact> { { 1, new Contact { Name = "João", RepositoryMethod = RepositoryMethodEnum.Create } } },
+        Farm = new List<Farm> { new Farm { Name = "Retiro", Address = new Address { City = "Goiânia" } } }
+      };
+      customers.Create(customer);
+      farm = customer.Farm.Single();
+      return rations;
+    }
 
     // Protein comes on dry matter and every food has 80% of it, so the ration sees corn 10%,
     // soybean meal 50% and cottonseed meal 30% protein, at 0.80, 2.00 and 1.50 a kilo.
@@ -63,20 +98,29 @@ namespace TELRAVIK.Tests
     }
 
     [Fact]
-    public void RationIsFormulatedToTheLeastCostMix()
+    public void RationIsFormulatedToTheLeastCostMixAndSaved()
     {
       // Corn + soybean reach 20% protein at 75/25 for 1.10 a kilo; corn + cottonseed need
       // 50/50 for 1.15; so the least-cost mix leaves cottonseed out.
-      RationFormulationn ration = NewRation();
+      Farm farm;
+      RationFormulationnRepository rations = NewRationRepository(out farm);
+      var service = new RationFormulationnService(rations, new FoodAttributeRepository());
+      var ration = new RationFormulationn
+      {
+        Name = "Ração mínimo custo", Farm = farm, RationCategoryEnum = RationCategoryEnum.Calf, Consumption = 1,
+        StartWeight = 200, EndWeight = 300, ConfinementDay = 60, AnimalQuantity = 50, MixTotal = 1000, BagTotal = 25, ExpirationDate = DateTime.Today.AddDays(90)
+      };
+      service.Create(ration);
+      ration.Food = NewRation().Food;
 
       OptimizationDTO optimization = Optimize(ration, 20);
+      service.Formulate(ration, true, true);
 
       Assert.Equal(OptimizationQualityEnum.Optimal, optimization.Result.Quality);
-      double[] shares = Shares(ration);
+      double[] shares = Shares(rations.GetById(ration.RationFormulationnId));
       Assert.Equal(75, shares[0], 9);
       Assert.Equal(25, shares[1], 9);
       Assert.Equal(0, shares[2]);
-      Assert.Equal(100, ration.SumRationPercent(), 9);
     }
 
     [Fact]

@@ -48,7 +48,12 @@ namespace TELRAVIK.Tests
       var farms = new FarmRepository(address, farmAddress, rations, diets, supplements, formulationns, lazyCustomers);
       customers = new CustomerRepository(new ContactRepository(), new CustomerContactRepository(), address, new CustomerAddressRepository(), farms, farmAddress, null, null, null);
 
-      var customer = new Customer { Name = "Boa Vista", Code = "C1", Active = true, User = user, Farm = new List<Farm> { new Farm { Name = "Retiro", Address = new Address { City = "Goiânia", State = "GO" } } } };
+      var customer = new Customer
+      {
+        Name = "Boa Vista", Code = "C1", Active = true, User = user, Address = new Address { City = "Goiânia", State = "GO" },
+        Contact = new Dictionary<int, Contact> { { 1, new Contact { Name = "João", RepositoryMethod = RepositoryMethodEnum.Create } } },
+        Farm = new List<Farm> { new Farm { Name = "Retiro", Address = new Address { City = "Goiânia", State = "GO" } } }
+      };
       customers.Create(customer);
       return customer.Farm.Single();
     }
@@ -102,7 +107,7 @@ namespace TELRAVIK.Tests
       {
         Name = name, Farm = farm, PhaseEnum = PhaseEnum.Growth, BreedTypeEnum = BreedTypeEnum.Bos_Indicus, GenderEnum = GenderEnum.Full,
         StartWeight = startWeight, EndWeight = endWeight, AverageDailyGain = 1.5, DryMatterConsumption = 9, AnimalQuantity = 100,
-        InputYield = 50, OutYield = 54, Purchase = 10, Sale = 300, OperationalCost = 1, OtherCost = 20
+        InputYield = 50, OutYield = 54, Purchase = 10, Sale = 300, OperationalCost = 1, OtherCost = 20, Observation = "Lote 1"
       };
       service.Create(diet);
       diet.Food = new List<Food> { NewFood("Milho", FoodAttributeTypeEnum.DryMatterFormulationn, 70, 3), NewFood("Silagem", FoodAttributeTypeEnum.DryMatterFormulationn, 30, 2) };
@@ -141,7 +146,7 @@ namespace TELRAVIK.Tests
       var ration = new RationFormulationn
       {
         Name = "Ração relatório", Farm = NewFarm(), RationCategoryEnum = RationCategoryEnum.Calf, Consumption = 1,
-        StartWeight = 200, EndWeight = 300, ConfinementDay = 60, AnimalQuantity = 50, MixTotal = 1000, BagTotal = 25, ExpirationDate = DateTime.Today.AddDays(90)
+        StartWeight = 200, EndWeight = 300, ConfinementDay = 60, AnimalQuantity = 50, MixTotal = 1000, BagTotal = 25, ExpirationDate = DateTime.Today.AddDays(90), Observation = "Lote 1"
       };
       var service = new RationFormulationnService(rations, new FoodAttributeRepository());
       service.Create(ration);
@@ -160,7 +165,7 @@ namespace TELRAVIK.Tests
       {
         Name = "Suplemento relatório", Farm = NewFarm(), SupplementCategory = SupplementCategoryEnum.Production,
         PeriodFormulationn = PeriodFormulationnEnum.Dry, Consumption = 100, StartWeight = 300, EndWeight = 400,
-        ConfinementDay = 90, AnimalQuantity = 50, SupplementProductType = SupplementProductTypeEnum.Mineral, MixTotal = 1000, BagTotal = 25, ExpirationDate = DateTime.Today.AddDays(90)
+        ConfinementDay = 90, AnimalQuantity = 50, SupplementProductType = SupplementProductTypeEnum.Mineral, MixTotal = 1000, BagTotal = 25, ExpirationDate = DateTime.Today.AddDays(90), Observation = "Lote 1"
       };
       var service = new SupplementFormulationnService(supplements);
       service.Create(supplement);

@@ -68,12 +68,12 @@ namespace TELRAVIK.Tests
       };
     }
 
-    private DietFormulationn NewDiet(Customer customer)
+    private DietFormulationn NewDiet(Customer customer, Farm farm = null)
     {
       IDictionary<string, Nutrient> nutrients = Get<INutrientRepository>().GetAll();
       return new DietFormulationn
       {
-        Name = "Engorda", Farm = Get<IFarmRepository>().GetDefaultByCustomerId(customer.Id), PhaseEnum = PhaseEnum.Termination, BreedTypeEnum = BreedTypeEnum.Bos_Indicus,
+        Name = "Engorda", Farm = farm ?? Get<IFarmRepository>().GetDefaultByCustomerId(customer.Id), PhaseEnum = PhaseEnum.Termination, BreedTypeEnum = BreedTypeEnum.Bos_Indicus,
         GenderEnum = GenderEnum.Full, StartWeight = 350, EndWeight = 500, AverageDailyGain = 1.4, DryMatterConsumption = 9.5, AnimalQuantity = 100,
         Food = new List<Food> { NewFood("Milho", nutrients, 88, 600, 3.2, 9), NewFood("Farelo de soja", nutrients, 89, 1500, 3.0, 48) }
       };
@@ -113,6 +113,9 @@ namespace TELRAVIK.Tests
       Assert.Equal(customer.Id, customers.List(user, "santa").Single().Id);
       Assert.Equal("62 3333-0000", Get<ICustomerRepository>().GetById(customer.Id).Contact[1].PhoneNumber);
 
+      // A customer with formulations is locked, and is deleted with them.
+      Get<IDietFormulationnService>().Create(NewDiet(customer));
+      Assert.True(customers.IsCustomerLocked(customer.Id));
       customers.Delete(customer);
       Assert.Empty(customers.List(user, ""));
     }
@@ -126,6 +129,7 @@ namespace TELRAVIK.Tests
       var farm = new Farm { Name = "Retiro", Customer = customer, Address = new Address { City = "Rio Verde" } };
       farms.Create(farm);
       Assert.Equal("Retiro", farms.GetByCustomerId(customer.Id, "ret").Single().Name);
+      Get<IDietFormulationnService>().Create(NewDiet(customer, farm));
 
       farms.Delete(farm.Id);
       Assert.Empty(farms.GetByCustomerId(customer.Id, ""));
@@ -195,7 +199,7 @@ namespace TELRAVIK.Tests
       IDictionary<string, FoodCategory> categories = Get<IFoodCategoryService>().GetAll();
       foreach (var row in foods)
         library.ValidateImport(row.Value, categories, foods, row.Key);
-      library.ImportAllCSV(foods, null);
+      library.ImportAllCSV(foods);
 
       ICollection<string> exported = library.ExportAllCSV(";");
       Assert.Equal(3, exported.Count);
@@ -218,7 +222,7 @@ namespace TELRAVIK.Tests
 
       library.Save(food, "Núcleo concorrente", user);
       Food saved = library.List("concorrente").Single();
-      Assert.Equal(30, library.GetById(saved.Id).Nutrient[Protein].Quantity);
+      Assert.Equal(30, library.GetById(new[] { saved.Id }).Single().Nutrient[Protein].Quantity);
 
       library.Delete(saved);
       Assert.Empty(library.List("concorrente"));
@@ -259,6 +263,8 @@ namespace TELRAVIK.Tests
 
       DietFormulationn stored = Get<IDietFormulationnRepository>().GetById(diet.DietFormulationnId);
       Assert.Equal(100, stored.SumDryMatterFormulationn(), 3);
+      // Least cost at 14% protein: 9x + 48(1 - x) = 14 gives 500/39 % soybean meal.
+      Assert.Equal(500.0 / 39, stored.Food.Single(f => f.Name == "Farelo de soja").FoodAttribute[FoodAttributeTypeEnum.DryMatterFormulationn].Quantity.Value, 3);
       Assert.InRange(diets.GetPotentialAverageGain(stored), 0.5, 3);
     }
 

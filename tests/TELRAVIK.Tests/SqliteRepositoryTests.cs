@@ -223,6 +223,12 @@ namespace TELRAVIK.Tests
       Assert.Equal(500, mixer.MixerAttribute[MixerAttributeTypeEnum.Capacity].Quantity);
       Assert.Equal(2, mixer.Food.Count);
       Assert.Equal(300, stored.Food.Single(f => f.Name == "Milho").FoodAttribute[FoodAttributeTypeEnum.MixerMN].Quantity.Value, 6);
+
+      // Formulating again with the mixers cleared drops the plan while the foods still point at it.
+      new SupplementFormulationnService(repositories.Supplement).Formulate(stored, true, false);
+      var reformulated = repositories.Supplement.GetById(supplement.SupplementFormulationnId);
+      Assert.Empty(reformulated.Mixer);
+      Assert.All(reformulated.Food, f => Assert.Null(f.Mixer));
     }
   }
 }

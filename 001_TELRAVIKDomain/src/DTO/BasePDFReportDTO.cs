@@ -69,13 +69,16 @@ namespace TELRAVIK.Domain.DTO
         #region Methods
 
         /// <summary>
-        /// Registers, once and before the first report renders, how images are read and which font
-        /// files stand for the font names the reports use.
+        /// Registers, once and before the first report renders, how images are read and, where
+        /// Arial is not installed (Linux), which font files stand for the font names the reports use.
         /// </summary>
         static BasePDFReportDTO()
         {
             ImageSource.ImageSourceImpl = new ImageSharpImageSource<Rgba32>();
-            GlobalFontSettings.FontResolver = new PDFFontResolver();
+            if (!File.Exists(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Fonts), "arial.ttf")))
+            {
+                GlobalFontSettings.FontResolver = new PDFFontResolver();
+            }
         }
 
         /// <summary>

@@ -17,7 +17,6 @@ namespace TELRAVIK.Domain.DTO
         private const string BackgroundColor = "#FFFFFFFF";
         private const string BackgroundColorBlendItem = "#FFF2F2F2";
         private const string BackgroundColorBlend = "#FF37B6D6";
-        private const string BackgroundColorAlert = "#FFE18226";
         private const string BackgroundColorError = "#FFFF0000";
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -94,7 +93,7 @@ namespace TELRAVIK.Domain.DTO
         /// Recomputes the row colours from the food's current state, so it runs after its
         /// attributes are set: a food picked for the new blend is highlighted; a food out of the
         /// formula gets grey text; a selected food is red when its input status for this
-        /// formulation is Error (the status that stops FormulationnIsOk) and orange on Alert.
+        /// formulation is Error (its share outside its limits, which stops FormulationnIsOk).
         /// Blend components keep a grey background.
         /// </summary>
         public void UpdateColors()
@@ -111,19 +110,10 @@ namespace TELRAVIK.Domain.DTO
             {
                 foreground = TextColorNotSelected;
             }
-            else
+            else if (Food.GetInputStatusEnum(FormulationnEnum) == InputStatusEnum.Error)
             {
-                switch (Food.GetInputStatusEnum(FormulationnEnum))
-                {
-                    case InputStatusEnum.Error:
-                        foreground = TextColorHighlight;
-                        background = BackgroundColorError;
-                        break;
-                    case InputStatusEnum.Alert:
-                        foreground = TextColorHighlight;
-                        background = BackgroundColorAlert;
-                        break;
-                }
+                foreground = TextColorHighlight;
+                background = BackgroundColorError;
             }
 
             Foreground = foreground;

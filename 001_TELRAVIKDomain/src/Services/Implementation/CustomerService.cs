@@ -321,7 +321,7 @@ namespace TELRAVIK.Domain.Services.Implementation
         /// </summary>
         public async Task<bool> Import(string filename, User user, bool openReport, bool openProgress, Delegate progressbarShow, Delegate progressbarClose, Delegate progressbarIncrement, Delegate delegatePageEnable, Delegate delegateSucessShow, Delegate delegateReportSucessShow, string successMsg, string dialogMsg, object mainWindow)
         {
-            ValidatePathImport(filename, Path.GetExtension(filename));
+            ValidatePathImport(filename, ".nie");
 
             var report = new CustomerImportReportDTO();
 

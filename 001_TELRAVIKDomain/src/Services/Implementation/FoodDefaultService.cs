@@ -123,6 +123,13 @@ namespace TELRAVIK.Domain.Services.Implementation
             if (food.FoodDefaultAttribute != null)
             {
                 food.FoodDefaultAttribute.TryGetValue(FoodDefaultAttributeTypeEnum.DryMatter, out dryMatter);
+
+                // Each attribute row is written with its key as type and this food's new id.
+                foreach (var attribute in food.FoodDefaultAttribute)
+                {
+                    attribute.Value.FoodDefaultAttributeType = attribute.Key;
+                    attribute.Value.Food = food;
+                }
             }
             ValidateValues(dryMatter == null ? null : dryMatter.Quantity, food);
 

@@ -731,7 +731,7 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLite
                                             Id = nutrientId,
                                             Name = (rdr["NutrientName"]) == DBNull.Value ? null : rdr["NutrientName"].ToString(),
                                             ColumnOrder = (rdr["NutrientColumnOrder"]) == DBNull.Value ? 0 : Convert.ToInt32(rdr["NutrientColumnOrder"].ToString()),
-                                            ColumnName = (rdr["NutrientColumnName"]) == DBNull.Value ? null : rdr["NutrientColumnOrder"].ToString(),
+                                            ColumnName = (rdr["NutrientColumnName"]) == DBNull.Value ? null : rdr["NutrientColumnName"].ToString(),
                                             MultiplicationFactor = (rdr["MultiplicationFactor"]) == DBNull.Value ? 0.0 : Convert.ToDouble(rdr["MultiplicationFactor"]),
                                             NutrientTypeEnum = (NutrientTypeEnum)((rdr["TypeNutrientId"]) == DBNull.Value ? 0 : Convert.ToInt32(rdr["TypeNutrientId"].ToString())),
                                             IsEditable = ((rdr["NutrientIsEditable"]) != DBNull.Value && Convert.ToBoolean(rdr["NutrientIsEditable"].ToString()))
@@ -1609,7 +1609,7 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLite
                                             Id = nutrientId,
                                             Name = (rdr["NutrientName"]) == DBNull.Value ? null : rdr["NutrientName"].ToString(),
                                             ColumnOrder = (rdr["NutrientColumnOrder"]) == DBNull.Value ? 0 : Convert.ToInt32(rdr["NutrientColumnOrder"].ToString()),
-                                            ColumnName = (rdr["NutrientColumnName"]) == DBNull.Value ? null : rdr["NutrientColumnOrder"].ToString(),
+                                            ColumnName = (rdr["NutrientColumnName"]) == DBNull.Value ? null : rdr["NutrientColumnName"].ToString(),
                                             MultiplicationFactor = (rdr["MultiplicationFactor"]) == DBNull.Value ? 0.0 : Convert.ToDouble(rdr["MultiplicationFactor"]),
                                             NutrientTypeEnum = (NutrientTypeEnum)((rdr["TypeNutrientId"]) == DBNull.Value ? 0 : Convert.ToInt32(rdr["TypeNutrientId"].ToString())),
                                             IsEditable = ((rdr["NutrientIsEditable"]) != DBNull.Value && Convert.ToBoolean(rdr["NutrientIsEditable"].ToString()))
@@ -1776,7 +1776,7 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLite
                                             Id = nutrientId,
                                             Name = (rdr["NutrientName"]) == DBNull.Value ? null : rdr["NutrientName"].ToString(),
                                             ColumnOrder = (rdr["NutrientColumnOrder"]) == DBNull.Value ? 0 : Convert.ToInt32(rdr["NutrientColumnOrder"].ToString()),
-                                            ColumnName = (rdr["NutrientColumnName"]) == DBNull.Value ? null : rdr["NutrientColumnOrder"].ToString(),
+                                            ColumnName = (rdr["NutrientColumnName"]) == DBNull.Value ? null : rdr["NutrientColumnName"].ToString(),
                                             MultiplicationFactor = (rdr["MultiplicationFactor"]) == DBNull.Value ? 0.0 : Convert.ToDouble(rdr["MultiplicationFactor"]),
                                             NutrientTypeEnum = (NutrientTypeEnum)((rdr["TypeNutrientId"]) == DBNull.Value ? 0 : Convert.ToInt32(rdr["TypeNutrientId"].ToString())),
                                             IsEditable = ((rdr["NutrientIsEditable"]) != DBNull.Value && Convert.ToBoolean(rdr["NutrientIsEditable"].ToString()))

@@ -180,10 +180,8 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLite
         {
             using (var cmd = conn.CreateCommand())
             {
-                // SQLite parameter names are not case sensitive, so @userID in the SQL binds to
-                // the "userId" parameter added below.
                 cmd.CommandText = "DELETE FROM License WHERE UserId = @userID";
-                cmd.Parameters.AddWithValue("userId", user.Id);
+                cmd.Parameters.AddWithValue("userID", user.Id);
                 cmd.ExecuteNonQuery();
             }
         }

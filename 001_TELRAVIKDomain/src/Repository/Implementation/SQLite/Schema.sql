@@ -397,9 +397,10 @@ CREATE TABLE ApplicationUpdateRequest
 );
 
 -- Reference data the code uses by fixed id, name or type and never inserts.
--- Nutrients: 44 NDT (rations and supplements), 45 EM and 46 ELg (diet energy by profile) and 52 moisture are used by id
--- (OptimizationParser); the energy, metabolizable protein, dry matter and moisture column names are looked up as
--- written here; NutrientService.AutoCalc needs one food nutrient of each type it reads. UnitId: UnitEnum, TypeNutrientId: NutrientTypeEnum.
+-- Nutrients: ids 8 (metabolizable protein: RestrictionProtein), 44 (NDT of rations and supplements), 45 and 46 (diet energy
+-- EM and ELg by profile: RestrictionEnergy) and 52 (moisture) are used by id (OptimizationParser); the energy, metabolizable
+-- protein, dry matter and moisture column names are looked up as written here; NutrientService.AutoCalc needs one food
+-- nutrient of each type it reads. UnitId: UnitEnum, TypeNutrientId: NutrientTypeEnum.
 INSERT INTO Nutrient (Id, Name, ColumnName, ColumnOrder, ViewerOrder, UnitId, MultiplicationFactor, TypeNutrientId, DisplayDefault,
     IsDietFormulationn, IsRationFormulationn, IsSupplementFormulationn, IsEditable, IsDietReport, IsRationReport, IsSupplementReport) VALUES
     (1, 'Matéria Seca', 'Matéria Seca (%)', 1, 1, 1, 0.01, 2, 1, 1, 0, 0, 0, 1, 0, 0),
@@ -409,21 +410,21 @@ INSERT INTO Nutrient (Id, Name, ColumnName, ColumnOrder, ViewerOrder, UnitId, Mu
     (5, 'FDA', 'FDA (%)', 5, 5, 1, 0.01, 17, 1, 1, 1, 1, 1, 1, 1, 1),
     (6, 'Extrato Etéreo', 'Extrato Etéreo (%)', 6, 6, 1, 0.01, 14, 1, 1, 1, 1, 1, 1, 1, 1),
     (7, 'Matéria Mineral', 'Matéria Mineral (%)', 7, 7, 1, 0.01, 16, 1, 1, 1, 1, 1, 1, 1, 1),
-    (8, 'CNF', 'CNF (%)', 8, 8, 1, 0.01, 9, 1, 1, 1, 1, 1, 1, 1, 1),
-    (9, 'Amido', 'Amido (%)', 9, 9, 1, 0.01, 5, 1, 1, 1, 1, 1, 1, 1, 1),
-    (10, 'Fibra Bruta', 'Fibra Bruta (%)', 10, 10, 1, 0.01, 10, 1, 1, 1, 1, 1, 1, 1, 1),
-    (11, 'Lignina', 'Lignina (%)', 11, 11, 1, 0.01, 15, 1, 1, 1, 1, 1, 1, 1, 1),
-    (12, 'PDR', 'PDR (%)', 12, 12, 1, 0.01, 12, 1, 1, 1, 1, 1, 1, 1, 1),
-    (13, 'Proteína microbiana', 'Proteína microbiana (g/kg)', 13, 13, 4, 0.01, 13, 1, 1, 1, 1, 1, 1, 1, 1),
-    (14, 'Proteína metabolizável', 'Proteina metabolizável (g/kg)', 14, 14, 4, 0.01, 3, 1, 1, 1, 1, 1, 1, 1, 1),
+    (8, 'Proteína metabolizável', 'Proteina metabolizável (g/kg)', 8, 8, 4, 0.01, 3, 1, 1, 1, 1, 1, 1, 1, 1),
+    (9, 'CNF', 'CNF (%)', 9, 9, 1, 0.01, 9, 1, 1, 1, 1, 1, 1, 1, 1),
+    (10, 'Amido', 'Amido (%)', 10, 10, 1, 0.01, 5, 1, 1, 1, 1, 1, 1, 1, 1),
+    (11, 'Fibra Bruta', 'Fibra Bruta (%)', 11, 11, 1, 0.01, 10, 1, 1, 1, 1, 1, 1, 1, 1),
+    (12, 'Lignina', 'Lignina (%)', 12, 12, 1, 0.01, 15, 1, 1, 1, 1, 1, 1, 1, 1),
+    (13, 'PDR', 'PDR (%)', 13, 13, 1, 0.01, 12, 1, 1, 1, 1, 1, 1, 1, 1),
+    (14, 'Proteína microbiana', 'Proteína microbiana (g/kg)', 14, 14, 4, 0.01, 13, 1, 1, 1, 1, 1, 1, 1, 1),
     (44, 'NDT', 'NDT (%)', 15, 15, 1, 0.01, 8, 1, 0, 1, 1, 0, 0, 1, 1),
     (45, 'EM', 'EM (Mcal/kg MS)', 16, 16, 2, 0.01, 1, 0, 0, 0, 0, 0, 0, 0, 0),
     (46, 'ELg', 'ELg (Mcal/kg MS)', 17, 17, 2, 0.01, 1, 0, 0, 0, 0, 0, 0, 0, 0),
     (52, 'Umidade', 'Umidade (%)', 18, 18, 1, 0.01, 6, 1, 0, 1, 1, 0, 0, 1, 1);
 
 -- Diet energy and protein restrictions (RestrictionTypeEnum 1 and 2), whose limits the code computes from the animal
--- (RestrictionEnergy, RestrictionProtein), for each phase and for the profiles that read their own defaults
--- (Coordinator 3, whose defaults the Nutritionist also reads, and TradeRepresentative 4, whose energy is EM).
+-- (RestrictionEnergy, RestrictionProtein), for each phase, for the Coordinator (3: ELg; the Nutritionist reads the
+-- Coordinator's defaults) and the TradeRepresentative (4: EM).
 INSERT INTO RestrictionDefault (Id, ProfileId, Name, Expression, Minn, Maxx, NonLinearityPointId, RestrictionTypeId) VALUES
     (1, 3, 'Energia', NULL, NULL, NULL, 0, 1),
     (2, 3, 'Proteína metabolizável', NULL, NULL, NULL, 0, 2),
@@ -438,8 +439,8 @@ INSERT INTO RestrictionDietDefault (Id, RestrictionDefaultId, PhaseId) VALUES
 
 INSERT INTO RestrictionDietDefaultNutrient (RestrictionDietDefaultId, NutrientId, Orderr) VALUES
     (1, 46, 1), (2, 46, 1), (3, 46, 1),
-    (4, 14, 1), (5, 14, 1), (6, 14, 1),
+    (4, 8, 1), (5, 8, 1), (6, 8, 1),
     (7, 45, 1), (8, 45, 1), (9, 45, 1),
-    (10, 14, 1), (11, 14, 1), (12, 14, 1);
+    (10, 8, 1), (11, 8, 1), (12, 8, 1);
 
 COMMIT;
