@@ -29,25 +29,9 @@ namespace TELRAVIK.Tests
 
     private readonly User user = new User { Id = 7, Username = "ana", Password = HashUtil.SHA256("Senha#123"), FirstName = "Ana", LastName = "Lima", Email = "ana@fazenda.br", Profile = ProfileEnum.Coordinator, Status = StatusUserEnum.Active };
 
-    /// <summary>Builds a service as App.OnStartup wires it: each interface to its Domain class (the SQLite one where there are two), Lazy&lt;T&gt; resolved on first use.</summary>
     private static T Get<T>()
     {
-      return (T)Resolve(typeof(T));
-    }
-
-    private static object Resolve(Type type)
-    {
-      if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Lazy<>))
-        return typeof(ServiceTests).GetMethod("LazyOf", BindingFlags.NonPublic | BindingFlags.Static).MakeGenericMethod(type.GetGenericArguments()).Invoke(null, null);
-      Type implementation = typeof(CustomerService).Assembly.GetTypes()
-        .Where(t => t.IsClass && !t.IsAbstract && type.IsAssignableFrom(t)).OrderBy(t => t.Namespace.EndsWith("SQLServer")).First();
-      ConstructorInfo constructor = implementation.GetConstructors().OrderByDescending(c => c.GetParameters().Length).First();
-      return constructor.Invoke(constructor.GetParameters().Select(p => Resolve(p.ParameterType)).ToArray());
-    }
-
-    private static Lazy<T> LazyOf<T>()
-    {
-      return new Lazy<T>(() => Get<T>());
+      return TestServices.Get<T>();
     }
 
     private Customer NewCustomerInNewDatabase(string name = "Boa Vista", string code = "C1")

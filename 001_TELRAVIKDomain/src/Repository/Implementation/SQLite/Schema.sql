@@ -400,7 +400,8 @@ CREATE TABLE ApplicationUpdateRequest
 -- Nutrients: ids 8 (metabolizable protein: RestrictionProtein), 44 (NDT of rations and supplements), 45 and 46 (diet energy
 -- EM and ELg by profile: RestrictionEnergy) and 52 (moisture) are used by id (OptimizationParser); the energy, metabolizable
 -- protein, dry matter and moisture column names are looked up as written here; NutrientService.AutoCalc needs one food
--- nutrient of each type it reads. UnitId: UnitEnum, TypeNutrientId: NutrientTypeEnum.
+-- nutrient of each type it reads; the supplement chart looks up calcium, phosphorus, sodium and NNP by column name.
+-- UnitId: UnitEnum, TypeNutrientId: NutrientTypeEnum.
 INSERT INTO Nutrient (Id, Name, ColumnName, ColumnOrder, ViewerOrder, UnitId, MultiplicationFactor, TypeNutrientId, DisplayDefault,
     IsDietFormulationn, IsRationFormulationn, IsSupplementFormulationn, IsEditable, IsDietReport, IsRationReport, IsSupplementReport) VALUES
     (1, 'Matéria Seca', 'Matéria Seca (%)', 1, 1, 1, 0.01, 2, 1, 1, 0, 0, 0, 1, 0, 0),
@@ -420,7 +421,11 @@ INSERT INTO Nutrient (Id, Name, ColumnName, ColumnOrder, ViewerOrder, UnitId, Mu
     (44, 'NDT', 'NDT (%)', 15, 15, 1, 0.01, 8, 1, 0, 1, 1, 0, 0, 1, 1),
     (45, 'EM', 'EM (Mcal/kg MS)', 16, 16, 2, 0.01, 1, 0, 0, 0, 0, 0, 0, 0, 0),
     (46, 'ELg', 'ELg (Mcal/kg MS)', 17, 17, 2, 0.01, 1, 0, 0, 0, 0, 0, 0, 0, 0),
-    (52, 'Umidade', 'Umidade (%)', 18, 18, 1, 0.01, 6, 1, 0, 1, 1, 0, 0, 1, 1);
+    (52, 'Umidade', 'Umidade (%)', 18, 18, 1, 0.01, 6, 1, 0, 1, 1, 0, 0, 1, 1),
+    (15, 'Calcio', 'Calcio (%)', 19, 19, 1, 0.01, 0, 1, 1, 1, 1, 1, 1, 1, 1),
+    (16, 'Fosforo', 'Fosforo (%)', 20, 20, 1, 0.01, 0, 1, 1, 1, 1, 1, 1, 1, 1),
+    (17, 'Sodio', 'Sodio (%)', 21, 21, 1, 0.01, 0, 1, 1, 1, 1, 1, 1, 1, 1),
+    (18, 'NNP eq. Proteico', 'NNP eq. Proteico (%)', 22, 22, 1, 0.01, 11, 1, 1, 1, 1, 1, 1, 1, 1);
 
 -- Diet energy and protein restrictions (RestrictionTypeEnum 1 and 2), whose limits the code computes from the animal
 -- (RestrictionEnergy, RestrictionProtein), for each phase, for the Coordinator (3: ELg; the Nutritionist reads the
