@@ -103,7 +103,7 @@ namespace TELRAVIK.Domain.Models
 
         /// <summary>
         /// Turns the adjusted quantities into percent of the whole diet. It needs MixerAdjust from
-        /// UpdateValues, and it writes the previous mixer's QuantityInNextMixer.
+        /// UpdateValues, and it writes the previous mixer's PercentInNextMixer.
         /// </summary>
         public void UpdateBeforeValues()
         {
@@ -205,7 +205,7 @@ namespace TELRAVIK.Domain.Models
             {
                 // The previous mixer gets the remainder up to 100. With no adjusted food here the
                 // value is null.
-                this.Formulationn.Mixer[Order - 1].UpdateMixerAttribute(MixerAttributeTypeEnum.QuantityInNextMixer, new MixerAttribute(100 - percentInFormulationnMNAdjusted));
+                this.Formulationn.Mixer[Order - 1].UpdateMixerAttribute(MixerAttributeTypeEnum.PercentInNextMixer, new MixerAttribute(100 - percentInFormulationnMNAdjusted));
             }
         }
 

@@ -116,9 +116,11 @@ namespace TELRAVIK.Domain.Services.Implementation
             IXLWorksheet worksheet = workbook.Worksheets.Add(worksheetName);
             int index = 1;
 
-            // The header comes from the first item, so an empty list leaves a null object and
-            // GetType throws.
-            GenerateHeader(worksheet, objList.FirstOrDefault());
+            // The header comes from the first item, so an empty list leaves an empty sheet.
+            if (objList.Count > 0)
+            {
+                GenerateHeader(worksheet, objList.FirstOrDefault());
+            }
             index++;
 
             foreach (var obj in objList)

@@ -448,4 +448,12 @@ INSERT INTO RestrictionDietDefaultNutrient (RestrictionDietDefaultId, NutrientId
     (7, 45, 1), (8, 45, 1), (9, 45, 1),
     (10, 8, 1), (11, 8, 1), (12, 8, 1);
 
+-- Library food categories offered in each formulation kind's food picker (FoodCategoryRepository joins this table):
+-- energy and protein concentrates, fodder, minerals and additives, EvvelorBeef, PX/cores and rations/supplements (1 to 7)
+-- in Diet (1), Ration (2) and Supplement (3). MigrateToV3 adds the special products (category 0) to each kind.
+INSERT INTO FormulationnFoodCategory (FormulationnEnum, FoodCategoryTypeId) VALUES
+    (1, 1), (1, 2), (1, 3), (1, 4), (1, 5), (1, 6), (1, 7),
+    (2, 1), (2, 2), (2, 3), (2, 4), (2, 5), (2, 6), (2, 7),
+    (3, 1), (3, 2), (3, 3), (3, 4), (3, 5), (3, 6), (3, 7);
+
 COMMIT;
