@@ -12,13 +12,11 @@ using System;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Threading;
-using Microsoft.Practices.Unity;
+using Unity;
 using TELRAVIK.Infrastructure.IO;
-using TELRAVIK.Domain.Repository.Implementation.SQLServer.Base;
 using System.Diagnostics;
 using TELRAVIK.Domain.Calculate.Implementation;
 using TELRAVIK.Domain.Calculate;
-using TELRAVIK.Domain.Repository.Implementation.SQLite.Mappings.Base;
 
 namespace TELRAVIK.Formulation.Presentation
 {
@@ -30,12 +28,12 @@ namespace TELRAVIK.Formulation.Presentation
         #region Variables
 
         /// <summary>
-        /// Identity of the running build, from the executing assembly, the WindowsMixer application
+        /// Identity of the running build, from the executing assembly, the Formulationn application
         /// and a fixed date. It is built once per process, and startup stores it when the database
         /// holds no newer record.
         /// </summary>
         public static readonly ApplicationUpdate Version = new ApplicationUpdate(Assembly.GetExecutingAssembly(),
-            ApplicationEnum.WindowsMixer, new DateTime(2017, 10, 30));
+            ApplicationEnum.Formulationn, new DateTime(2017, 10, 30));
 
         /// <summary>
         /// Set once in OnStartup and null until then. Code that resolves types through
@@ -538,7 +536,7 @@ namespace TELRAVIK.Formulation.Presentation
             var applicationUpdateRepository = container.Resolve<IApplicationUpdateRepository>();
 
             // Can return null on a fresh database with no version recorded yet.
-            var version = applicationUpdateRepository.GetLastVersion(ApplicationEnum.WindowsMixer);
+            var version = applicationUpdateRepository.GetLastVersion(ApplicationEnum.Formulationn);
 
             // The null test comes first and short-circuits, so CheckNewUpdate is only called on a
             // stored record. The running version is saved either when nothing is stored or when

@@ -1,4 +1,4 @@
-using Microsoft.Practices.Unity;
+using Unity;
 using TELRAVIK.Domain.Models;
 using TELRAVIK.Domain.Repository;
 using TELRAVIK.Domain.Services;
@@ -304,8 +304,8 @@ namespace TELRAVIK.Formulation.Presentation {
                         ((Label)ctrl).Content = message;
                         // Expired when no minutes remain or the status was already expired. The
                         // status is saved, the user is logged off, and a warning is shown.
-                        if (modelLicense.TSLifeTimeClock.TotalMinutes <= 0 || modelLicense.LicenseStatusTypeEnum == Domain.Enums.LicenseStatusTypeEnum.ExpireLifeTimeClock) {
-                            modelLicense.LicenseStatusTypeEnum = Domain.Enums.LicenseStatusTypeEnum.ExpireLifeTimeClock;
+                        if (modelLicense.TSLifeTimeClock.TotalMinutes <= 0 || modelLicense.LicenseStatusTypeEnum == Domain.Enums.LicenseStatusTypeEnum.BlockedOutdatedStatus) {
+                            modelLicense.LicenseStatusTypeEnum = Domain.Enums.LicenseStatusTypeEnum.BlockedOutdatedStatus;
                             _licenseRepository.UpdateStatus(modelLicense);
                             Logoff();
                             _dp = new DialogPage(Enums.DialogTypeEnum.Warning, StringsWords.ExpireModeOffline, App.Window);

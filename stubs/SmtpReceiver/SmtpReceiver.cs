@@ -1,6 +1,7 @@
 // Stand-in for the mail server that Infrastructure's EmailUtil sends through: a plain SMTP
-// receiver (RFC 5321, no TLS, no AUTH) listening on 127.0.0.1 on a free port. It keeps each
-// message it accepts, with its subject and text body decoded, so a test can read what was mailed.
+// receiver (RFC 5321, no TLS, no AUTH) listening on 127.0.0.1 on the port it is given (the one the
+// configuration names to EmailUtil). It keeps each message it accepts, with its subject and text
+// body decoded, so a test can read what was mailed.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -34,15 +35,12 @@ namespace SmtpReceiver
         private readonly TcpListener _listener;
         private readonly List<ReceivedMessage> _messages = new List<ReceivedMessage>();
 
-        public SmtpReceiver()
+        public SmtpReceiver(int port)
         {
-            _listener = new TcpListener(IPAddress.Loopback, 0);
+            _listener = new TcpListener(IPAddress.Loopback, port);
             _listener.Start();
-            Port = ((IPEndPoint)_listener.LocalEndpoint).Port;
             new Thread(Listen) { IsBackground = true }.Start();
         }
-
-        public int Port { get; private set; }
 
         public IList<ReceivedMessage> Messages
         {

@@ -8,7 +8,6 @@ using TELRAVIK.Domain.Models;
 using TELRAVIK.Domain.Parsers;
 using TELRAVIK.Domain.Repository;
 using TELRAVIK.Domain.Services;
-using TELRAVIK.Infrastructure.Hash;
 using Xunit;
 
 namespace TELRAVIK.Tests
@@ -19,7 +18,7 @@ namespace TELRAVIK.Tests
   {
     private const string Protein = "Proteína Bruta (%)";
 
-    private readonly User user = new User { Id = 7, Username = "ana", Password = HashUtil.SHA256("Senha#123"), FirstName = "Ana", LastName = "Lima", Profile = ProfileEnum.Coordinator, Status = StatusUserEnum.Active };
+    private readonly User user = new User { Id = 7, Username = "ana", Password = "x", FirstName = "Ana", LastName = "Lima", Profile = ProfileEnum.Coordinator, Status = StatusUserEnum.Active };
 
     private static T Get<T>()
     {

@@ -1,6 +1,8 @@
 using System;
 using System.Configuration;
 using System.Linq;
+using System.Reflection;
+using System.Web.Security;
 using Resources.Languages;
 using TELRAVIK.Domain.Enums;
 using TELRAVIK.Domain.Exceptions;
@@ -77,13 +79,16 @@ namespace TELRAVIK.Tests
     {
       User user = RecordedUser();
       TestServices.Get<IApplicationUpdateRepository>().Create(new ApplicationUpdate(1, 0, 0, ApplicationEnum.Formulationn, DateTime.UtcNow, 0));
-      using (var mailServer = new SmtpReceiver.SmtpReceiver())
+      // EmailUtil reads the SMTP host and port from the test assembly's App.config: the receiver listens there.
+      using (var mailServer = new SmtpReceiver.SmtpReceiver(int.Parse(ConfigurationManager.AppSettings["Port"])))
       {
-        // EmailUtil reads the SMTP host and port from the test assembly's App.config: point Port at the receiver.
-        Configuration config = ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile }, ConfigurationUserLevel.None);
-        config.AppSettings.Settings["Port"].Value = mailServer.Port.ToString();
-        config.Save();
-        ConfigurationManager.RefreshSection("appSettings");
+        // Mono's System.Web, on the first use of Membership (UserService.GeneratePassword), swaps in its web configuration
+        // system, whose appSettings outside a web host are machine.config's only (on .NET, and in the web service that runs
+        // this job, they stay the application's): let it swap now, then give ConfigurationManager the App.config back.
+        FieldInfo configSystem = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
+        object ownConfiguration = configSystem?.GetValue(null);
+        Membership.GeneratePassword(8, 1);
+        configSystem?.SetValue(null, ownConfiguration);
 
         TestServices.Get<IUserService>().ResetPassword("bia@fazenda.br", ApplicationEnum.Formulationn);
 

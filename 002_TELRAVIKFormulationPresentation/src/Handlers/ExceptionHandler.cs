@@ -19,7 +19,7 @@ namespace TELRAVIK.Formulation.Presentation.Handlers
     /// Turns an exception into a logged entry and a Portuguese dialog. After a communication
     /// failure, it logs the user off.
     /// </summary>
-    public class ExceptionHandler
+    public class ExceptionHandler : IExceptionHandler
     {
         public Exception _exception { get; set; }
         private Window _window;    

@@ -5,7 +5,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages
     /// <summary>
     /// Menu for building a consolidated report from several diets.
     /// </summary>
-    public interface IConsolidatedReportMenuPage
+    public interface IConsolidatedReportMenuPage : IWindow
     {
         void ShowDialog();
         /// <summary>

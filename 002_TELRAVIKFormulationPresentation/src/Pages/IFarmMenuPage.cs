@@ -5,7 +5,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages
     /// <summary>
     /// Lets the user pick one farm belonging to a customer.
     /// </summary>
-    public interface IFarmMenuPage
+    public interface IFarmMenuPage : IWindow
     {
         void ShowDialog();
         /// <summary>

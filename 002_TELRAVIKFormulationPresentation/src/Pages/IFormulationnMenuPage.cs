@@ -3,7 +3,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages
     /// <summary>
     /// Menu dialog for formulations.
     /// </summary>
-    public interface IFormulationnMenuPage
+    public interface IFormulationnMenuPage : IWindow
     {
         void ShowDialog();
     }

@@ -8,7 +8,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages
     /// <summary>
     /// Dialog for editing a food's nutrients.
     /// </summary>
-    public interface INutrientFormPage
+    public interface INutrientFormPage : IWindow
     {
         void ShowDialog();
         /// <summary>

@@ -6,7 +6,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages
     /// <summary>
     /// Dialog listing the nutrients of a food.
     /// </summary>
-    public interface INutrientListPage
+    public interface INutrientListPage : IWindow
     {
         void ShowDialog();
         void SetFood(Food food);

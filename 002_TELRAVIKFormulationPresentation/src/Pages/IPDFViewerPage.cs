@@ -6,7 +6,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages
     /// <summary>
     /// Viewer for a formulation's PDF report.
     /// </summary>
-    public interface IPDFViewerPage
+    public interface IPDFViewerPage : IWindow
     {
         void ShowDialog();
         /// <summary>

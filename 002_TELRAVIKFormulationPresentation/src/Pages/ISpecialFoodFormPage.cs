@@ -9,7 +9,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages
     /// Food form that receives an IFoodDefaultService, where the nutrient form receives a
     /// repository instead.
     /// </summary>
-    public interface ISpecialFoodFormPage
+    public interface ISpecialFoodFormPage : IWindow
     {
         void ShowDialog();
         void SetFood(Food food, IDictionary<string, Nutrient> nutrientRestriction);

@@ -13,5 +13,12 @@ namespace TELRAVIK.Formulation.Presentation.Util {
                 Mouse.OverrideCursor = cursor;
             });
         }
+
+        /// <summary>
+        /// Removes the override, giving back the normal cursor.
+        /// </summary>
+        public static void SetCursor() {
+            SetCursor(null);
+        }
     }
 }

@@ -39,10 +39,14 @@ namespace TELRAVIK.Formulation.Presentation.Util {
             CurrentLanguageResource = resourceManager.GetResourceSet(Culture, true, true);
             var dict = CurrentLanguageResource.Cast<System.Collections.DictionaryEntry>().ToList().ToDictionary(x => x.Key, x => x.Value);
             // A new instance each time, so the old merged dictionary can be removed and replaced.
+            // The application resources hold it too, for the DynamicResource texts outside a
+            // page's tree (context menus, grid column headers).
+            Application.Current.Resources.MergedDictionaries.Remove(ResourceDictionary);
             ResourceDictionary = new ResourceDictionary();
             foreach (var word in dict) {
                 ResourceDictionary.Add(word.Key, word.Value);
             }
+            Application.Current.Resources.MergedDictionaries.Add(ResourceDictionary);
 
         }
 

@@ -12,7 +12,7 @@ namespace TELRAVIK.Formulation.Presentation.Util {
         /// Collects every logical descendant of type T, parent before children. The starting object
         /// is not included, and children that are not DependencyObjects are skipped.
         /// </summary>
-        public static List<T> GetLogicalChildCollection<T>(object parent) where T : DependencyObject {
+        public static List<T> GetLogicalChildCollection<T>(this DependencyObject parent) where T : DependencyObject {
             List<T> logicalCollection = new List<T>();
             GetLogicalChildCollection(parent as DependencyObject, logicalCollection);
             return logicalCollection;
@@ -106,7 +106,7 @@ namespace TELRAVIK.Formulation.Presentation.Util {
             }
         }
 
-        public static void MoveToNextUIElement(KeyEventArgs e, FocusNavigationDirection direction) {
+        public static void MoveToNextUIElement(KeyEventArgs e, FocusNavigationDirection direction = FocusNavigationDirection.Next) {
             // Creating a FocusNavigationDirection object and setting it to a
             // local field that contains the direction selected.
             TraversalRequest request = new TraversalRequest(direction);

@@ -69,11 +69,11 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
         {
             try
             {
-                // A blend may have no formulation; when it has one, its status is set to Normal
+                // A blend may have no formulation; when it has one, its status is set to Not_Optmized
                 // before the blend is created.
                 if (this._blend.Formulationn != null)
                 {
-                    this._blend.Formulationn.FormulationnStatusType = Domain.Enums.FormulationnStatusTypeEnum.Normal;
+                    this._blend.Formulationn.FormulationnStatusType = Domain.Enums.FormulationnStatusTypeEnum.Not_Optmized;
                 }
 
                 this._blend.Name = tbx_blend_name.Text;

@@ -16,7 +16,7 @@ using System.Windows.Input;
 
 namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
 {
-    public partial class CustomerFormPage : Page, ICustomerFormPage
+    public partial class CustomerFormPage : Page, ICustomerFormPage, IWindow
     {
         private readonly ICustomerService _customerService;
         private readonly ICustomerRepository _customerRepository;

@@ -212,7 +212,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                             unit = 90 / total;
                         }
 
-                        var tempfile = CompressionUtil.GetTempFileName();
+                        var tempfile = CompressionUtil.GetTempFileName(null);
                         await Task.Run(() =>
                         {
                             // Customers are exported and written one at a time, each as its own
@@ -758,7 +758,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                         CompressionUtil.CompressionFile(tempfile, fileToSave);
                         Backup backup = new Backup();
                         backup.User = MainWindow.User;
-                        backup.BackupTypeEnum = BackupTypeEnum.CUSTOMER;
+                        backup.BackupTypeEnum = BackupTypeEnum.Customer;
                         if (!_internetAvaiable)
                         {
                             _internetAvaiable = true;
@@ -905,7 +905,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                     {
                         _client.ClientCredentials.UserName.UserName = MainWindow.User.Username;
                         _client.ClientCredentials.UserName.Password = MainWindow.User.Password;
-                        stream = _client.GetByUserId(MainWindow.User, BackupTypeEnum.CUSTOMER);
+                        stream = _client.GetByUserId(MainWindow.User, BackupTypeEnum.Customer);
                         // A random temp name is used, and anything already there is removed before
                         // the download is written.
                         tmpFileName = System.IO.Path.GetTempPath() + System.IO.Path.GetRandomFileName();

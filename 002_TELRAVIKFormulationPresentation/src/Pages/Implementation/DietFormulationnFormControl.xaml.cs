@@ -1,10 +1,8 @@
-using Microsoft.Practices.Unity;
 using TELRAVIK.Domain.Enums;
 using TELRAVIK.Domain.Models;
 using TELRAVIK.Domain.Repository;
 using TELRAVIK.Domain.Services;
 using TELRAVIK.Formulation.Presentation.Handlers;
-using TELRAVIK.Formulation.Presentation.Pages.Subpages;
 using TELRAVIK.Formulation.Presentation.Util;
 using TELRAVIK.Infrastructure.Convert;
 using TELRAVIK.Infrastructure.Enum;
@@ -79,8 +77,8 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             {
                 IDictionary<GenderEnum, string> _listGender = new Dictionary<GenderEnum, string>();
                 _listGender.Add(GenderEnum.Female, GenderEnum.Female.GetDisplayName());
-                _listGender.Add(GenderEnum.Male, GenderEnum.Male.GetDisplayName());
-                _listGender.Add(GenderEnum.Indefinite, GenderEnum.Indefinite.GetDisplayName());
+                _listGender.Add(GenderEnum.Full, GenderEnum.Full.GetDisplayName());
+                _listGender.Add(GenderEnum.Castrated, GenderEnum.Castrated.GetDisplayName());
                 cbx_df_gender.ItemsSource = _listGender;
                 cbx_df_gender.DisplayMemberPath = "Value";
                 cbx_df_gender.SelectedValuePath = "Key";
@@ -88,8 +86,8 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             if (cbx_df_phase.ItemsSource == null)
             {
                 IDictionary<PhaseEnum, string> _listPhase = new Dictionary<PhaseEnum, string>();
-                _listPhase.Add(PhaseEnum.Finalizing, PhaseEnum.Finalizing.GetDisplayName());
-                _listPhase.Add(PhaseEnum.Initiation, PhaseEnum.Initiation.GetDisplayName());
+                _listPhase.Add(PhaseEnum.Termination, PhaseEnum.Termination.GetDisplayName());
+                _listPhase.Add(PhaseEnum.Adaptation, PhaseEnum.Adaptation.GetDisplayName());
                 _listPhase.Add(PhaseEnum.Growth, PhaseEnum.Growth.GetDisplayName());
                 cbx_df_phase.ItemsSource = _listPhase;
                 cbx_df_phase.DisplayMemberPath = "Value";
@@ -99,11 +97,11 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             if (cbx_df_breed.ItemsSource == null)
             {
                 IDictionary<BreedTypeEnum, string> _listPhase = new Dictionary<BreedTypeEnum, string>();
-                _listPhase.Add(BreedTypeEnum.HolsteinsCattle, BreedTypeEnum.HolsteinsCattle.GetDisplayName());
-                _listPhase.Add(BreedTypeEnum.GyrCattle, BreedTypeEnum.GyrCattle.GetDisplayName());
-                _listPhase.Add(BreedTypeEnum.Zebua, BreedTypeEnum.Zebua.GetDisplayName());
-                _listPhase.Add(BreedTypeEnum.RedPoll, BreedTypeEnum.RedPoll.GetDisplayName());
-                _listPhase.Add(BreedTypeEnum.Mameluco, BreedTypeEnum.Mameluco.GetDisplayName());
+                _listPhase.Add(BreedTypeEnum.Dutch, BreedTypeEnum.Dutch.GetDisplayName());
+                _listPhase.Add(BreedTypeEnum.Dairy_Crossing, BreedTypeEnum.Dairy_Crossing.GetDisplayName());
+                _listPhase.Add(BreedTypeEnum.Bos_Indicus, BreedTypeEnum.Bos_Indicus.GetDisplayName());
+                _listPhase.Add(BreedTypeEnum.Bos_Taurus, BreedTypeEnum.Bos_Taurus.GetDisplayName());
+                _listPhase.Add(BreedTypeEnum.Industrial_Crossing, BreedTypeEnum.Industrial_Crossing.GetDisplayName());
                 cbx_df_breed.ItemsSource = _listPhase;
                 cbx_df_breed.DisplayMemberPath = "Value";
                 cbx_df_breed.SelectedValuePath = "Key";
@@ -184,9 +182,9 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
         {
             DietFormulationn dietFormulationn = new DietFormulationn();
 
-            // New plans start InProgress. A loaded plan keeps its own status through the copy
+            // New plans start Not_Optmized. A loaded plan keeps its own status through the copy
             // below.
-            dietFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.InProgress;
+            dietFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Not_Optmized;
 
             // When a plan is loaded, its Id and the fields this form does not show are carried
             // over, so an update keeps them. A loaded plan's farm replaces the one given to
@@ -250,12 +248,12 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                 if (dietFormulationn.Id == 0)
                 {
                     _dietFormulationnService.Create(dietFormulationn);
-                    message = global::TELRAVIK.Formulation.Presentation.Resources.Languages.StringsWords.SuccessSaveDiet;
+                    message = global::Resources.Languages.StringsWords.SuccessSaveDiet;
                 }
                 else
                 {
                     _dietFormulationnService.Update(dietFormulationn);
-                    message = global::TELRAVIK.Formulation.Presentation.Resources.Languages.StringsWords.SuccessUpdateDiet;
+                    message = global::Resources.Languages.StringsWords.SuccessUpdateDiet;
                 }
                 if (showMessage)
                 {

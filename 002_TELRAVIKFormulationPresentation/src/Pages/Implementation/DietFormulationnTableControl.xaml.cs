@@ -103,7 +103,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             _clearMixer = false;
 
             PaintTotalRow(Brushes.Transparent, Brushes.Black);
-            txt_formulationnEnum.Text = OptimizationStatus.NotOptimized.GetDisplayName();
+            txt_formulationnEnum.Text = OptimizationStatus.Current.GetDisplayName();
             
             _dietFormulationn = _dietFormulationnRepository.GetById(id);
             // Food attributes are recalculated before the food list is built from them.
@@ -145,40 +145,45 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                 {
                     food.IsSelected = true;
                     food.FoodAttribute = new Dictionary<FoodAttributeTypeEnum, FoodAttribute>();
-                    FoodAttribute price;
-                    if (food.FoodDefaultAttribute.TryGetValue(FoodDefaultAttributeTypeEnum.Price, out price))
-                    {
-                        food.UpdateFoodAttribute(FoodAttributeTypeEnum.Price, price);
-                    }
-                    // Minimum, maximum and optimum start at 0 for a newly added food.
-                    food.UpdateFoodAttribute(FoodAttributeTypeEnum.QuantityMinimum, 0d);
-                    food.UpdateFoodAttribute(FoodAttributeTypeEnum.QuantityMaximum, 0d);
-                    food.UpdateFoodAttribute(FoodAttributeTypeEnum.QuantityOptimum, 0d);
+                    // The library holds no price, so the price starts empty for the user to type.
+                    food.UpdateFoodAttribute(FoodAttributeTypeEnum.NaturalMatterValue, new FoodAttribute());
+                    // The share in the diet starts at 0 for a newly added food.
+                    food.UpdateFoodAttribute(FoodAttributeTypeEnum.DryMatterFormulationn, 0d);
 
-                    FoodAttribute dltb;
-                    if (food.FoodDefaultAttribute.TryGetValue(FoodDefaultAttributeTypeEnum.DLTB, out dltb))
+                    FoodAttribute dryMatter;
+                    if (food.FoodDefaultAttribute.TryGetValue(FoodDefaultAttributeTypeEnum.DryMatter, out dryMatter))
                     {
-                        // The default quantity is also stored as the original quantity, and the
-                        // percentage below is handled the same way.
-                        food.UpdateFoodAttribute(FoodAttributeTypeEnum.Quantity, (double)dltb.Quantity.Value);
-                        food.UpdateFoodAttribute(FoodAttributeTypeEnum.OriginalQuantity, (double)dltb.Quantity.Value);
+                        food.UpdateFoodAttribute(FoodAttributeTypeEnum.DryMatter, (double)dryMatter.Quantity.Value);
                     }
                     else
                     {
                         // If there is no default, an empty attribute is stored so the grid binding
                         // still finds the key.
-                        food.UpdateFoodAttribute(FoodAttributeTypeEnum.Quantity, new FoodAttribute());
+                        food.UpdateFoodAttribute(FoodAttributeTypeEnum.DryMatter, new FoodAttribute());
                     }
 
-                    FoodAttribute percentage;
-                    if (food.FoodDefaultAttribute.TryGetValue(FoodDefaultAttributeTypeEnum.Percentage, out percentage))
+                    // The library's diet limits become the food's limits and are also kept as the
+                    // defaults the limits go back to; a food without one has no limit.
+                    FoodAttribute dietMin;
+                    if (food.FoodDefaultAttribute.TryGetValue(FoodDefaultAttributeTypeEnum.DietMin, out dietMin))
                     {
-                        food.UpdateFoodAttribute(FoodAttributeTypeEnum.Percentage, (double)percentage.Quantity.Value);
-                        food.UpdateFoodAttribute(FoodAttributeTypeEnum.OriginalPercentage, (double)percentage.Quantity.Value);
+                        food.UpdateFoodAttribute(FoodAttributeTypeEnum.DryMatterMin, (double)dietMin.Quantity.Value);
+                        food.UpdateFoodAttribute(FoodAttributeTypeEnum.DryMatterMinDefault, (double)dietMin.Quantity.Value);
                     }
                     else
                     {
-                        food.UpdateFoodAttribute(FoodAttributeTypeEnum.Percentage, new FoodAttribute());
+                        food.UpdateFoodAttribute(FoodAttributeTypeEnum.DryMatterMin, new FoodAttribute());
+                    }
+
+                    FoodAttribute dietMax;
+                    if (food.FoodDefaultAttribute.TryGetValue(FoodDefaultAttributeTypeEnum.DietMax, out dietMax))
+                    {
+                        food.UpdateFoodAttribute(FoodAttributeTypeEnum.DryMatterMax, (double)dietMax.Quantity.Value);
+                        food.UpdateFoodAttribute(FoodAttributeTypeEnum.DryMatterMaxDefault, (double)dietMax.Quantity.Value);
+                    }
+                    else
+                    {
+                        food.UpdateFoodAttribute(FoodAttributeTypeEnum.DryMatterMax, new FoodAttribute());
                     }
 
                     food.UpdateDryMatterValue();
@@ -188,7 +193,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             _dietFormulationn.FoodOrderBy();
             UpdateFoodList();
             // Changing the food list resets the optimization status.
-            _dietFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Default;
+            _dietFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Not_Optmized;
             PaintTotalRow();
         }
 
@@ -287,7 +292,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                 UpdateTotals();
                 // A change to the minimum does not affect the nutrient results, so the nutrient
                 // list is only rebuilt for other attributes.
-                if (foodAttribute != FoodAttributeTypeEnum.QuantityMinimum)
+                if (foodAttribute != FoodAttributeTypeEnum.DryMatterMin)
                 {
                     UpdateNutrientsList();
                 }
@@ -306,13 +311,13 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                     }
                 }
 
-                _dietFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Default;
+                _dietFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Not_Optmized;
                 PaintTotalRow();
                 _mainWindow.IsChanged = true;
                 food.UpdateColors();
                 // A change to price or maximum makes the mixer data outdated. It is dropped from
                 // the report, and the next save clears it.
-                if (foodAttribute == FoodAttributeTypeEnum.Price || foodAttribute == FoodAttributeTypeEnum.QuantityMaximum)
+                if (foodAttribute == FoodAttributeTypeEnum.NaturalMatterValue || foodAttribute == FoodAttributeTypeEnum.DryMatterMax)
                 {
                     _dietFormulationn.MixerIsOnReport = false;
                     _clearMixer = true;
@@ -335,7 +340,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
         /// Se Checked então alimento participará da formulação.</param>
         private void CheckBoxChanged(object sender, RoutedEventArgs e)
         {
-            _dietFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Default;
+            _dietFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Not_Optmized;
             PaintTotalRow();
 
             // The row is taken from the grid's selected index. This relies on the click on the
@@ -375,7 +380,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
         {
             // The footer values are copied into the second footer row before optimizing, so the
             // totals from before the run can be compared with the new ones.
-            txt_formulationnEnum_old.Text = OptimizationStatus.Optimized.GetDisplayName();
+            txt_formulationnEnum_old.Text = OptimizationStatus.Previous.GetDisplayName();
             footer_value_mn_old.Text = footer_value_mn.Text;
             footer_value_ms_old.Text = footer_value_ms.Text;
             footer_ms_old.Text = footer_ms.Text;
@@ -422,13 +427,13 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             
             if (result != null && result.Result != null)
             {
-                if (result.Result.Quality == OptimizationQualityEnum.Optimized)
+                if (result.Result.Quality == OptimizationQualityEnum.Optimal)
                 {
-                    _dietFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Optimized;
+                    _dietFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Optmized;
                 }
                 else
                 {
-                    _dietFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.NotOptimized;
+                    _dietFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Error;
                 }
             }
 
@@ -462,15 +467,15 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             }
             // The status colors are only applied when the total is exactly 100, because the method
             // returns early in the other case.
-            if (_dietFormulationn.FormulationnStatusType == FormulationnStatusTypeEnum.Optimized)
+            if (_dietFormulationn.FormulationnStatusType == FormulationnStatusTypeEnum.Optmized)
             {
                 PaintTotalRow(Brushes.Green, Brushes.White);
             }
-            else if (_dietFormulationn.FormulationnStatusType == FormulationnStatusTypeEnum.NotOptimized)
+            else if (_dietFormulationn.FormulationnStatusType == FormulationnStatusTypeEnum.Error)
             {
                 PaintTotalRow(Brushes.Red, Brushes.White);
             }
-            else if (_dietFormulationn.FormulationnStatusType == FormulationnStatusTypeEnum.Default)
+            else if (_dietFormulationn.FormulationnStatusType == FormulationnStatusTypeEnum.Not_Optmized)
             {
                 PaintTotalRow(Brushes.Transparent, Brushes.Black);
             }
@@ -515,7 +520,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                     itemRestriction.Max = item.Max;
                     if (_dietFormulationn.Restriction.ContainsKey(item.Restriction.Id))
                     {
-                        _dietFormulationn.Restriction[item.Restriction.Id].RestrictionValueType = RestrictionValueTypeEnum.Both;
+                        _dietFormulationn.Restriction[item.Restriction.Id].RestrictionValueType = RestrictionValueTypeEnum.MinMax;
                     }
                     else
                     {
@@ -528,7 +533,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                     itemRestriction.Min = item.Min;
                     if (_dietFormulationn.Restriction.ContainsKey(item.Restriction.Id))
                     {
-                        _dietFormulationn.Restriction[item.Restriction.Id].RestrictionValueType = RestrictionValueTypeEnum.Both;
+                        _dietFormulationn.Restriction[item.Restriction.Id].RestrictionValueType = RestrictionValueTypeEnum.MinMax;
                     }
                     else
                     {
@@ -642,8 +647,8 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
         /// </summary>
         public void ShowRestriction()
         {
-            // The Advisor profile reads the Merchant profile's restriction defaults.
-            var profile = MainWindow.User.Profile == ProfileEnum.Advisor ? ProfileEnum.Merchant : MainWindow.User.Profile;
+            // The Nutritionist profile reads the Coordinator profile's restriction defaults.
+            var profile = MainWindow.User.Profile == ProfileEnum.Nutritionist ? ProfileEnum.Coordinator : MainWindow.User.Profile;
             var restriction = _restrictionDietRespository.List(profile, _dietFormulationn);
             _nutrientRestriction = new Dictionary<string, Nutrient>();
             foreach (var entry in restriction)
@@ -744,10 +749,10 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
         {
             foreach (var item in _food)
             {
-                if (item.Food != null && item.Food.FoodAttribute != null && item.Food.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.ReducedCost) && item.Food.FoodAttribute[FoodAttributeTypeEnum.ReducedCost].Quantity != null)
+                if (item.Food != null && item.Food.FoodAttribute != null && item.Food.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.ReduceCost) && item.Food.FoodAttribute[FoodAttributeTypeEnum.ReduceCost].Quantity != null)
                 {
                     // The reduced-cost marker is shown only when the value is strictly positive.
-                    if (item.Food.FoodAttribute[FoodAttributeTypeEnum.ReducedCost].Quantity != null && item.Food.FoodAttribute[FoodAttributeTypeEnum.ReducedCost].Quantity > 0)
+                    if (item.Food.FoodAttribute[FoodAttributeTypeEnum.ReduceCost].Quantity != null && item.Food.FoodAttribute[FoodAttributeTypeEnum.ReduceCost].Quantity > 0)
                     {
                         item.VisibilityReduceCost = true;
                         item.UpdateVisibilityReduceCost();
@@ -765,7 +770,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
         {
             foreach (var item in _food)
             {
-                if (item.Food != null && item.Food.FoodAttribute != null && item.Food.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.ReducedCost))
+                if (item.Food != null && item.Food.FoodAttribute != null && item.Food.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.ReduceCost))
                 {
                     item.VisibilityReduceCost = false;
                     item.UpdateVisibilityReduceCost();
@@ -788,7 +793,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             }
 
             Food foodItem = _dietFormulationn.Food.ElementAt(position);
-            foodItem.UpdateFoodAttribute(FoodAttributeTypeEnum.Price, food.FoodAttribute[FoodAttributeTypeEnum.Price]);
+            foodItem.UpdateFoodAttribute(FoodAttributeTypeEnum.NaturalMatterValue, food.FoodAttribute[FoodAttributeTypeEnum.NaturalMatterValue]);
             foodItem.Nutrient = food.Nutrient;
             foodItem.ViewerName = food.ViewerName;
             // The formulation is reordered because the display name may have changed.
@@ -797,7 +802,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             UpdateFoodList();
             UpdateTotals();
             UpdateNutrientsList();
-            _dietFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Default;
+            _dietFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Not_Optmized;
             PaintTotalRow();
         }
 
@@ -850,7 +855,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             // Foods shown as items inside a blend cannot be edited from here.
             if (!_food[index].FoodBelongToBlend())
             {
-                NutrientFormPage nutrientFormPage = new NutrientFormPage(this, _dietFormulationn);
+                INutrientFormPage nutrientFormPage = new NutrientFormPage(this, _dietFormulationn);
                 nutrientFormPage.SetServices(_foodNutrientService, _nutrientRepository, _foodDefaultRepository, _nutrientService);
                 nutrientFormPage.SetMainWindow(_mainWindow);
                 // The food is matched by Unique(). SingleOrDefault throws if more than one food
@@ -964,7 +969,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             {
                 var food = (sender as FrameworkElement).DataContext as FoodDTO;
                 if (food != null) { food.TextChanged = true; }
-                _dietFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Default;
+                _dietFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Not_Optmized;
                 PaintTotalRow();
             }
 
@@ -982,12 +987,12 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
         {
             // The literal strings passed here and in the handlers below are codes that ValidMin
             // and ValidMax receive as they are.
-            _formulationnFormPage.ValidMin(sender as TextBox, "7", FoodAttributeTypeEnum.Quantity);
+            _formulationnFormPage.ValidMin(sender as TextBox, "7", FoodAttributeTypeEnum.DryMatterMin);
             var food = (sender as FrameworkElement).DataContext as FoodDTO;
             var type = (FoodAttributeTypeEnum)Convert.ToInt32((sender as FrameworkElement).Tag);
             if (food.Food.FoodAttribute[type].IsChanged)
             {
-                _dietFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Default;
+                _dietFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Not_Optmized;
                 _mainWindow.IsChanged = true;
                 PaintTotalRow();
             }
@@ -995,12 +1000,12 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
 
         private void TextBox_MaxLostFocus(object sender, EventArgs e)
         {
-            _formulationnFormPage.ValidMax(sender as TextBox, "6", FoodAttributeTypeEnum.Percentage);
+            _formulationnFormPage.ValidMax(sender as TextBox, "6", FoodAttributeTypeEnum.DryMatterMax);
             var food = (sender as FrameworkElement).DataContext as FoodDTO;
             var type = (FoodAttributeTypeEnum)Convert.ToInt32((sender as FrameworkElement).Tag);
             if (food.Food.FoodAttribute[type].IsChanged)
             {
-                _dietFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Default;
+                _dietFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Not_Optmized;
                 _mainWindow.IsChanged = true;
                 PaintTotalRow();
             }
@@ -1012,7 +1017,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             var nutrient = (sender as FrameworkElement).DataContext as NutrientDTO;
             if (nutrient.IsChanged)
             {
-                _dietFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Default;
+                _dietFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Not_Optmized;
                 PaintTotalRow();
                 _mainWindow.IsChanged = true;
                 nutrient.IsChanged = false;
@@ -1025,7 +1030,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             var nutrient = (sender as FrameworkElement).DataContext as NutrientDTO;
             if (nutrient.IsChanged)
             {
-                _dietFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Default;
+                _dietFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Not_Optmized;
                 PaintTotalRow();
                 _mainWindow.IsChanged = true;
                 nutrient.IsChanged = false;
@@ -1037,7 +1042,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             var nutrient = (sender as FrameworkElement).DataContext as NutrientDTO;
             if (nutrient.IsChanged)
             {
-                _dietFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Default;
+                _dietFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Not_Optmized;
                 PaintTotalRow();
                 nutrient.IsChanged = false;
                 _mainWindow.IsChanged = true;
@@ -1065,9 +1070,9 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                     if (element != null)
                     {
                         FoodDTO food = row.DataContext as FoodDTO;
-                        if (food != null && food.Food != null && food.Food.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.ReducedCost) && !string.IsNullOrEmpty(food.Food.FoodAttribute[FoodAttributeTypeEnum.ReducedCost].QuantityText))
+                        if (food != null && food.Food != null && food.Food.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.ReduceCost) && !string.IsNullOrEmpty(food.Food.FoodAttribute[FoodAttributeTypeEnum.ReduceCost].QuantityText))
                         {
-                            element.ToolTip = food.Food.FoodAttribute[FoodAttributeTypeEnum.ReducedCost].QuantityText;
+                            element.ToolTip = food.Food.FoodAttribute[FoodAttributeTypeEnum.ReduceCost].QuantityText;
                         }
                         else
                         {

@@ -31,7 +31,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
     /// <summary>
     /// Interaction logic for FoodListPage.xaml
     /// </summary>
-    public partial class FoodListPage : Page, IFoodListPage
+    public partial class FoodListPage : Page, IFoodListPage, IWindow, IListPage
     {
         private readonly IFoodCategoryService _foodCategoryService;
         private readonly IFoodDefaultService _foodDefaultService;
@@ -62,7 +62,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             this.menu.SetMainWindow(mainWindow);
             // Both version labels are filled once the main window is set, and again after each
             // import, upload or download.
-            new EventUtil(grid_main, this._mainWindow);
+            new EventUtil(grid_main, this._mainWindow, 150);
 
             GetVersionFoodUpdate();
             GetVersionRestrictionsUpdate();
@@ -92,7 +92,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
 
             // Non-admin users lose the import, export and upload buttons and the whole
             // restrictions panel; download stays available.
-            if (MainWindow.User.Profile != ProfileEnum.Admin)
+            if (MainWindow.User.Profile != ProfileEnum.ADMINISTRATOR)
             {
                 this.dkp_menu.Children.Remove(this.btn_export);
                 this.dkp_menu.Children.Remove(this.btn_import);
@@ -101,8 +101,8 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                 this.NutritionalRestrictionPanel.Visibility = System.Windows.Visibility.Collapsed;
             }
 
-            // Only the Nutricionist profile can add special competitor products.
-            if (MainWindow.User.Profile != ProfileEnum.Nutricionist)
+            // Only the Nutritionist profile can add special competitor products.
+            if (MainWindow.User.Profile != ProfileEnum.Nutritionist)
             {
                 this.btn_food_add.Visibility = System.Windows.Visibility.Collapsed;
             }
@@ -229,7 +229,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                         // report.
                         if (report.Error.Count == 0)
                         {
-                            report = this._foodDefaultService.ImportAllCSV(dicFoodDefault);
+                            report = this._foodDefaultService.ImportAllCSV(dicFoodDefault, null);
                         }
                     }); 
 
@@ -569,13 +569,13 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                 this._mainWindow.Opacity = 1;
             }
 
-            // All restrictions are sent as one JSON text marked as a manual backup.
+            // All restrictions are sent as one JSON text marked as a nutritional-restrictions backup.
             var allData = this._restrictionDefaultService.GetAll();
             var allDataJson = SerializeUtil.Serialize(allData);
 
             NutritionalRestrictionsUpdate data = new NutritionalRestrictionsUpdate
             {
-                BackupTypeEnum = BackupTypeEnum.Manual,
+                BackupTypeEnum = BackupTypeEnum.NutritionalRestrictions,
                 User = MainWindow.User,
                 Text = allDataJson
             };
@@ -656,7 +656,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                     {
                         User = MainWindow.User,
                         Text = allFoodJson,
-                        BackupTypeEnum = BackupTypeEnum.Manual,
+                        BackupTypeEnum = BackupTypeEnum.Food,
                         ListSeparator = CSVUtil.GetListSeparatorCSV(),
                         DecimalSeparator = CSVUtil.GetDecimalSeparatorCSV(),
                         GroupSeparator = CSVUtil.GetGroupSeparatorCSV()
@@ -864,10 +864,10 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
 
         private void btn_add_concurrent_product(object sender, RoutedEventArgs e)
         {
-            // A new special product starts with a Relevo attribute of quantity 0.1, the Special
-            // category and no nutrients.
+            // A new special product starts with a dry matter attribute of quantity 0.1, the
+            // special-products category (Default) and no nutrients.
             IDictionary<FoodAttributeTypeEnum, FoodAttribute> foodAttributesComplement = new Dictionary<FoodAttributeTypeEnum, FoodAttribute> {
-                { FoodAttributeTypeEnum.Relevo, new FoodAttribute() { FoodAttributeType = FoodAttributeTypeEnum.Relevo, Quantity=0.1 } }
+                { FoodAttributeTypeEnum.DryMatter, new FoodAttribute() { FoodAttributeType = FoodAttributeTypeEnum.DryMatter, Quantity=0.1 } }
              };
             Dictionary<string, Nutrient> nutrient = new Dictionary<string, Nutrient>();
             ISpecialFoodFormPage page = new SpecialFoodFormPage();
@@ -876,7 +876,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
 
                 page.SetFood(new Food
             {
-                FoodCategory = new FoodCategory() { FoodCategoryTypeEnum = FoodCategoryTypeEnum.Special },
+                FoodCategory = new FoodCategory() { FoodCategoryTypeEnum = FoodCategoryTypeEnum.Default },
                 Nutrient = new Dictionary<string, FoodNutrient>(),
                 FoodAttribute = foodAttributesComplement
             }, nutrient);

@@ -174,7 +174,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             // The pending blend selection belongs to the previous formulation, so the blend button
             // is hidden until two foods are picked again.
             btn_blend.Visibility = Visibility.Collapsed;
-            if (formulationnEnum == FormulationnEnum.DIET)
+            if (formulationnEnum == FormulationnEnum.Diet)
             {
                 btn_saveFood.Visibility = Visibility.Collapsed;
                 skp_MatterTotals.Visibility = Visibility.Visible;
@@ -201,17 +201,17 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             Brush formulationnColor = null;
             switch (_formulationnEnum)
             {
-                case FormulationnEnum.DIET:
+                case FormulationnEnum.Diet:
                     _formulationnTable = dietFormulationn;
                     formulationnColor = (Brush)new BrushConverter().ConvertFromString("#FF3397BB");
                     break;
 
-                case FormulationnEnum.SUPPLEMENT:
+                case FormulationnEnum.Supplement:
                     _formulationnTable = supplementFormulationn;
                     formulationnColor = (Brush)new BrushConverter().ConvertFromString("#FF37b551");
                     break;
 
-                case FormulationnEnum.RATION:
+                case FormulationnEnum.Ration:
                     _formulationnTable = rationFormulationn;
                     formulationnColor = (Brush)new BrushConverter().ConvertFromString("#FFfa820f");
                     break;
@@ -235,7 +235,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             _mainWindow.Save = this.Save;
             _formulationnTable.ShowRestriction();
 
-            // A formulation that fails validation is only marked TO_OPTIMIZE, not reported.
+            // A formulation that fails validation is only marked Not_Optmized, not reported.
             // Exceptions other than ValidationException still propagate.
             try
             {
@@ -243,11 +243,11 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             }
             catch (ValidationException)
             {
-                formulationn.FormulationnStatusType = FormulationnStatusTypeEnum.TO_OPTIMIZE;
+                formulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Not_Optmized;
 
             }
             _formulationnTable.PaintTotalRow();
-            if (formulationnEnum == FormulationnEnum.DIET)
+            if (formulationnEnum == FormulationnEnum.Diet)
             {
                 // Rounded to three decimals for display, e.g. 1.23456 becomes 1.235.
                 double avg = Math.Round(_dietFormulationnService.GetPotentialAverageGain((DietFormulationn)formulationn), 3);
@@ -318,7 +318,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             // Passes the current food list and this page, so the dialog can call back
             // SetFoodSelected.
             foodSelectPage.SetFoodSelected(_formulationnTable.GetFoodList(), this);
-            foodSelectPage.ShowDialog();
+            ((IFoodSelectPage)foodSelectPage).ShowDialog();
         }
 
         /// <summary>
@@ -334,15 +334,15 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             ICollection<Food> listFood = new List<Food>();
             if (dictFood != null && dictFood.Count > 0)
             {
-                // Both arrays are sized before filling. With 5 foods of which 2 are USER, arrIds
+                // Both arrays are sized before filling. With 5 foods of which 2 are Edited_Food, arrIds
                 // gets 3 slots and arrIdsUser 2, filled in one pass.
-                int[] arrIds = new int[dictFood.Where(f => f.Value.FoodCategory.FoodCategoryTypeEnum != FoodCategoryTypeEnum.USER).Count()];
+                int[] arrIds = new int[dictFood.Where(f => f.Value.FoodCategory.FoodCategoryTypeEnum != FoodCategoryTypeEnum.Edited_Food).Count()];
                 int[] arrIdsUser = new int[dictFood.Count - arrIds.Length];
                 int i1 = 0;
                 int j1 = 0;
                 foreach (Food f in dictFood.Values)
                 {
-                    if (f.FoodCategory.FoodCategoryTypeEnum != FoodCategoryTypeEnum.USER)
+                    if (f.FoodCategory.FoodCategoryTypeEnum != FoodCategoryTypeEnum.Edited_Food)
                     {
                         arrIds[i1++] = f.Id;
                     }
@@ -438,68 +438,68 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
         }
 
         /// <summary>
-        /// Resets quantities on a food brought in as a user food. DIET clears EXTRUSED to 0 and the
-        /// diet min/max to null. Other kinds clear IN_NATURE_QUANTITY to 0 and QUID_QUANTITY to
-        /// null. AVAPID_NPN is always removed. DRY_MATTER and NATURAL_MATTER are always present
-        /// afterwards with quantity 0. A null food or attribute map is left untouched.
+        /// Resets quantities on a food brought in as a user food. A diet clears its share
+        /// (DryMatterFormulationn) to 0 and its dry matter min/max to null. Other kinds clear
+        /// their share to 0 and the natural matter min/max to null. ReduceCost is always removed.
+        /// MixKgDryMatter and MixKg are always present afterwards with quantity 0. A null food or
+        /// attribute map is left untouched.
         /// </summary>
         private void FoodClear(Food f)
         {
             if (f != null && f.FoodAttribute != null)
             {
-                if (_formulationnEnum == FormulationnEnum.DIET)
+                if (_formulationnEnum == FormulationnEnum.Diet)
                 {
-                    if (f.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.EXTRUSED))
+                    if (f.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.DryMatterFormulationn))
                     {
-                        f.FoodAttribute[FoodAttributeTypeEnum.EXTRUSED].Quantity = 0;
+                        f.FoodAttribute[FoodAttributeTypeEnum.DryMatterFormulationn].Quantity = 0;
                     }
 
-                    if (f.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.MIN_IN_DIET))
+                    if (f.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.DryMatterMin))
                     {
-                        f.FoodAttribute[FoodAttributeTypeEnum.MIN_IN_DIET].Quantity = null;
+                        f.FoodAttribute[FoodAttributeTypeEnum.DryMatterMin].Quantity = null;
                     }
 
-                    if (f.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.MAX_IN_DIET))
+                    if (f.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.DryMatterMax))
                     {
-                        f.FoodAttribute[FoodAttributeTypeEnum.MAX_IN_DIET].Quantity = null;
+                        f.FoodAttribute[FoodAttributeTypeEnum.DryMatterMax].Quantity = null;
                     }
                 }
 
-                if (_formulationnEnum != FormulationnEnum.DIET)
+                if (_formulationnEnum != FormulationnEnum.Diet)
                 {
-                    if (f.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.IN_NATURE_QUANTITY))
+                    if (f.FoodAttribute.ContainsKey(_formulationn.GetFoodAttributeTypeEnumOfFormulationn()))
                     {
-                        f.FoodAttribute[FoodAttributeTypeEnum.IN_NATURE_QUANTITY].Quantity = 0;
+                        f.FoodAttribute[_formulationn.GetFoodAttributeTypeEnumOfFormulationn()].Quantity = 0;
                     }
 
-                    if (f.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.QUID_QUANTITY))
+                    if (f.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.NaturalMatterMin))
                     {
-                        f.FoodAttribute[FoodAttributeTypeEnum.QUID_QUANTITY].Quantity = null;
+                        f.FoodAttribute[FoodAttributeTypeEnum.NaturalMatterMin].Quantity = null;
                     }
 
-                    if (f.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.QUID_QUANTITY))
+                    if (f.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.NaturalMatterMax))
                     {
-                        f.FoodAttribute[FoodAttributeTypeEnum.QUID_QUANTITY].Quantity = null;
+                        f.FoodAttribute[FoodAttributeTypeEnum.NaturalMatterMax].Quantity = null;
                     }
                 }
 
-                if (f.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.AVAPID_NPN))
+                if (f.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.ReduceCost))
                 {
-                    f.FoodAttribute.Remove(FoodAttributeTypeEnum.AVAPID_NPN);
+                    f.FoodAttribute.Remove(FoodAttributeTypeEnum.ReduceCost);
                 }
 
-                if (!f.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.DRY_MATTER))
+                if (!f.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.MixKgDryMatter))
                 {
-                    // drymattter
-                    f.FoodAttribute[FoodAttributeTypeEnum.DRY_MATTER] = new FoodAttribute();
+                    f.FoodAttribute[FoodAttributeTypeEnum.MixKgDryMatter] = new FoodAttribute();
                 }
-                f.FoodAttribute[FoodAttributeTypeEnum.DRY_MATTER].Quantity = 0;
+                f.FoodAttribute[FoodAttributeTypeEnum.MixKgDryMatter].Quantity = 0;
 
-                if (!f.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.NATURAL_MATTER))
+                if (!f.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.MixKg))
                 {
-                    f.FoodAttribute[FoodAttributeTypeEnum.NATURAL_MATTER] = new FoodAttribute();
+                    f.FoodAttribute[FoodAttributeTypeEnum.MixKg] = new FoodAttribute();
                 }
-                f.FoodAttribute[FoodAttributeTypeEnum.NATURAL_MATTER].Quantity = 0;
+                f.FoodAttribute[FoodAttributeTypeEnum.MixKg].Quantity = 0;
             }
         }
 
@@ -592,21 +592,21 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                 _formulationnTable.Save(true);
                 Formulationn newFormulationn = null;
 
-                if (_formulationnEnum == FormulationnEnum.SUPPLEMENT)
+                if (_formulationnEnum == FormulationnEnum.Supplement)
                 {
                     newFormulationn = _supplementFormulationnRepository.GetById(((SupplementFormulationn)this._formulationn).SupplementFormulationnId);
                 }
-                else if (_formulationnEnum == FormulationnEnum.RATION)
+                else if (_formulationnEnum == FormulationnEnum.Ration)
                 {
                     newFormulationn = _rationFormulationnRepository.GetById(((RationFormulationn)this._formulationn).RationFormulationnId);
                 }
-                else if (_formulationnEnum == FormulationnEnum.DIET)
+                else if (_formulationnEnum == FormulationnEnum.Diet)
                 {
-                    newFormulationn = _dietFormulationnRepository.GetById((((DietFormulationn)newFormulationn).DietFormulationnId));
+                    newFormulationn = _dietFormulationnRepository.GetById((((DietFormulationn)this._formulationn).DietFormulationnId));
                 }
                 UserFoodFormPage userFoodFormPage = new UserFoodFormPage(this._formulationn, _foodDefaultService, _foodDefaultRepository);
                 (userFoodFormPage as IWindow).SetMainWindow(_mainWindow);
-                userFoodFormPage.ShowDialog();
+                ((IUserFoodFormPage)userFoodFormPage).ShowDialog();
             }
             catch (Exception ex)
             {
@@ -626,7 +626,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             _blend.Formulationn = _formulationn;
             BlendFormPage blendFormPage = new BlendFormPage(_blendService, _blend);
             (blendFormPage as IWindow).SetMainWindow(_mainWindow);
-            if (blendFormPage.ShowDialog())
+            if (((IBlendFormPage)blendFormPage).ShowDialog())
             {
                 _formulationnTable.BlendSaved(_blend);
                 ClearBlend();
@@ -710,7 +710,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
         }
 
         /// <summary>
-        /// Order of steps: delete from storage, reset the selection, confirm, mark TO_OPTIMIZE,
+        /// Order of steps: delete from storage, reset the selection, confirm, mark Not_Optmized,
         /// remove from the table, refresh, repaint, save, then update attributes and detach from
         /// the mixer. A failure after the success dialog still shows an error, and this method
         /// undoes none of the earlier steps.
@@ -726,7 +726,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
 
                 if (_formulationn != null)
                 {
-                    _formulationn.FormulationnStatusType = FormulationnStatusTypeEnum.TO_OPTIMIZE;
+                    _formulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Not_Optmized;
                 }
              
                 _formulationnTable.BlendRemoved(blend);
@@ -844,7 +844,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
         }
 
         /// <summary>
-        /// Nutrient min check. A SUGGESTION profile may not go below its default minimum, so the
+        /// Nutrient min check. A TradeRepresentative profile may not go below its default minimum, so the
         /// text and value are reset to the default. Comparing with a null default is false in C#,
         /// so no default means no floor. The min/max check then runs on the typed value.
         /// </summary>
@@ -860,7 +860,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             double? nutrientDefaultMin = ConvertUtil.ToDouble(nutrientDTO.MinDefaultText);
             double? nutrientDefaultMax = ConvertUtil.ToDouble(nutrientDTO.MaxDefaultText);
 
-            if (nutrientDTO.ProfileEnum == ProfileEnum.SUGGESTION && min < nutrientDefaultMin)
+            if (nutrientDTO.ProfileEnum == ProfileEnum.TradeRepresentative && min < nutrientDefaultMin)
             {
                 try
                 {
@@ -930,7 +930,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
         }
 
         /// <summary>
-        /// Nutrient max check. A SUGGESTION profile may not exceed its default maximum, and a null
+        /// Nutrient max check. A TradeRepresentative profile may not exceed its default maximum, and a null
         /// default means no ceiling. The min/max check then runs on the typed value, and the max is
         /// cleared if it is below the min.
         /// </summary>
@@ -945,7 +945,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             double? nutrientDefaultMin = ConvertUtil.ToDouble(nutrientDTO.MinDefaultText);
             double? nutrientDefaultMax = ConvertUtil.ToDouble(nutrientDTO.MaxDefaultText);
 
-            if (nutrientDTO.ProfileEnum == ProfileEnum.SUGGESTION && max > nutrientDefaultMax)
+            if (nutrientDTO.ProfileEnum == ProfileEnum.TradeRepresentative && max > nutrientDefaultMax)
             {
                 try
                 {

@@ -4,10 +4,8 @@ using TELRAVIK.Domain.Exceptions;
 using TELRAVIK.Domain.Models;
 using TELRAVIK.Domain.Repository;
 using TELRAVIK.Domain.Services;
-using TELRAVIK.Formulation.Presentation.Controls;
 using TELRAVIK.Formulation.Presentation.Enums;
 using TELRAVIK.Formulation.Presentation.Handlers;
-using TELRAVIK.Formulation.Presentation.Pages.Interface;
 using TELRAVIK.Formulation.Presentation.Util;
 using TELRAVIK.Infrastructure.Enum;
 using TELRAVIK.Infrastructure.IO;
@@ -22,7 +20,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Windows.Input;
 using System.Text;
-using TELRAVIK.Domain.Exceptions.AuthenticateException;
 using System.Globalization;
 using System.Linq;
 
@@ -175,7 +172,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
         {
             // An id of 0 or less means the save did not happen, and the formulation page is not
             // opened. The grid is refreshed before switching, so it shows the saved row.
-            var id = _formulationnInfoPage.Save(showMessageSuccess: false);
+            var id = _formulationnInfoPage.Save(showMessage: false);
             if (id > 0)
             {
                 formulationnView.BindDataGrid(_customer);
@@ -359,7 +356,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                     {
                         // The JSON is written to a temporary file first, and the compressed result
                         // goes to the chosen path.
-                        var tempFile = CompressionUtil.GetTempFileName();
+                        var tempFile = CompressionUtil.GetTempFileName(null);
                         System.IO.File.WriteAllText(tempFile, jsonSerialize);
                         // File.Delete does nothing when the file does not exist, so it is safe on
                         // a new file name. It clears an existing file before the compressed output
@@ -725,9 +722,9 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                     dcs.UpdateFoodAttributes();
                     dcs.UpdateTotals();
                     IDictionary<string, Nutrient> restrictionDiet = new Dictionary<string, Nutrient>();
-                    // The Consultant profile reads the AdvancedConsultant restriction set. Every
+                    // The Nutritionist profile reads the Coordinator restriction set. Every
                     // other profile uses its own.
-                    var profile = MainWindow.User.Profile == ProfileEnum.Consultant ? ProfileEnum.AdvancedConsultant : MainWindow.User.Profile;
+                    var profile = MainWindow.User.Profile == ProfileEnum.Nutritionist ? ProfileEnum.Coordinator : MainWindow.User.Profile;
                     foreach (var item in _restrictionDietRespository.List(profile, dcs))
                     {
                         Nutrient nutrient = item.Value.ToNutrient();

@@ -56,7 +56,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
         private void SupplementFormulationnClick(object sender, RoutedEventArgs e)
         {
             FormulationnListPage formulationListPage = (FormulationnListPage)_mainWindow.Content;
-            formulationListPage.SetFormulationnEnum(FormulationnEnum.Suplements);
+            formulationListPage.SetFormulationnEnum(FormulationnEnum.Supplement);
             _dialogUtil.CloseDialog();
         }
 

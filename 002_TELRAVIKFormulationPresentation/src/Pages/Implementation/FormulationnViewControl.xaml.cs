@@ -327,7 +327,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                     formulationnLowerType = global::Resources.Languages.StringsWords.Ration.ToLower();
                     break;
 
-                case FormulationnEnum.Suplements:
+                case FormulationnEnum.Supplement:
                     formulationnLowerType = global::Resources.Languages.StringsWords.Suplement.ToLower();
                     break;
             }
@@ -497,7 +497,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                 selectedList.AddRange(formulationnIds);
             if (_formulationsSelectedToDelete.TryGetValue(FormulationnEnum.Ration, out ration))
                 selectedList.AddRange(ration);
-            if (_formulationsSelectedToDelete.TryGetValue(FormulationnEnum.Suplements, out supplement))
+            if (_formulationsSelectedToDelete.TryGetValue(FormulationnEnum.Supplement, out supplement))
                 selectedList.AddRange(supplement);
 
             return selectedList.Count > 1;
@@ -563,7 +563,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             _formulationsSelectedToDelete = new Dictionary<FormulationnEnum, List<int>>();
             _formulationsSelectedToDelete.Add(FormulationnEnum.Diet, new List<int>());
             _formulationsSelectedToDelete.Add(FormulationnEnum.Ration, new List<int>());
-            _formulationsSelectedToDelete.Add(FormulationnEnum.Suplements, new List<int>());
+            _formulationsSelectedToDelete.Add(FormulationnEnum.Supplement, new List<int>());
         }
     }
 }

@@ -2,7 +2,6 @@
 
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -162,21 +161,21 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                 }
                 else
                 {
-                    userAuthenticated = _userService.Authenticate(username, passwordNonHashed, ApplicationEnum.Formulation, MachineUtil.UniqueId());
+                    userAuthenticated = _userService.Authenticate(username, passwordNonHashed, ApplicationEnum.Formulationn, MachineUtil.UniqueId());
                 }
 
                 if (userAuthenticated != null)
                 {
                     if((userFind != null) && (userFind.CurrentLicense != null) && _userService.IsBlockedByNoLogin(userFind.CurrentLicense.LastLogin, userAuthenticated.CurrentLicense.StartDate))
                     {
-                        _licenseService.UpdateStatusByUserId(userAuthenticated.Id, LicenseStatusTypeEnum.AwaitingOnlineAccess);
+                        _licenseService.UpdateStatusByUserId(userAuthenticated.Id, LicenseStatusTypeEnum.NoLogin);
                         try
                         {
                             using (var client = new LicenseContractClient())
                             {
                                 client.ClientCredentials.UserName.UserName = userAuthenticated.Username;
                                 client.ClientCredentials.UserName.Password = userAuthenticated.Password;
-                                client.UpdateStatusByUserId(userAuthenticated.Id, LicenseStatusTypeEnum.AwaitingOnlineAccess);
+                                client.UpdateStatusByUserId(userAuthenticated.Id, LicenseStatusTypeEnum.NoLogin);
                             }
                         }
                         catch { }
@@ -197,12 +196,12 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                             client.ClientCredentials.UserName.UserName = userAuthenticated.Username;
                             client.ClientCredentials.UserName.Password = userAuthenticated.Password;
 
-                            newApplicationUpdate = client.GetVersion(ApplicationEnum.Formulation);
+                            newApplicationUpdate = client.GetVersion(ApplicationEnum.Formulationn);
                         }
 
                         var newPackage = "";
 
-                        var lastApplicationUpdate = _applicationUpdateRepository.GetLastVersion(ApplicationEnum.Formulation);
+                        var lastApplicationUpdate = _applicationUpdateRepository.GetLastVersion(ApplicationEnum.Formulationn);
                         if (newApplicationUpdate != null && lastApplicationUpdate != null && lastApplicationUpdate.CheckNewUpdate(newApplicationUpdate))
                         {
                             var remember = _applicationUpdateService.IncreaseRequest(newApplicationUpdate);
@@ -345,7 +344,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             }
             catch (FaultException<LicenseFaultException> licenseFaultException)
             {
-                if (licenseFaultException.Detail.LicenseStatusTypeEnum != LicenseStatusTypeEnum.None)
+                if (licenseFaultException.Detail.LicenseStatusTypeEnum != LicenseStatusTypeEnum.Default)
                 {
                     _licenseService.UpdateStatusByUserId(licenseFaultException.Detail.UserId, licenseFaultException.Detail.LicenseStatusTypeEnum);
                 }
@@ -363,7 +362,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             }
             catch (Exception exception)
             {
-                _licenseService.BlockAllLicenses(LicenseStatusTypeEnum.Locked);
+                _licenseService.BlockAllLicenses(LicenseStatusTypeEnum.Blocked);
                 if (_dialogPage != null)
                 {
                     _dialogPage.CloseDialog();
@@ -401,7 +400,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
         {
             if (newApplicationUpdate != null && LIMIT_REMEMBER_LATER - newApplicationUpdate.RememberLater + 1 <= 0)
             {
-                _licenseService.BlockAllLicenses(LicenseStatusTypeEnum.Locked);
+                _licenseService.BlockAllLicenses(LicenseStatusTypeEnum.BlockedOutdatedUpdate);
                 throw new UpdateException(StringsWords.LockAccessByLackAppUpdate);
             }
             if (_dialogPage != null)
@@ -431,7 +430,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                         _client.ClientCredentials.UserName.UserName = MainWindow.User.Username;
                         _client.ClientCredentials.UserName.Password = MainWindow.User.Password;
 
-                        stream = _client.GetByApplicationType(ApplicationEnum.Formulation);
+                        stream = _client.GetByApplicationType(ApplicationEnum.Formulationn);
                     }
 
                     tmpFileName = Path.Combine(Path.GetTempPath(), "NS.msi");
@@ -515,7 +514,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             {
                 _mainWindow.Opacity = 1;
             }
-            return _userService.Authenticate(username, password, ApplicationEnum.Formulation, MachineUtil.UniqueId());
+            return _userService.Authenticate(username, password, ApplicationEnum.Formulationn, MachineUtil.UniqueId());
         }
 
         private User LoginOnline(string username, string password)
@@ -523,7 +522,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             User userAuthentication = null;
             using (var client = new AuthenticationContractClient())
             {
-                userAuthentication = client.Login(username, password, ApplicationEnum.Formulation, MachineUtil.UniqueId());
+                userAuthentication = client.Login(username, password, ApplicationEnum.Formulationn, MachineUtil.UniqueId());
 
             }
             return userAuthentication;
@@ -582,12 +581,12 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
 
             if (newFoodUpdate == null || lastFoodUpdate == null)
             {
-                _licenseService.BlockAllLicenses(LicenseStatusTypeEnum.Locked);
+                _licenseService.BlockAllLicenses(LicenseStatusTypeEnum.BlockedOutdatedUpdate);
                 throw new UpdateException(StringsWords.LockAccessByLackFoodLibraryUpdate);
             }
             if (lastFoodUpdate.IsOutdated(newFoodUpdate))
             {
-                _licenseService.BlockAllLicenses(LicenseStatusTypeEnum.Locked);
+                _licenseService.BlockAllLicenses(LicenseStatusTypeEnum.BlockedOutdatedUpdate);
                 throw new UpdateException(StringsWords.LockAccessByLackFoodLibraryUpdate);
             }
             if (_dialogPage != null)

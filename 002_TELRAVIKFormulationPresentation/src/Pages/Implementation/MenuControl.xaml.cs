@@ -69,7 +69,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                     {
                         // Tag holds a page interface name. Type.GetType without an assembly name
                         // searches only this assembly and mscorlib.
-                        Type tpage = Type.GetType(string.Format("NI.Formulation.Presentation.Pages.{0}", tag));
+                        Type tpage = Type.GetType(string.Format("TELRAVIK.Formulation.Presentation.Pages.{0}", tag));
                         _mainWindow.SetContentListPage(tpage);
                         // Only logoff clears the user and stops the timer. Change password keeps
                         // the session.

@@ -1,12 +1,9 @@
-using Microsoft.Practices.Unity;
 using TELRAVIK.Domain.DTO;
 using TELRAVIK.Domain.Enums;
 using TELRAVIK.Domain.Models;
 using TELRAVIK.Domain.Parsers;
 using TELRAVIK.Domain.Services;
 using TELRAVIK.Formulation.Presentation.Handlers;
-using TELRAVIK.Formulation.Presentation.MessageBoxes;
-using TELRAVIK.Formulation.Presentation.Pages.Interface;
 using TELRAVIK.Formulation.Presentation.Util;
 using TELRAVIK.Infrastructure.Enum;
 using System;
@@ -29,7 +26,7 @@ using Timer = System.Timers.Timer;
 
 namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
 {
-    public partial class MixerFormPage : Page, IMixerFormPage
+    public partial class MixerFormPage : Page, IMixerFormPage, IWindow
     {
         private MainWindow _mainWindow;
         public Domain.Models.Formulationn _formulationn;
@@ -91,13 +88,13 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             // Formulation types other than these three leave the label's foreground null.
             switch (_formulationn.GetFormulationnTypeEnum())
             {
-                case FormulationnEnum.Ration:
+                case FormulationnEnum.Diet:
                     color = (Brush)new BrushConverter().ConvertFromString("#FF3397BB");
                     break;
-                case FormulationnEnum.Premix:
+                case FormulationnEnum.Supplement:
                     color = (Brush)new BrushConverter().ConvertFromString("#FF37b551");
                     break;
-                case FormulationnEnum.Concentrate:
+                case FormulationnEnum.Ration:
                     color = (Brush)new BrushConverter().ConvertFromString("#FFfa820f");
                     break;
             }
@@ -590,7 +587,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             Food food = mixerFoodDTO.Food;
             _mixerService.RemoveFood(_formulationn, food);
             mixerFoodDTO.CanDelete = false;
-            mixerFoodDTO.MixerColor = EnumUtil.GetDescription(MixerColorEnum.None);
+            mixerFoodDTO.MixerColor = EnumUtil.GetDescription(MixerColorEnum.No_Mixer);
 
             _mainWindow.IsChanged = true;
             BindFoodDatagrid();
@@ -610,35 +607,35 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                 _mainWindow.IsChanged = true;
 
                 // Quantidade corrigida
-                if (mixerFoodDTO.Food.FoodAttribute[FoodAttributeTypeEnum.QuantityInMixer].Quantity == null)
+                if (mixerFoodDTO.Food.FoodAttribute[FoodAttributeTypeEnum.MixerAdjust].Quantity == null)
                 {
-                    var quantity = mixerFoodDTO.Food.FoodAttribute[FoodAttributeTypeEnum.Quantity].Quantity.Value;
+                    var quantity = mixerFoodDTO.Food.FoodAttribute[FoodAttributeTypeEnum.MixerMN].Quantity.Value;
                     FoodAttribute mixer = new FoodAttribute(quantity);
-                    mixerFoodDTO.Food.UpdateFoodAttribute(FoodAttributeTypeEnum.QuantityInMixer, mixer);
+                    mixerFoodDTO.Food.UpdateFoodAttribute(FoodAttributeTypeEnum.MixerAdjust, mixer);
                     textBox.Text = mixer.QuantityText;
                 }
 
 
                 if (mixerFoodDTO.FoodBlend != null)
                 {
-                    var mixerQuantity = mixerFoodDTO.Food.FoodAttribute[FoodAttributeTypeEnum.QuantityInMixer].Quantity.Value;
+                    var mixerQuantity = mixerFoodDTO.Food.FoodAttribute[FoodAttributeTypeEnum.MixerAdjust].Quantity.Value;
                     FoodAttribute mixerQuantityFoodAttribute = new FoodAttribute(mixerQuantity);
 
-                    var mixerFoodQuantity = mixerFoodDTO.Food.FoodAttribute[FoodAttributeTypeEnum.MixerQuantity].Quantity.Value;
+                    var mixerFoodQuantity = mixerFoodDTO.Food.FoodAttribute[FoodAttributeTypeEnum.MixerMN].Quantity.Value;
                     FoodAttribute mixerFoodFoodAttribute = new FoodAttribute(mixerFoodQuantity);
 
                     foreach (var item in mixerFoodDTO.FoodBlend)
                     {
-                        var vla = item.Value.FoodAttribute[FoodAttributeTypeEnum.QuantityInMixer].Quantity.Value;
+                        var vla = item.Value.FoodAttribute[FoodAttributeTypeEnum.MixerAdjust].Quantity.Value;
                         FoodAttribute foodQuantityInMixer = new FoodAttribute(vla);
 
                         // Each blend component is rescaled in proportion to its parent's corrected
-                        // quantity. For example, a parent MixerQuantity of 200 corrected to 250
-                        // moves a component with MixerQuantity 40 to 50.
-                        var x = new FoodAttribute(item.Value.FoodAttribute[FoodAttributeTypeEnum.MixerQuantity].Quantity.Value).Quantity * mixerQuantityFoodAttribute.Quantity / mixerFoodFoodAttribute.Quantity;
+                        // quantity. For example, a parent MixerMN of 200 corrected to 250
+                        // moves a component with MixerMN 40 to 50.
+                        var x = new FoodAttribute(item.Value.FoodAttribute[FoodAttributeTypeEnum.MixerMN].Quantity.Value).Quantity * mixerQuantityFoodAttribute.Quantity / mixerFoodFoodAttribute.Quantity;
                         foodQuantityInMixer.Quantity = x;
 
-                        item.Value.UpdateFoodAttribute(FoodAttributeTypeEnum.QuantityInMixer, new FoodAttribute(x.Value));
+                        item.Value.UpdateFoodAttribute(FoodAttributeTypeEnum.MixerAdjust, new FoodAttribute(x.Value));
 
                         // Rows are swapped in place at the index recorded by AddFoodBlend, so the
                         // grid keeps its order. Blend components become read-only and cannot be
@@ -680,11 +677,11 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             {
                 // A blank transfer defaults to what MixerTo takes from MixerFrom. The destination
                 // is updated before the full recalculation.
-                if (mixerTransferDTO.MixerFrom.MixerAttribute[MixerAttributeTypeEnum.OutgoingTransfer].Quantity == null)
+                if (mixerTransferDTO.MixerFrom.MixerAttribute[MixerAttributeTypeEnum.QuantityInNextMixer].Quantity == null)
                 {
                     var quantity = mixerTransferDTO.MixerTo.QuantityOfBeforeMixer(mixerTransferDTO.MixerFrom);
                     MixerAttribute mixerAttribute = new MixerAttribute(quantity);
-                    mixerTransferDTO.MixerFrom.UpdateMixerAttribute(MixerAttributeTypeEnum.OutgoingTransfer, mixerAttribute);
+                    mixerTransferDTO.MixerFrom.UpdateMixerAttribute(MixerAttributeTypeEnum.QuantityInNextMixer, mixerAttribute);
                 }
                 _mainWindow.IsChanged = true;
                 mixerTransferDTO.MixerTo.UpdateValues();

@@ -84,15 +84,15 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                 food.Nutrient = new Dictionary<string, FoodNutrient>();
                 foreach (var item in _foodNutrientList)
                 {
-                    if (item.Nutrient.NutrientTypeEnum == NutrientTypeEnum.Dm)
+                    if (item.Nutrient.NutrientTypeEnum == NutrientTypeEnum.DryMatter)
                     {
                         // Recreated on each Dm row, so only the last Dm row is kept.
                         food.FoodAttribute = new Dictionary<FoodAttributeTypeEnum, FoodAttribute>();
                         var foodAttribute = new FoodAttribute(item.Quantity);
-                        foodAttribute.FoodAttributeType = FoodAttributeTypeEnum.Ms;
+                        foodAttribute.FoodAttributeType = FoodAttributeTypeEnum.DryMatter;
                         foodAttribute.Food = food;
 
-                        food.FoodAttribute.Add(FoodAttributeTypeEnum.Ms, foodAttribute);
+                        food.FoodAttribute.Add(FoodAttributeTypeEnum.DryMatter, foodAttribute);
                     }
                     else
                     {
@@ -175,7 +175,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             }
             bool isEditable = true;
             if (_foodDefault == null
-                && food.FoodCategory.FoodCategoryTypeEnum != FoodCategoryTypeEnum.Reservada)
+                && food.FoodCategory.FoodCategoryTypeEnum != FoodCategoryTypeEnum.Default)
             {
                 isEditable = false;
             }
@@ -249,7 +249,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             }
 
             FoodNutrientDTO dmFoodNutrientDTO = new FoodNutrientDTO();
-            dmFoodNutrientDTO.FoodNutrient = food.FoodAttribute[FoodAttributeTypeEnum.Ms].ToDryMatterFoodNutrient(food);
+            dmFoodNutrientDTO.FoodNutrient = food.FoodAttribute[FoodAttributeTypeEnum.DryMatter].ToDryMatterFoodNutrient(food);
             foodNutrient_list.Add(dmFoodNutrientDTO);
             _foodNutrientList.Add(dmFoodNutrientDTO.FoodNutrient);
 
@@ -259,23 +259,22 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
         }
 
         /// <summary>
-        /// For Reservada foods, every nutrient outside this list is editable. All other cases fall
+        /// For special products (category Default), every nutrient outside the list AutoCalc fills is editable. All other cases fall
         /// back to the nutrient's own flag.
         /// </summary>
         private bool IsEditableNutrient(Nutrient nutrient, FoodCategoryTypeEnum foodCategoryTypeEnum)
         {
             var autoCalcNutrients = new List<NutrientTypeEnum>()
             {
-                NutrientTypeEnum.Aad,
-                NutrientTypeEnum.SidAa,
-                NutrientTypeEnum.Nd,
-                NutrientTypeEnum.Nnpd,
-                NutrientTypeEnum.Npd,
-                NutrientTypeEnum.En,
-                NutrientTypeEnum.Aap,
-                NutrientTypeEnum.Emeau
+                NutrientTypeEnum.GrossFiber,
+                NutrientTypeEnum.CNF,
+                NutrientTypeEnum.Starch,
+                NutrientTypeEnum.Energy,
+                NutrientTypeEnum.PDR,
+                NutrientTypeEnum.MCP,
+                NutrientTypeEnum.MetabolizableProtein
             };
-            if(foodCategoryTypeEnum == FoodCategoryTypeEnum.Reservada &&
+            if(foodCategoryTypeEnum == FoodCategoryTypeEnum.Default &&
                 !autoCalcNutrients.Contains(nutrient.NutrientTypeEnum))
             {
                 return true;

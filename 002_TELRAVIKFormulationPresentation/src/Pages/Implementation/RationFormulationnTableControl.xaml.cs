@@ -16,8 +16,6 @@ using TELRAVIK.Domain.Repository;
 using TELRAVIK.Domain.Services;
 using TELRAVIK.Formulation.Presentation.Enums;
 using TELRAVIK.Formulation.Presentation.Handlers;
-using TELRAVIK.Formulation.Presentation.Pages.Implementation.Base;
-using TELRAVIK.Formulation.Presentation.Pages.Implementation.Util;
 using TELRAVIK.Formulation.Presentation.Util;
 using TELRAVIK.Infrastructure.Convert;
 using TELRAVIK.Infrastructure.Enum;
@@ -135,7 +133,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             _rationFormulationn = _rationFormulationnRepository.GetById(id);
             // Attributes are recalculated before UpdateFoodList parses them into row DTOs.
             _rationFormulationn.UpdateFoodAttributes();
-            _nutrient = _nutrientRepository.GetAll(FormulationnEnum.RationFormulationn);
+            _nutrient = _nutrientRepository.GetAll(FormulationnEnum.Ration);
 
             UpdateFoodList();
 
@@ -180,47 +178,51 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
 
                     food.FoodAttribute = new Dictionary<FoodAttributeTypeEnum, FoodAttribute>();
 
-                    FoodAttribute valueMn = null;
-                    if (food.FoodDefaultAttribute.TryGetValue(FoodDefaultAttributeTypeEnum.ValueMn, out valueMn))
+                    // The library holds no price, so the price starts empty for the user to type.
+                    food.UpdateFoodAttribute(FoodAttributeTypeEnum.NaturalMatterValue, new FoodAttribute());
+
+                    FoodAttribute dryMatter = null;
+                    if (food.FoodDefaultAttribute.TryGetValue(FoodDefaultAttributeTypeEnum.DryMatter, out dryMatter))
                     {
-                        food.UpdateFoodAttribute(FoodAttributeTypeEnum.ValueMn, valueMn);
-                    }
-
-                    FoodAttribute consummationKg = null;
-                    if (food.FoodDefaultAttribute.TryGetValue(FoodDefaultAttributeTypeEnum.ConsummationKg, out consummationKg))
-                    {
-                        //Quantidade
-                        food.UpdateFoodAttribute(FoodAttributeTypeEnum.QuantityKgFormulationnRation, consummationKg.Quantity.Value);
-
-                        //Mn
-                        //Quantidade x2/consumo 
-
-                        food.UpdateFoodAttribute(FoodAttributeTypeEnum.ConsummationPercent, (consummationKg.Quantity.Value * 2) / _rationFormulationn.Consumption.Value);
+                        food.UpdateFoodAttribute(FoodAttributeTypeEnum.DryMatter, dryMatter.Quantity.Value);
                     }
                     else
                     {
-                        food.UpdateFoodAttribute(FoodAttributeTypeEnum.ConsummationPercent, new FoodAttribute());
+                        food.UpdateFoodAttribute(FoodAttributeTypeEnum.DryMatter, new FoodAttribute());
+                    }
+
+                    // The library limits are given for a ration eaten at 2% of live weight; they
+                    // become the food's limits, and the defaults the limits go back to, for this
+                    // ration's consumption.
+                    FoodAttribute consummationKg = null;
+                    if (food.FoodDefaultAttribute.TryGetValue(FoodDefaultAttributeTypeEnum.RationMin, out consummationKg))
+                    {
+                        //Mn
+                        //Quantidade x2/consumo 
+                        food.UpdateFoodAttribute(FoodAttributeTypeEnum.NaturalMatterMinDefault, (consummationKg.Quantity.Value * 2) / _rationFormulationn.Consumption.Value);
+                        food.UpdateFoodAttribute(FoodAttributeTypeEnum.NaturalMatterMin, (consummationKg.Quantity.Value * 2) / _rationFormulationn.Consumption.Value);
+                    }
+                    else
+                    {
+                        food.UpdateFoodAttribute(FoodAttributeTypeEnum.NaturalMatterMin, new FoodAttribute());
                     }
 
                     FoodAttribute consumoMsKg = null;
-                    if (food.FoodDefaultAttribute.TryGetValue(FoodDefaultAttributeTypeEnum.ConsummationMsKg, out consumoMsKg))
+                    if (food.FoodDefaultAttribute.TryGetValue(FoodDefaultAttributeTypeEnum.RationMax, out consumoMsKg))
                     {
-                        //Quantidade
-                        food.UpdateFoodAttribute(FoodAttributeTypeEnum.QuantityMsFormulationnRation, consumoMsKg.Quantity.Value);
-
-                        //Ms
                         //Quantidade x2/consumomn
-                        food.UpdateFoodAttribute(FoodAttributeTypeEnum.ConsummationMsPercent, (consumoMsKg.Quantity.Value * 2) / _rationFormulationn.Consumption.Value);
+                        food.UpdateFoodAttribute(FoodAttributeTypeEnum.NaturalMatterMaxDefault, (consumoMsKg.Quantity.Value * 2) / _rationFormulationn.Consumption.Value);
+                        food.UpdateFoodAttribute(FoodAttributeTypeEnum.NaturalMatterMax, (consumoMsKg.Quantity.Value * 2) / _rationFormulationn.Consumption.Value);
                     }
                     else
                     {
-                        food.UpdateFoodAttribute(FoodAttributeTypeEnum.ConsummationMsPercent, new FoodAttribute());
+                        food.UpdateFoodAttribute(FoodAttributeTypeEnum.NaturalMatterMax, new FoodAttribute());
                     }
 
-                    // New foods start at a 0 ration share with no mixer minimum or maximum.
+                    // New foods start at a 0 ration share and nothing in the mix.
                     food.UpdateFoodAttribute(FoodAttributeTypeEnum.RationPercent, 0d);
-                    food.UpdateFoodAttribute(FoodAttributeTypeEnum.MinMixKg, 0d);
-                    food.UpdateFoodAttribute(FoodAttributeTypeEnum.MaxMixKg, 0d);
+                    food.UpdateFoodAttribute(FoodAttributeTypeEnum.MixKg, 0d);
+                    food.UpdateFoodAttribute(FoodAttributeTypeEnum.MixKgDryMatter, 0d);
                 }
             }
 
@@ -228,7 +230,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             // Sorting happens before UpdateFoodList, because the row mapping follows this order.
             _rationFormulationn.FoodOrderBy();
             UpdateFoodList();
-            _rationFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.NotOptimized;
+            _rationFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Not_Optmized;
             PaintTotalRow();
         }
 
@@ -324,7 +326,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                     }
                 }
 
-                _rationFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.NotOptimized;
+                _rationFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Not_Optmized;
 
                 PaintTotalRow();
                 _mainWindow.IsChanged = true;
@@ -332,9 +334,9 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                 foodMultiple.UpdateColors();
 
 
-                // Changing the mixer minimum drops the mixer from the report and makes the next
-                // Save pass clearMixer = true.
-                if (foodAttributeFormulateEnum==FoodAttributeTypeEnum.MinMixKg)
+                // Changing the ration share changes the kg per batch, which drops the mixer from
+                // the report and makes the next Save pass clearMixer = true.
+                if (foodAttributeFormulateEnum==FoodAttributeTypeEnum.RationPercent)
                 {
                     _rationFormulationn.MixerIsOnReport = false;
                     _clearMixer = true;
@@ -347,7 +349,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
 
         private void CheckBoxChanged(object sender, RoutedEventArgs e)
         {
-            _rationFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.NotOptimized;
+            _rationFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Not_Optmized;
             PaintTotalRow();
             // Relies on the clicked row being the selected one. SelectedIndex is used directly as
             // an index into _food.
@@ -383,7 +385,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
 
             //Fix optimize text and clear
 
-            txt_formulationnEnum_old.Text = OptimizationStatus.Optimizing.GetDisplayName();
+            txt_formulationnEnum_old.Text = OptimizationStatus.Previous.GetDisplayName();
             // Keeps the totals from before the run in the second footer row, so they can be
             // compared with the new ones.
             footer_value_mn_old.Text = footer_value_mn.Text;
@@ -396,10 +398,10 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             OptimizationDTO optimizationDTO = null;
             try
             {
-                optimizationDTO = OptimizationParser.ToOptimizationDTO(_food, _nutrient, FormulationnEnum.RationFormulationn, MainWindow.User);
+                optimizationDTO = OptimizationParser.ToOptimizationDTO(_food, _nutrient, FormulationnEnum.Ration, MainWindow.User);
 
                 // Optimize fills optimizationDTO.Result, which is read below to set the status.
-                _optimizationService.Optimize(optimizationDTO, FormulationnEnum.RationFormulationn);
+                _optimizationService.Optimize(optimizationDTO, FormulationnEnum.Ration);
 
                 UpdateToolTip();
 
@@ -435,14 +437,14 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
 
             if (optimizationDTO != null && optimizationDTO.Result != null)
             {
-                // Only Optimum counts as success; any other quality is recorded as an error.
-                if (optimizationDTO.Result.Quality == OptimizationQualityEnum.Optimum)
+                // Only Optimal counts as success; any other quality is recorded as an error.
+                if (optimizationDTO.Result.Quality == OptimizationQualityEnum.Optimal)
                 {
-                    _rationFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.OptimizedWithSuccess;
+                    _rationFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Optmized;
                 }
                 else
                 {
-                    _rationFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.OptimizedWithError;
+                    _rationFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Error;
                 }
             }
             UpdateTotals();
@@ -469,15 +471,15 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             {
                 footer_ration_percent.Background = Brushes.Transparent;
                 footer_ration_percent.Foreground = Brushes.Black;
-                if (_rationFormulationn.FormulationnStatusType == FormulationnStatusTypeEnum.OptimizedWithSuccess)
+                if (_rationFormulationn.FormulationnStatusType == FormulationnStatusTypeEnum.Optmized)
                 {
                     PaintTotalRow(Brushes.Green, Brushes.White);
                 }
-                else if (_rationFormulationn.FormulationnStatusType == FormulationnStatusTypeEnum.OptimizedWithError)
+                else if (_rationFormulationn.FormulationnStatusType == FormulationnStatusTypeEnum.Error)
                 {
                     PaintTotalRow(Brushes.Red, Brushes.White);
                 }
-                else if (_rationFormulationn.FormulationnStatusType == FormulationnStatusTypeEnum.NotOptimized)
+                else if (_rationFormulationn.FormulationnStatusType == FormulationnStatusTypeEnum.Not_Optmized)
                 {
                     PaintTotalRow(Brushes.Transparent, Brushes.Black);
                 }
@@ -676,7 +678,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
         {
             // Creates new DTOs on every call, so rows previously held from _food no longer belong
             // to the grid.
-            _food = new ObservableCollection<FoodDTO>(FoodDTOParser.Parse(_rationFormulationn.Food, MainWindow.User.Profile, FormulationnEnum.RationFormulationn, _rationFormulationn.Consumption));
+            _food = new ObservableCollection<FoodDTO>(FoodDTOParser.Parse(_rationFormulationn.Food, MainWindow.User.Profile, FormulationnEnum.Ration, _rationFormulationn.Consumption));
             dg_food.ItemsSource = _food;
 
             _childrenIndex = new Dictionary<int, Tuple<int, int?>>();
@@ -710,12 +712,12 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
         {
             foreach (var food in _food)
             {
-                if (food.Food != null && food.Food.FoodAttribute != null && food.Food.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.ReducedCost))
+                if (food.Food != null && food.Food.FoodAttribute != null && food.Food.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.ReduceCost))
                 {
-                    var quantity = food.Food.FoodAttribute[FoodAttributeTypeEnum.ReducedCost].Quantity;
+                    var quantity = food.Food.FoodAttribute[FoodAttributeTypeEnum.ReduceCost].Quantity;
                     // Only a positive reduced cost turns the indicator on; other values leave it
                     // as it was.
-                    if (quantity.HasValue && food.Food.FoodAttribute[FoodAttributeTypeEnum.ReducedCost].Quantity > 0)
+                    if (quantity.HasValue && food.Food.FoodAttribute[FoodAttributeTypeEnum.ReduceCost].Quantity > 0)
                     {
                         food.VisibilityReduceCost = true;
                         food.UpdateVisibilityReduceCost();
@@ -732,7 +734,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
         {
             foreach (var food in _food)
             {
-                if (food.Food != null && food.Food.FoodAttribute != null && food.Food.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.ReducedCost))
+                if (food.Food != null && food.Food.FoodAttribute != null && food.Food.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.ReduceCost))
                 {
                     food.VisibilityReduceCost = false;
                     food.UpdateVisibilityReduceCost();
@@ -742,8 +744,8 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
 
         public void ShowRestriction()
         {
-            // The FenriDor profile reads the Default profile's restriction defaults.
-            var profile = MainWindow.User.Profile == ProfileEnum.FenriDor ? ProfileEnum.Default : MainWindow.User.Profile;
+            // The Nutritionist profile reads the Coordinator profile's restriction defaults.
+            var profile = MainWindow.User.Profile == ProfileEnum.Nutritionist ? ProfileEnum.Coordinator : MainWindow.User.Profile;
             IDictionary<int, Restriction> restrictionList = _restrictionRationDefaultRepository.List(profile, _rationFormulationn);
             _nutrientRestriction = new Dictionary<string, Nutrient>();
             foreach (var item in restrictionList)
@@ -779,7 +781,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                 }
             }
             var foodFormulationn = _rationFormulationn.Food.ElementAt(count);
-            foodFormulationn.UpdateFoodAttribute(FoodAttributeTypeEnum.ValueMn, food.FoodAttribute[FoodAttributeTypeEnum.ValueMn]);
+            foodFormulationn.UpdateFoodAttribute(FoodAttributeTypeEnum.NaturalMatterValue, food.FoodAttribute[FoodAttributeTypeEnum.NaturalMatterValue]);
             foodFormulationn.Nutrient = food.Nutrient;
             foodFormulationn.ViewerName = food.ViewerName;
             // Reorder, then recalculate, then rebuild the rows, so the row mapping follows the new
@@ -789,7 +791,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             UpdateFoodList();
             UpdateTotals();
             UpdateNutrientsList();
-            _rationFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.NotOptimized;
+            _rationFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Not_Optmized;
             PaintTotalRow();
         }
 
@@ -952,7 +954,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                 {
                     food.TextChanged = true;
                 }
-                _rationFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.NotOptimized;
+                _rationFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Not_Optmized;
                 PaintTotalRow();
             }
             // Totals are refreshed on every key, including Return and Tab.
@@ -971,7 +973,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             var nutrientDTO = (sender as FrameworkElement).DataContext as NutrientDTO;
             if (nutrientDTO.IsChanged)
             {
-                _rationFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.NotOptimized;
+                _rationFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Not_Optmized;
                 PaintTotalRow();
                 _mainWindow.IsChanged = true;
                 nutrientDTO.IsChanged = false;
@@ -981,13 +983,13 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
         private void TextBox_MinLostFocus(object sender, RoutedEventArgs e)
         {
             // Validation runs first, so the IsChanged check below sees the validated value.
-            _formulationnFormPage.ValidMin(sender as TextBox, "12", FoodAttributeTypeEnum.ConsummationPercent);
+            _formulationnFormPage.ValidMin(sender as TextBox, "12", FoodAttributeTypeEnum.NaturalMatterMin);
             var foodDTO = (sender as FrameworkElement).DataContext as FoodDTO;
             FoodAttributeTypeEnum foodAttributeFormulateEnum = (FoodAttributeTypeEnum)Convert.ToInt32((sender as FrameworkElement).Tag);
 
             if (foodDTO.Food.FoodAttribute[foodAttributeFormulateEnum].IsChanged)
             {
-                _rationFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.NotOptimized;
+                _rationFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Not_Optmized;
                 _mainWindow.IsChanged = true;
                 PaintTotalRow();
             }
@@ -995,13 +997,13 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
 
         private void TextBox_MaxLostFocus(object sender, RoutedEventArgs e)
         {
-            _formulationnFormPage.ValidMax(sender as TextBox, "11", FoodAttributeTypeEnum.ConsummationMsPercent);
+            _formulationnFormPage.ValidMax(sender as TextBox, "11", FoodAttributeTypeEnum.NaturalMatterMax);
             var foodDTO = (sender as FrameworkElement).DataContext as FoodDTO;
             FoodAttributeTypeEnum foodAttributeFormulateEnum = (FoodAttributeTypeEnum)Convert.ToInt32((sender as FrameworkElement).Tag);
 
             if (foodDTO.Food.FoodAttribute[foodAttributeFormulateEnum].IsChanged)
             {
-                _rationFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.NotOptimized;
+                _rationFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Not_Optmized;
                 _mainWindow.IsChanged = true;
                 PaintTotalRow();
             }
@@ -1015,7 +1017,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             // changed again.
             if (nutrientDTO.IsChanged)
             {
-                _rationFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.NotOptimized;
+                _rationFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Not_Optmized;
                 PaintTotalRow();
                 _mainWindow.IsChanged = true;
                 nutrientDTO.IsChanged = false;
@@ -1028,7 +1030,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             var nutrientDTO = (sender as FrameworkElement).DataContext as NutrientDTO;
             if (nutrientDTO.IsChanged)
             {
-                _rationFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.NotOptimized;
+                _rationFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Not_Optmized;
                 PaintTotalRow();
                 _mainWindow.IsChanged = true;
                 nutrientDTO.IsChanged = false;
@@ -1056,9 +1058,9 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                     if (element != null)
                     {
                         FoodDTO food = (FoodDTO)element.DataContext;
-                        if (food != null && food.Food != null && food.Food.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.ReducedCost) && !String.IsNullOrEmpty(food.Food.FoodAttribute[FoodAttributeTypeEnum.ReducedCost].QuantityText))
+                        if (food != null && food.Food != null && food.Food.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.ReduceCost) && !String.IsNullOrEmpty(food.Food.FoodAttribute[FoodAttributeTypeEnum.ReduceCost].QuantityText))
                         {
-                            element.ToolTip = food.Food.FoodAttribute[FoodAttributeTypeEnum.ReducedCost].QuantityText;
+                            element.ToolTip = food.Food.FoodAttribute[FoodAttributeTypeEnum.ReduceCost].QuantityText;
                         }
                         else
                         {

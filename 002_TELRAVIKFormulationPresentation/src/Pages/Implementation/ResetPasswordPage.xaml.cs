@@ -13,7 +13,7 @@ using TELRAVIK.Domain.Enums;
 
 namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
 {
-    public partial class ResetPasswordPage : IResetPasswordPage
+    public partial class ResetPasswordPage : IResetPasswordPage, IWindow
     {
         private MainWindow _mainWindow = null;
 
@@ -54,7 +54,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                 // The client is disposed after its single call.
                 using (AuthenticationContractClient client = new AuthenticationContractClient())
                 {
-                    client.ResetPassword(cpf, ApplicationEnum.PresentationApp);
+                    client.ResetPassword(cpf, ApplicationEnum.Formulationn);
                 }
                 var dialog = new DialogPage(DialogTypeEnum.Success, StringsWords.SuccessPasswordReset, _mainWindow);
                 dialog.ShowDialog();

@@ -6,7 +6,6 @@ using TELRAVIK.Domain.Repository;
 using TELRAVIK.Domain.Services;
 using TELRAVIK.Formulation.Presentation.Enums;
 using TELRAVIK.Formulation.Presentation.Handlers;
-using TELRAVIK.Domain.Extension;
 using TELRAVIK.Formulation.Presentation.Util;
 using Resources.Languages;
 using System;
@@ -86,20 +85,20 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                 food.FoodAttribute = new Dictionary<FoodAttributeTypeEnum, FoodAttribute>();
                 foreach (var item in _foodNutrientList)
                 {
-                    if (item.Nutrient.NutrientTypeEnum == NutrientTypeEnum.Dm)
+                    if (item.Nutrient.NutrientTypeEnum == NutrientTypeEnum.DryMatter)
                     {
                         // Only one Dm row is expected. A second one would make the Add to
                         // FoodDefaultAttribute throw a duplicate-key error.
                         food.FoodAttribute = new Dictionary<FoodAttributeTypeEnum, FoodAttribute>();
                         var foodAttribute = new FoodAttribute(item.Quantity);
-                        foodAttribute.FoodAttributeType = FoodAttributeTypeEnum.Ms;
-                        foodAttribute.FoodDefaultAttributeType = FoodDefaultAttributeTypeEnum.Ms;
+                        foodAttribute.FoodAttributeType = FoodAttributeTypeEnum.DryMatter;
+                        foodAttribute.FoodDefaultAttributeType = FoodDefaultAttributeTypeEnum.DryMatter;
                         foodAttribute.Food = food;
 
-                        food.FoodAttribute.Add(FoodAttributeTypeEnum.Ms, foodAttribute);
+                        food.FoodAttribute.Add(FoodAttributeTypeEnum.DryMatter, foodAttribute);
                         // The same FoodAttribute instance is stored as both the attribute and the
                         // default attribute.
-                        food.FoodDefaultAttribute.Add(FoodDefaultAttributeTypeEnum.Ms, foodAttribute);
+                        food.FoodDefaultAttribute.Add(FoodDefaultAttributeTypeEnum.DryMatter, foodAttribute);
                     }
                     else
                     {
@@ -183,9 +182,9 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             _foodDefault = _foodDefaultService.GetByUnique(food);
             bool isEditable = true;
             // A food is locked only when it has no stored default and its category is not
-            // Reservada. Here that only shows the warning label.
+            // Default (special products). Here that only shows the warning label.
             if (_foodDefault == null
-                && food.FoodCategory.FoodCategoryTypeEnum != FoodCategoryTypeEnum.Reservada)
+                && food.FoodCategory.FoodCategoryTypeEnum != FoodCategoryTypeEnum.Default)
             {
                 isEditable = false;
             }
@@ -254,7 +253,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             // The Dm row comes from the food's Ms attribute, not from the repository, and is added
             // after the loop.
             FoodNutrientDTO dmFoodNutrientDTO = new FoodNutrientDTO();
-            dmFoodNutrientDTO.FoodNutrient = food.FoodAttribute[FoodAttributeTypeEnum.Ms].ToDryMatterFoodNutrient(food);
+            dmFoodNutrientDTO.FoodNutrient = food.FoodAttribute[FoodAttributeTypeEnum.DryMatter].ToDryMatterFoodNutrient(food);
             foodNutrient_list.Add(dmFoodNutrientDTO);
             _foodNutrientList.Add(dmFoodNutrientDTO.FoodNutrient);
 
@@ -309,8 +308,8 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
         #region Private Functions
         private void ReloadFoodListPage()
         {
-            // For the namespace NI.Formulation.Presentation.Pages.Implementation this gives
-            // NI.Formulation.Presentation.Pages.IFoodListPage. Without an assembly name,
+            // For the namespace TELRAVIK.Formulation.Presentation.Pages.Implementation this gives
+            // TELRAVIK.Formulation.Presentation.Pages.IFoodListPage. Without an assembly name,
             // Type.GetType searches only the calling assembly and mscorlib.
             Type foodFormulationPageType = Type.GetType(string.Format("{0}.{1}", GetType().Namespace.Replace(".Implementation", ""), "IFoodListPage"));
             _mainWindow.SetContentListPage(foodFormulationPageType);

@@ -3,7 +3,6 @@ using TELRAVIK.Domain.Exceptions;
 using TELRAVIK.Domain.Models;
 using TELRAVIK.Domain.Repository;
 using TELRAVIK.Domain.Services;
-using TELRAVIK.Domain.Validation;
 using TELRAVIK.Formulation.Presentation.Enums;
 using TELRAVIK.Formulation.Presentation.Handlers;
 using TELRAVIK.Formulation.Presentation.Util;
@@ -13,7 +12,6 @@ using Resources.Languages;
 using System;
 using System.Collections.Generic;
 using System.Windows;
-using TELRAVIK.Domain.Helpers.Implementation;
 using Formulationn = TELRAVIK.Domain.Models.Formulationn;
 
 namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
@@ -83,18 +81,18 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             // A dictionary as ItemsSource gives KeyValuePair items: "Value" is displayed and
             // SelectedValue returns the enum "Key".
             IDictionary<SupplementCategoryEnum, string> dic1 = new Dictionary<SupplementCategoryEnum, string>();
-            dic1.Add(SupplementCategoryEnum.Bezerro, SupplementCategoryEnum.Bezerro.GetDisplayName());
-            dic1.Add(SupplementCategoryEnum.PrimeiroTerco, SupplementCategoryEnum.PrimeiroTerco.GetDisplayName());
-            dic1.Add(SupplementCategoryEnum.SegundoTerco, SupplementCategoryEnum.SegundoTerco.GetDisplayName());
-            dic1.Add(SupplementCategoryEnum.TerceiroTerco, SupplementCategoryEnum.TerceiroTerco.GetDisplayName());
+            dic1.Add(SupplementCategoryEnum.Calf, SupplementCategoryEnum.Calf.GetDisplayName());
+            dic1.Add(SupplementCategoryEnum.Production, SupplementCategoryEnum.Production.GetDisplayName());
+            dic1.Add(SupplementCategoryEnum.Reproduction, SupplementCategoryEnum.Reproduction.GetDisplayName());
+            dic1.Add(SupplementCategoryEnum.Fattening, SupplementCategoryEnum.Fattening.GetDisplayName());
 
             cbx_sf_category.ItemsSource = dic1;
             cbx_sf_category.DisplayMemberPath = "Value";
             cbx_sf_category.SelectedValuePath = "Key";
 
             IDictionary<PeriodFormulationnEnum, string> dic2 = new Dictionary<PeriodFormulationnEnum, string>();
-            dic2.Add(PeriodFormulationnEnum.Seca, PeriodFormulationnEnum.Seca.GetDisplayName());
-            dic2.Add(PeriodFormulationnEnum.Águas, PeriodFormulationnEnum.Águas.GetDisplayName());
+            dic2.Add(PeriodFormulationnEnum.Dry, PeriodFormulationnEnum.Dry.GetDisplayName());
+            dic2.Add(PeriodFormulationnEnum.Water, PeriodFormulationnEnum.Water.GetDisplayName());
 
             cbx_sf_period.ItemsSource = dic2;
             cbx_sf_period.DisplayMemberPath = "Value";
@@ -159,12 +157,12 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
 
         /// <summary>
         /// Returns the saved SupplementFormulationnId, or 0 when saving fails. A new formulation
-        /// starts as Draft.
+        /// starts as Not_Optmized.
         /// </summary>
         public int Save(bool showMessage)
         {
             var sf = new SupplementFormulationn();
-            sf.FormulationnStatusType = FormulationnStatusTypeEnum.Draft;
+            sf.FormulationnStatusType = FormulationnStatusTypeEnum.Not_Optmized;
             // Fields not on this form (food, restriction, mixer, status) are carried over from the
             // loaded formulation so an update keeps them.
             if (_supplementFormulationn != null)
@@ -230,11 +228,11 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             {
                 sf.PeriodFormulationn = (PeriodFormulationnEnum)cbx_sf_period.SelectedValue;
             }
-            // Empty product type maps to Vazio; otherwise it is recomputed from the combo boxes
+            // Empty product type maps to Default; otherwise it is recomputed from the combo boxes
             // rather than read from the read-only box.
             if (string.IsNullOrWhiteSpace(tbx_sf_product_type.Text))
             {
-                sf.SupplementProductType = SupplementProductTypeEnum.Vazio;
+                sf.SupplementProductType = SupplementProductTypeEnum.Default;
             }
             else
             {
@@ -334,7 +332,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
         {
             var supplementProductType = GetProductType();
             var productType = supplementProductType.GetDisplayName();
-            if (supplementProductType == SupplementProductTypeEnum.Vazio)
+            if (supplementProductType == SupplementProductTypeEnum.Default)
             {
                 productType = string.Empty;
             }

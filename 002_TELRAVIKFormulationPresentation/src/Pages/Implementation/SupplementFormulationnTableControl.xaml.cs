@@ -86,7 +86,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             // The total row is reset to neutral and "waiting" before loading. The final
             // PaintTotalRow repaints it from the loaded status and totals.
             PaintTotalRow(Brushes.Transparent, Brushes.Black);
-            txt_formulationnEnum.Text = OptimizationStatus.Waiting.GetDisplayName();
+            txt_formulationnEnum.Text = OptimizationStatus.Current.GetDisplayName();
 
             _supplementFormulationn = _supplementFormulationnRepository.GetById(id);
             _supplementFormulationn.UpdateFoodAttributes();
@@ -114,25 +114,29 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
         {
             foreach (Food food in foodSelected)
             {
-                // A food with no attributes yet gets a default set. The price comes from the
-                // food's default price when there is one, and the other attributes start empty or
-                // at zero.
+                // A food with no attributes yet gets a default set. The dry matter comes from the
+                // food's library value when there is one; the library holds no price, so the
+                // price and the limits start empty and the shares at zero.
                 if (food.FoodAttribute == null || food.FoodAttribute.Count == 0)
                 {
                     //criar modelo padrao
                     food.IsSelected = true;
                     food.FoodAttribute = new Dictionary<FoodAttributeTypeEnum, FoodAttribute>();
                     FoodAttribute FoodDefaultAttribute = null;
-                    
-                    if (food.FoodDefaultAttribute.TryGetValue(FoodDefaultAttributeTypeEnum.Price, out FoodDefaultAttribute))
+
+                    food.UpdateFoodAttribute(FoodAttributeTypeEnum.NaturalMatterValue, new FoodAttribute());
+                    food.UpdateFoodAttribute(FoodAttributeTypeEnum.NaturalMatterMin, new FoodAttribute());
+                    food.UpdateFoodAttribute(FoodAttributeTypeEnum.SupplementPercent, 0);
+                    food.UpdateFoodAttribute(FoodAttributeTypeEnum.NaturalMatterMax, new FoodAttribute());
+                    food.UpdateFoodAttribute(FoodAttributeTypeEnum.MixKg, 0);
+                    if (food.FoodDefaultAttribute.TryGetValue(FoodDefaultAttributeTypeEnum.DryMatter, out FoodDefaultAttribute))
                     {
-                        food.UpdateFoodAttribute(FoodAttributeTypeEnum.Price, FoodDefaultAttribute);
+                        food.UpdateFoodAttribute(FoodAttributeTypeEnum.DryMatter, FoodDefaultAttribute.Quantity.Value);
                     }
-                    food.UpdateFoodAttribute(FoodAttributeTypeEnum.Consumption, new FoodAttribute());
-                    food.UpdateFoodAttribute(FoodAttributeTypeEnum.CostPercentual, 0);
-                    food.UpdateFoodAttribute(FoodAttributeTypeEnum.InclusionRange, new FoodAttribute());
-                    food.UpdateFoodAttribute(FoodAttributeTypeEnum.Mix, 0);
-                    food.UpdateFoodAttribute(FoodAttributeTypeEnum.Humidity, 0);
+                    else
+                    {
+                        food.UpdateFoodAttribute(FoodAttributeTypeEnum.DryMatter, 0);
+                    }
                 }
             }
             _supplementFormulationn.Food = foodSelected;
@@ -141,7 +145,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             UpdateFoodList();
 
             // The food list changed, so any earlier optimisation result no longer applies.
-            _supplementFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Waiting;
+            _supplementFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Not_Optmized;
             PaintTotalRow();
         }
 
@@ -229,13 +233,13 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                         child.UpdateColors();
                     }
                 }
-                _supplementFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Waiting;
+                _supplementFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Not_Optmized;
                 PaintTotalRow();
                 _mainWindow.IsChanged = true;
                 foodDTO.UpdateColors();
-                // A change to the mix amount removes the mixer from the report and marks it to be
-                // cleared on save.
-                if (foodAttributeTypeId == FoodAttributeTypeEnum.Mix) {
+                // A change to the share changes the mix amount, which removes the mixer from the
+                // report and marks it to be cleared on save.
+                if (foodAttributeTypeId == FoodAttributeTypeEnum.SupplementPercent) {
                     _supplementFormulationn.MixerIsOnReport = false;
                     _clearMixer = true;
                 }
@@ -244,7 +248,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
 
         private void CheckBoxChanged(object sender, RoutedEventArgs e)
         {
-            _supplementFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Waiting;
+            _supplementFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Not_Optmized;
             PaintTotalRow();
 
             // SelectedIndex is used as the row index, so this relies on the click having selected
@@ -277,7 +281,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
         {
             // The current totals are copied into the lower "_old" row before optimising, so the
             // user can compare the figures before and after.
-            txt_formulationnEnum_old.Text = OptimizationStatus.Optimized.GetDisplayName();
+            txt_formulationnEnum_old.Text = OptimizationStatus.Previous.GetDisplayName();
             footer_value_mn_old.Text = footer_value_mn.Text;
             footer_supplement_percent_old.Text = footer_supplement_percent.Text;
             footer_mix_old.Text = footer_mix.Text;
@@ -323,17 +327,17 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                 }
             }
 
-            // Without a result the status is left as it was. Otherwise Accept and every other
+            // Without a result the status is left as it was. Otherwise Optimal and every other
             // quality map to the two optimised states.
             if (optimizationDTO != null && optimizationDTO.Result != null)
             {
-                if (optimizationDTO.Result.Quality == OptimizationQualityEnum.Accept)
+                if (optimizationDTO.Result.Quality == OptimizationQualityEnum.Optimal)
                 {
-                    _supplementFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.OptimizedAccept;
+                    _supplementFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Optmized;
                 }
                 else
                 {
-                    _supplementFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.OptimizedReject;
+                    _supplementFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Error;
                 }
             }
 
@@ -361,15 +365,15 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                 footer_supplement_percent.Foreground = Brushes.Black;
 
                 // Any status other than these three leaves the row colours as they already are.
-                if (_supplementFormulationn.FormulationnStatusType == FormulationnStatusTypeEnum.OptimizedAccept)
+                if (_supplementFormulationn.FormulationnStatusType == FormulationnStatusTypeEnum.Optmized)
                 {
                     PaintTotalRow(Brushes.Green, Brushes.White);
                 }
-                else if (_supplementFormulationn.FormulationnStatusType == FormulationnStatusTypeEnum.OptimizedReject)
+                else if (_supplementFormulationn.FormulationnStatusType == FormulationnStatusTypeEnum.Error)
                 {
                     PaintTotalRow(Brushes.Red, Brushes.White);
                 }
-                else if (_supplementFormulationn.FormulationnStatusType == FormulationnStatusTypeEnum.Waiting)
+                else if (_supplementFormulationn.FormulationnStatusType == FormulationnStatusTypeEnum.Not_Optmized)
                 {
                     PaintTotalRow(Brushes.Transparent, Brushes.Black);
                 }
@@ -413,7 +417,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                         restriction.Max = nutrientItem.Max;
                         if (_supplementFormulationn.Restriction.ContainsKey(nutrientItem.Restriction.Id))
                         {
-                            _supplementFormulationn.Restriction[nutrientItem.Restriction.Id].RestrictionValueType = RestrictionValueTypeEnum.Both;
+                            _supplementFormulationn.Restriction[nutrientItem.Restriction.Id].RestrictionValueType = RestrictionValueTypeEnum.MinMax;
                         }
                         else
                         {
@@ -426,7 +430,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                         restriction.Min = nutrientItem.Min;
                         if (_supplementFormulationn.Restriction.ContainsKey(nutrientItem.Restriction.Id))
                         {
-                            _supplementFormulationn.Restriction[nutrientItem.Restriction.Id].RestrictionValueType = RestrictionValueTypeEnum.Both;
+                            _supplementFormulationn.Restriction[nutrientItem.Restriction.Id].RestrictionValueType = RestrictionValueTypeEnum.MinMax;
                         }
                         else
                         {
@@ -595,11 +599,11 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
         {
             foreach (var dto in _food)
             {
-                if (dto.Food != null && dto.Food.FoodAttribute != null && dto.Food.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.ReducedCost))
+                if (dto.Food != null && dto.Food.FoodAttribute != null && dto.Food.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.ReduceCost))
                 {
                     // Reduced cost is shown only for a positive quantity. This method only turns
                     // the indicator on; RemoveReducedCost turns it off.
-                    if (dto.Food.FoodAttribute[FoodAttributeTypeEnum.ReducedCost].Quantity != null && dto.Food.FoodAttribute[FoodAttributeTypeEnum.ReducedCost].Quantity > 0)
+                    if (dto.Food.FoodAttribute[FoodAttributeTypeEnum.ReduceCost].Quantity != null && dto.Food.FoodAttribute[FoodAttributeTypeEnum.ReduceCost].Quantity > 0)
                     {
                         dto.VisibilityReduceCost = true;
                         dto.UpdateVisibilityReduceCost();
@@ -617,7 +621,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
         {
             foreach (var food in _food)
             {
-                if (food.Food != null && food.Food.FoodAttribute != null && food.Food.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.ReducedCost))
+                if (food.Food != null && food.Food.FoodAttribute != null && food.Food.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.ReduceCost))
                 {
                     food.VisibilityReduceCost = false;
                     food.UpdateVisibilityReduceCost();
@@ -630,8 +634,8 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
         /// </summary>
         public void ShowRestriction()
         {
-            // MasterLimited users get the Master profile's default restrictions.
-            var profileId = (MainWindow.User.Profile == ProfileEnum.MasterLimited ? ProfileEnum.Master : MainWindow.User.Profile);
+            // Nutritionist users get the Coordinator profile's default restrictions.
+            var profileId = (MainWindow.User.Profile == ProfileEnum.Nutritionist ? ProfileEnum.Coordinator : MainWindow.User.Profile);
             var restrictionList = _restrictionSupplementDefaultRepository.List(profileId, _supplementFormulationn);
 
             _nutrientRestriction = new Dictionary<string, Nutrient>();
@@ -661,7 +665,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             // Price, nutrients and display name are copied onto the formulation's own instance.
             // The list is then re-sorted and everything recalculated.
             var tmp = _supplementFormulationn.Food.ElementAt(foodIndex);
-            tmp.UpdateFoodAttribute(FoodAttributeTypeEnum.Price, food.FoodAttribute[FoodAttributeTypeEnum.Price]);
+            tmp.UpdateFoodAttribute(FoodAttributeTypeEnum.NaturalMatterValue, food.FoodAttribute[FoodAttributeTypeEnum.NaturalMatterValue]);
             tmp.Nutrient = food.Nutrient;
             tmp.ViewerName = food.ViewerName;
             _supplementFormulationn.FoodOrderBy();
@@ -671,7 +675,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             UpdateTotals();
             UpdateNutrientsList();
 
-            _supplementFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Waiting;
+            _supplementFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Not_Optmized;
             PaintTotalRow();
         }
 
@@ -852,7 +856,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                 {
                     foodDTO.TextChanged = true;
                 }
-                _supplementFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Waiting;
+                _supplementFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Not_Optmized;
                 PaintTotalRow();
             }
             UpdateTotals();
@@ -873,7 +877,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             var dto = (sender as FrameworkElement).DataContext as NutrientDTO;
             if (dto.IsChanged)
             {
-                _supplementFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Waiting;
+                _supplementFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Not_Optmized;
                 PaintTotalRow();
                 dto.IsChanged = false;
                 _mainWindow.IsChanged = true;
@@ -883,13 +887,13 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
 
         private void TextBox_MinLostFocus(object sender, RoutedEventArgs e)
         {
-            _formulationnFormPage.ValidMin(sender as TextBox, "12", FoodAttributeTypeEnum.Consumption);
+            _formulationnFormPage.ValidMin(sender as TextBox, "12", FoodAttributeTypeEnum.NaturalMatterMin);
 
             var foodDTO = (sender as FrameworkElement).DataContext as FoodDTO;
             var foodAttributeTypeId = (FoodAttributeTypeEnum)Convert.ToInt32((sender as FrameworkElement).Tag);
             if (foodDTO.Food.FoodAttribute[foodAttributeTypeId].IsChanged)
             {
-                _supplementFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Waiting;
+                _supplementFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Not_Optmized;
                 _mainWindow.IsChanged = true;
                 PaintTotalRow();
             }
@@ -897,13 +901,13 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
 
         private void TextBox_MaxLostFocus(object sender, RoutedEventArgs e)
         {
-            _formulationnFormPage.ValidMax(sender as TextBox, "11", FoodAttributeTypeEnum.InclusionRange);
+            _formulationnFormPage.ValidMax(sender as TextBox, "11", FoodAttributeTypeEnum.NaturalMatterMax);
 
             var foodDTO = (sender as FrameworkElement).DataContext as FoodDTO;
             var foodAttributeTypeId = (FoodAttributeTypeEnum)Convert.ToInt32((sender as FrameworkElement).Tag);
             if (foodDTO.Food.FoodAttribute[foodAttributeTypeId].IsChanged)
             {
-                _supplementFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Waiting;
+                _supplementFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Not_Optmized;
                 _mainWindow.IsChanged = true;
                 PaintTotalRow();
             }
@@ -915,7 +919,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             var dto = (sender as FrameworkElement).DataContext as NutrientDTO;
             if (dto.IsChanged)
             {
-                _supplementFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Waiting;
+                _supplementFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Not_Optmized;
                 PaintTotalRow();
                 _mainWindow.IsChanged = true;
                 dto.IsChanged = false;
@@ -928,7 +932,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             var dto = (sender as FrameworkElement).DataContext as NutrientDTO;
             if (dto.IsChanged)
             {
-                _supplementFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Waiting;
+                _supplementFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Not_Optmized;
                 PaintTotalRow();
                 _mainWindow.IsChanged = true;
                 dto.IsChanged = false;
@@ -956,9 +960,9 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                     if (element != null)
                     {
                         var dataContext = (FoodDTO)element.DataContext;
-                        if (dataContext != null && dataContext.Food != null && dataContext.Food.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.ReducedCost) && !String.IsNullOrEmpty(dataContext.Food.FoodAttribute[FoodAttributeTypeEnum.ReducedCost].QuantityText))
+                        if (dataContext != null && dataContext.Food != null && dataContext.Food.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.ReduceCost) && !String.IsNullOrEmpty(dataContext.Food.FoodAttribute[FoodAttributeTypeEnum.ReduceCost].QuantityText))
                         {
-                            element.ToolTip = dataContext.Food.FoodAttribute[FoodAttributeTypeEnum.ReducedCost].QuantityText;
+                            element.ToolTip = dataContext.Food.FoodAttribute[FoodAttributeTypeEnum.ReduceCost].QuantityText;
                         }
                         else
                         {

@@ -1,0 +1,9 @@
+namespace TELRAVIK.Formulation.Presentation.Pages
+{
+    /// <summary>
+    /// Change password page contract.
+    /// </summary>
+    public interface IChangePasswordPage
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace TELRAVIK.Formulation.Presentation.Pages
+{
+    /// <summary>
+    /// Reset password page contract.
+    /// </summary>
+    public interface IResetPasswordPage
+    {
+    }
+}
