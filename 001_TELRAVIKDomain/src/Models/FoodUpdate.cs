@@ -18,7 +18,7 @@ namespace TELRAVIK.Domain.Models
 
         public override String GetName()
         {
-            return String.Format("{0} {1}.{2}", Resources.Languages.StringsWords.Version, MatrizVersion, NutrientVersion);
+            return String.Format("{0} {1}.{2}", Resources.Languages.StringsWords.Foods, MatrizVersion, NutrientVersion);
         }
 
         /// <summary>

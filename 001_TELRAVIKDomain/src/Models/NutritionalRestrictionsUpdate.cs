@@ -12,7 +12,7 @@ namespace TELRAVIK.Domain.Models
 
         public override String GetName()
         {
-            return String.Format("{0} {1}", Resources.Languages.StringsWords.Version, RestrictionVersion);
+            return String.Format("{0} {1}", Resources.Languages.StringsWords.LevelsNutritions, RestrictionVersion);
         }
 
         /// <summary>
