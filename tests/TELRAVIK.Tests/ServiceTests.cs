@@ -183,7 +183,7 @@ namespace TELRAVIK.Tests
       IDictionary<string, FoodCategory> categories = Get<IFoodCategoryService>().GetAll();
       foreach (var row in foods)
         library.ValidateImport(row.Value, categories, foods, row.Key);
-      library.ImportAllCSV(foods);
+      library.ImportAllCSV(foods, null);
 
       ICollection<string> exported = library.ExportAllCSV(";");
       Assert.Equal(3, exported.Count);

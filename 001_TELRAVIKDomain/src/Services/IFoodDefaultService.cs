@@ -31,9 +31,9 @@ namespace TELRAVIK.Domain.Services
         void ValidateImport(Food food, IDictionary<string, FoodCategory> dicCategory, IDictionary<int, Food> dicFoodDefault, int line);
 
         /// <summary>
-        /// Returns a report of the import. A file import has no server version (foodUpdate null).
+        /// Returns a report of the import.
         /// </summary>
-        FoodDefaultImportReportDTO ImportAllCSV(IDictionary<int, Food> dicFoodDefault, FoodUpdate foodUpdate = null);
+        FoodDefaultImportReportDTO ImportAllCSV(IDictionary<int, Food> dicFoodDefault, FoodUpdate foodUpdate);
 
         ICollection<Food> GetById(int[] id);
 
