@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using TELRAVIK.Domain.Enums;
 using TELRAVIK.Domain.Models;
-using TELRAVIK.Domain.Repository.Implementation.SQLite;
+using TELRAVIK.Domain.Repository;
 using Xunit;
 
 namespace TELRAVIK.Tests
@@ -14,10 +14,8 @@ namespace TELRAVIK.Tests
     public void NewDatabaseStoresUserAndCustomerAndKeepsThemOnNextStart()
     {
       TestDatabase.Reset();
-      var users = new UserRepository(new HistoryUserAuthenticatedRepository());
-      // Only the contact and address pieces are used when a customer without farms is written and read.
-      var customers = new CustomerRepository(new ContactRepository(), new CustomerContactRepository(), new AddressRepository(),
-        new CustomerAddressRepository(), null, null, null, null, null);
+      var users = TestServices.Get<IUserRepository>();
+      var customers = TestServices.Get<ICustomerRepository>();
       var user = new User { Id = 7, Username = "ana", Password = "x", FirstName = "Ana", LastName = "Lima", Profile = ProfileEnum.Coordinator, Status = StatusUserEnum.Active };
       users.Create(user);
       var customer = new Customer
@@ -27,7 +25,7 @@ namespace TELRAVIK.Tests
       };
       customers.Create(customer);
 
-      new SQLiteRepository().InitializeDatabase(TestDatabase.ConnectionName);
+      TestServices.Get<ISQLiteRepository>().InitializeDatabase(TestDatabase.ConnectionName);
 
       var storedUser = users.GetById(7);
       Assert.Equal("ana", storedUser.Username);
@@ -42,7 +40,7 @@ namespace TELRAVIK.Tests
     public void NutrientListsHoldTheNutrientsTheFormulationsUseById()
     {
       TestDatabase.Reset();
-      var nutrients = new NutrientRepository();
+      var nutrients = TestServices.Get<INutrientRepository>();
 
       var ration = nutrients.GetAll(FormulationnEnum.Ration);
       var diet = nutrients.GetAll(FormulationnEnum.Diet);
@@ -61,7 +59,7 @@ namespace TELRAVIK.Tests
     {
       TestDatabase.Reset();
       var diet = new DietFormulationn { PhaseEnum = PhaseEnum.Adaptation, DryMatterConsumption = 9, StartWeight = 400, EndWeight = 500, AverageDailyGain = 1.5 };
-      var defaults = new RestrictionDietDefaultRepository();
+      var defaults = TestServices.Get<IRestrictionDietDefaultRepository>();
 
       var coordinator = defaults.List(ProfileEnum.Coordinator, diet).Values.Select(r => r.ToNutrient().Id);
       var tradeRepresentative = defaults.List(ProfileEnum.TradeRepresentative, diet).Values.Select(r => r.ToNutrient().Id);

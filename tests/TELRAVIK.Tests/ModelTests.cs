@@ -4,7 +4,7 @@ using Resources.Languages;
 using TELRAVIK.Domain.Enums;
 using TELRAVIK.Domain.Exceptions;
 using TELRAVIK.Domain.Models;
-using TELRAVIK.Domain.Services.Implementation;
+using TELRAVIK.Domain.Services;
 using Xunit;
 
 namespace TELRAVIK.Tests
@@ -97,7 +97,7 @@ namespace TELRAVIK.Tests
       };
 
       var list = new Dictionary<string, Nutrient>();
-      new NutrientService().GetNutrientList(list, new Dictionary<string, Nutrient> { { nutrient.ColumnName, nutrient } }, totals);
+      TestServices.Get<INutrientService>().GetNutrientList(list, new Dictionary<string, Nutrient> { { nutrient.ColumnName, nutrient } }, totals);
 
       Assert.Equal(2.5, nutrient.Min);
       Assert.Equal(3, nutrient.Max);

@@ -7,8 +7,7 @@ using TELRAVIK.Domain.Enums;
 using TELRAVIK.Domain.Models;
 using TELRAVIK.Domain.Parsers;
 using TELRAVIK.Domain.Repository;
-using TELRAVIK.Domain.Repository.Implementation.SQLite;
-using TELRAVIK.Domain.Services.Implementation;
+using TELRAVIK.Domain.Services;
 using Xunit;
 
 namespace TELRAVIK.Tests
@@ -19,34 +18,19 @@ namespace TELRAVIK.Tests
   {
     private readonly User user = new User { Id = 7, Username = "ana", Password = "x", FirstName = "Ana", LastName = "Lima", Profile = ProfileEnum.Nutritionist, Status = StatusUserEnum.Active };
 
-    // The SQLite repositories as App.OnStartup wires them, with a farm to hold the ration.
-    private RationFormulationnRepository NewRationRepository(out Farm farm)
+    // A new database with a farm to hold the ration.
+    private Farm NewFarm()
     {
       TestDatabase.Reset();
-      new UserRepository(new HistoryUserAuthenticatedRepository()).Create(user);
-      CustomerRepository customers = null;
-      FoodRepository foods = null;
-      FormulationnRepository formulationns = null;
-      var lazyCustomers = new Lazy<ICustomerRepository>(() => customers);
-      var lazyFormulationns = new Lazy<IFormulationnRepository>(() => formulationns);
-      var attributes = new FoodAttributeRepository();
-      var nutrients = new NutrientRepository();
-      var blends = new BlendRepository(attributes, nutrients, new FoodNutrientRepository(), new Lazy<IFoodRepository>(() => foods), lazyFormulationns, lazyCustomers);
-      foods = new FoodRepository(attributes, nutrients, new FoodNutrientRepository(), blends);
-      var mixers = new MixerRepository(new MixerAttributeRepository(), foods, attributes, lazyFormulationns, lazyCustomers);
-      formulationns = new FormulationnRepository(new FoodUserDefaultRepository(), mixers);
-      var rations = new RationFormulationnRepository(formulationns, foods, new RestrictionRepository(), attributes, mixers, lazyCustomers);
-      var farms = new FarmRepository(new AddressRepository(), new FarmAddressRepository(), rations, null, null, formulationns, lazyCustomers);
-      customers = new CustomerRepository(new ContactRepository(), new CustomerContactRepository(), new AddressRepository(), new CustomerAddressRepository(), farms, new FarmAddressRepository(), null, null, null);
+      TestServices.Get<IUserRepository>().Create(user);
       var customer = new Customer
       {
         Name = "Boa Vista", Code = "C1", Active = true, User = user, Address = new Address { City = "Goiânia" },
         Contact = new Dictionary<int, Contact> { { 1, new Contact { Name = "João", RepositoryMethod = RepositoryMethodEnum.Create } } },
         Farm = new List<Farm> { new Farm { Name = "Retiro", Address = new Address { City = "Goiânia" } } }
       };
-      customers.Create(customer);
-      farm = customer.Farm.Single();
-      return rations;
+      TestServices.Get<ICustomerRepository>().Create(customer);
+      return customer.Farm.Single();
     }
 
     // Protein comes on dry matter and every food has 80% of it, so the ration sees corn 10%,
@@ -88,7 +72,7 @@ namespace TELRAVIK.Tests
       var food = new ObservableCollection<FoodDTO>(FoodDTOParser.Parse(ration.Food, user.Profile, FormulationnEnum.Ration, ration.Consumption));
       var nutrient = new Dictionary<string, Nutrient> { { "Proteína Bruta (%)", Protein(minProtein) } };
       OptimizationDTO optimization = OptimizationParser.ToOptimizationDTO(food, nutrient, FormulationnEnum.Ration, user);
-      new OptimizationService().Optimize(optimization, FormulationnEnum.Ration);
+      TestServices.Get<IOptimizationService>().Optimize(optimization, FormulationnEnum.Ration);
       return optimization;
     }
 
@@ -102,9 +86,8 @@ namespace TELRAVIK.Tests
     {
       // Corn + soybean reach 20% protein at 75/25 for 1.10 a kilo; corn + cottonseed need
       // 50/50 for 1.15; so the least-cost mix leaves cottonseed out.
-      Farm farm;
-      RationFormulationnRepository rations = NewRationRepository(out farm);
-      var service = new RationFormulationnService(rations, new FoodAttributeRepository());
+      Farm farm = NewFarm();
+      var service = TestServices.Get<IRationFormulationnService>();
       var ration = new RationFormulationn
       {
         Name = "Ração mínimo custo", Farm = farm, RationCategoryEnum = RationCategoryEnum.Calf, Consumption = 1,
@@ -117,7 +100,7 @@ namespace TELRAVIK.Tests
       service.Formulate(ration, true, true);
 
       Assert.Equal(OptimizationQualityEnum.Optimal, optimization.Result.Quality);
-      double[] shares = Shares(rations.GetById(ration.RationFormulationnId));
+      double[] shares = Shares(TestServices.Get<IRationFormulationnRepository>().GetById(ration.RationFormulationnId));
       Assert.Equal(75, shares[0], 9);
       Assert.Equal(25, shares[1], 9);
       Assert.Equal(0, shares[2]);

@@ -8,8 +8,8 @@ using TELRAVIK.Domain.DTO;
 using TELRAVIK.Domain.Enums;
 using TELRAVIK.Domain.Exceptions;
 using TELRAVIK.Domain.Models;
-using TELRAVIK.Domain.Repository.Implementation.SQLite;
-using TELRAVIK.Domain.Services.Implementation;
+using TELRAVIK.Domain.Repository;
+using TELRAVIK.Domain.Services;
 using Xunit;
 
 namespace TELRAVIK.Tests
@@ -20,41 +20,18 @@ namespace TELRAVIK.Tests
   {
     private readonly User user = new User { Id = 7, Username = "ana", Password = "x", FirstName = "Ana", LastName = "Lima", Profile = ProfileEnum.Coordinator, Status = StatusUserEnum.Active };
 
-    private readonly NutrientRepository nutrients = new NutrientRepository();
-    private DietFormulationnRepository diets;
-    private RationFormulationnRepository rations;
-    private SupplementFormulationnRepository supplements;
-
-    // The repositories as App.OnStartup wires them (SQLite).
+    // A new database with a farm to hold the formulation.
     private Farm NewFarm()
     {
       TestDatabase.Reset();
-      new UserRepository(new HistoryUserAuthenticatedRepository()).Create(user);
-      CustomerRepository customers = null;
-      var lazyCustomers = new Lazy<TELRAVIK.Domain.Repository.ICustomerRepository>(() => customers);
-      var attributes = new FoodAttributeRepository();
-      FoodRepository foods = null;
-      FormulationnRepository formulationns = null;
-      var blends = new BlendRepository(attributes, nutrients, new FoodNutrientRepository(), new Lazy<TELRAVIK.Domain.Repository.IFoodRepository>(() => foods),
-        new Lazy<TELRAVIK.Domain.Repository.IFormulationnRepository>(() => formulationns), lazyCustomers);
-      foods = new FoodRepository(attributes, nutrients, new FoodNutrientRepository(), blends);
-      var mixers = new MixerRepository(new MixerAttributeRepository(), foods, attributes, new Lazy<TELRAVIK.Domain.Repository.IFormulationnRepository>(() => formulationns), lazyCustomers);
-      formulationns = new FormulationnRepository(new FoodUserDefaultRepository(), mixers);
-      diets = new DietFormulationnRepository(formulationns, foods, new RestrictionRepository(), attributes, mixers, lazyCustomers);
-      rations = new RationFormulationnRepository(formulationns, foods, new RestrictionRepository(), attributes, mixers, lazyCustomers);
-      supplements = new SupplementFormulationnRepository(formulationns, foods, new RestrictionRepository(), mixers, lazyCustomers);
-      var address = new AddressRepository();
-      var farmAddress = new FarmAddressRepository();
-      var farms = new FarmRepository(address, farmAddress, rations, diets, supplements, formulationns, lazyCustomers);
-      customers = new CustomerRepository(new ContactRepository(), new CustomerContactRepository(), address, new CustomerAddressRepository(), farms, farmAddress, null, null, null);
-
+      TestServices.Get<IUserRepository>().Create(user);
       var customer = new Customer
       {
         Name = "Boa Vista", Code = "C1", Active = true, User = user, Address = new Address { City = "Goiânia", State = "GO" },
         Contact = new Dictionary<int, Contact> { { 1, new Contact { Name = "João", RepositoryMethod = RepositoryMethodEnum.Create } } },
         Farm = new List<Farm> { new Farm { Name = "Retiro", Address = new Address { City = "Goiânia", State = "GO" } } }
       };
-      customers.Create(customer);
+      TestServices.Get<ICustomerRepository>().Create(customer);
       return customer.Farm.Single();
     }
 
@@ -83,8 +60,17 @@ namespace TELRAVIK.Tests
     // The nutrient totals of the formulation, as the formulation page shows them.
     private IDictionary<string, Nutrient> NutrientsOf(Formulationn formulationn, FormulationnEnum kind)
     {
-      var all = nutrients.GetAll(kind);
-      new NutrientService().GetNutrientList(all, new Dictionary<string, Nutrient>(), formulationn.GetNutrientResult());
+      var all = TestServices.Get<INutrientRepository>().GetAll(kind);
+      var restrictions = new Dictionary<string, Nutrient>();
+      // A diet's page merges its energy and protein restrictions (limits left open here, so the report's own check passes).
+      if (formulationn is DietFormulationn diet)
+        foreach (var restriction in TestServices.Get<IRestrictionDietDefaultRepository>().List(user.Profile, diet).Values)
+        {
+          var nutrient = restriction.ToNutrient();
+          nutrient.Min = nutrient.Max = null;
+          restrictions.Add(nutrient.ColumnName, nutrient);
+        }
+      TestServices.Get<INutrientService>().GetNutrientList(all, restrictions, formulationn.GetNutrientResult());
       return all;
     }
 
@@ -94,7 +80,7 @@ namespace TELRAVIK.Tests
       foreach (var chart in Directory.GetFiles(Path.GetTempPath(), formulationn.Name + "*.png")) File.Delete(chart);
       string path = Path.Combine(Path.GetTempPath(), formulationn.Name + ".pdf");
 
-      report.Export(path, new PDFService().GetSections(formulationn));
+      report.Export(path, TestServices.Get<IPDFService>().GetSections(formulationn));
 
       Assert.True(PdfReader.Open(path, PdfDocumentOpenMode.Import).PageCount > 0);
       Assert.NotEmpty(Directory.GetFiles(Path.GetTempPath(), formulationn.Name + "*.png"));
@@ -102,7 +88,7 @@ namespace TELRAVIK.Tests
 
     private DietFormulationn StoreDiet(Farm farm, string name, double startWeight, double endWeight)
     {
-      var service = new DietFormulationnService(diets, new TELRAVIK.Domain.Calculate.Implementation.PotentialAverageGainCalculation());
+      var service = TestServices.Get<IDietFormulationnService>();
       var diet = new DietFormulationn
       {
         Name = name, Farm = farm, PhaseEnum = PhaseEnum.Growth, BreedTypeEnum = BreedTypeEnum.Bos_Indicus, GenderEnum = GenderEnum.Full,
@@ -114,7 +100,7 @@ namespace TELRAVIK.Tests
       diet.UpdateFoodAttributes();
       diet.UpdateTotals();
       service.Formulate(diet, false, true);
-      var stored = diets.GetById(diet.DietFormulationnId);
+      var stored = TestServices.Get<IDietFormulationnRepository>().GetById(diet.DietFormulationnId);
       stored.UpdateFoodAttributes();
       stored.UpdateTotals();
       return stored;
@@ -135,7 +121,7 @@ namespace TELRAVIK.Tests
       var phases = new List<DietFormulationn> { StoreDiet(farm, "Recria", 300, 380), StoreDiet(farm, "Engorda", 380, 480) };
       var nutrientsOf = NutrientsOf(phases[0], FormulationnEnum.Diet);
       var consolidated = new ConsolidatedDietFormulationn();
-      consolidated.Consolidate(phases, user, null, nutrientsOf, new NutrientService());
+      consolidated.Consolidate(phases, user, TestServices.Get<IRestrictionDietDefaultRepository>(), nutrientsOf, TestServices.Get<INutrientService>());
 
       AssertExported(new ConsolidatedDietFormulationnPDFReportDTO(consolidated, nutrientsOf, user), consolidated);
     }
@@ -148,11 +134,11 @@ namespace TELRAVIK.Tests
         Name = "Ração relatório", Farm = NewFarm(), RationCategoryEnum = RationCategoryEnum.Calf, Consumption = 1,
         StartWeight = 200, EndWeight = 300, ConfinementDay = 60, AnimalQuantity = 50, MixTotal = 1000, BagTotal = 25, ExpirationDate = DateTime.Today.AddDays(90), Observation = "Lote 1"
       };
-      var service = new RationFormulationnService(rations, new FoodAttributeRepository());
+      var service = TestServices.Get<IRationFormulationnService>();
       service.Create(ration);
       ration.Food = new List<Food> { NewFood("Milho", FoodAttributeTypeEnum.RationPercent, 60, 3), NewFood("Farelo de soja", FoodAttributeTypeEnum.RationPercent, 40, 5) };
       service.Formulate(ration, false, true);
-      var stored = rations.GetById(ration.RationFormulationnId);
+      var stored = TestServices.Get<IRationFormulationnRepository>().GetById(ration.RationFormulationnId);
       stored.UpdateFoodAttributes();
 
       AssertExported(new RationFormulationnPDFReportDTO(stored, NutrientsOf(stored, FormulationnEnum.Ration), user), stored);
@@ -167,11 +153,11 @@ namespace TELRAVIK.Tests
         PeriodFormulationn = PeriodFormulationnEnum.Dry, Consumption = 100, StartWeight = 300, EndWeight = 400,
         ConfinementDay = 90, AnimalQuantity = 50, SupplementProductType = SupplementProductTypeEnum.Mineral, MixTotal = 1000, BagTotal = 25, ExpirationDate = DateTime.Today.AddDays(90), Observation = "Lote 1"
       };
-      var service = new SupplementFormulationnService(supplements);
+      var service = TestServices.Get<ISupplementFormulationnService>();
       service.Create(supplement);
       supplement.Food = new List<Food> { NewFood("Sal", FoodAttributeTypeEnum.SupplementPercent, 55, 1), NewFood("Ureia", FoodAttributeTypeEnum.SupplementPercent, 45, 2) };
       service.Formulate(supplement, false, true);
-      var stored = supplements.GetById(supplement.SupplementFormulationnId);
+      var stored = TestServices.Get<ISupplementFormulationnRepository>().GetById(supplement.SupplementFormulationnId);
       stored.UpdateFoodAttributes();
 
       AssertExported(new SupplementFormulationnPDFReportDTO(stored, NutrientsOf(stored, FormulationnEnum.Supplement), user), stored);
@@ -181,8 +167,8 @@ namespace TELRAVIK.Tests
     public void ReportOnAFormulationWithoutFoodsIsRefused()
     {
       var diet = new DietFormulationn { Name = "Dieta vazia", Farm = NewFarm(), PhaseEnum = PhaseEnum.Growth, StartWeight = 300, EndWeight = 450, AverageDailyGain = 1.5, DryMatterConsumption = 9, AnimalQuantity = 100 };
-      new DietFormulationnService(diets, null).Create(diet);
-      var stored = diets.GetById(diet.DietFormulationnId);
+      TestServices.Get<IDietFormulationnService>().Create(diet);
+      var stored = TestServices.Get<IDietFormulationnRepository>().GetById(diet.DietFormulationnId);
 
       var error = Assert.Throws<ValidationException>(() => new DietFormulationnPDFReportDTO(stored, NutrientsOf(stored, FormulationnEnum.Diet), user));
       Assert.Equal(StringsWords.AtLeastAFood, error.Message);

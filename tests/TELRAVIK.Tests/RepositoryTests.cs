@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using TELRAVIK.Domain.Enums;
 using TELRAVIK.Domain.Models;
-using TELRAVIK.Domain.Repository.Implementation.SQLite;
+using TELRAVIK.Domain.Repository;
 using Xunit;
 
 namespace TELRAVIK.Tests
@@ -11,16 +11,6 @@ namespace TELRAVIK.Tests
   public class RepositoryTests
   {
     private readonly User user = new User { Id = 7, Username = "ana", Password = "x", FirstName = "Ana", LastName = "Lima", Profile = ProfileEnum.Coordinator, Status = StatusUserEnum.Active };
-
-    // The customer pieces this test touches (contacts, addresses, farms without formulations) need no formulation repositories.
-    private CustomerRepository NewCustomerRepository()
-    {
-      var address = new AddressRepository();
-      var farmAddress = new FarmAddressRepository();
-      var farms = new FarmRepository(address, farmAddress, null, null, null, null, null);
-      return new CustomerRepository(new ContactRepository(), new CustomerContactRepository(), address,
-        new CustomerAddressRepository(), farms, farmAddress, null, null, null);
-    }
 
     private Customer NewCustomer(string name, string code, string contact)
     {
@@ -35,8 +25,8 @@ namespace TELRAVIK.Tests
     public void CustomerListSearchesContactsAndDeleteRemovesTheCustomer()
     {
       TestDatabase.Reset();
-      new UserRepository(new HistoryUserAuthenticatedRepository()).Create(user);
-      var customers = NewCustomerRepository();
+      TestServices.Get<IUserRepository>().Create(user);
+      var customers = TestServices.Get<ICustomerRepository>();
       var boaVista = NewCustomer("Boa Vista", "C1", "João");
       customers.Create(boaVista);
       customers.Create(NewCustomer("Santa Fé", "C2", "Maria"));
@@ -54,8 +44,8 @@ namespace TELRAVIK.Tests
     public void CustomerWithFarmIsReadWholeForExportAndBackupAndDeletedByUser()
     {
       TestDatabase.Reset();
-      new UserRepository(new HistoryUserAuthenticatedRepository()).Create(user);
-      var customers = NewCustomerRepository();
+      TestServices.Get<IUserRepository>().Create(user);
+      var customers = TestServices.Get<ICustomerRepository>();
       var customer = NewCustomer("Boa Vista", "C1", "João");
       customer.Farm = new List<Farm> { new Farm { Name = "Retiro", Address = new Address { City = "Goiânia" } } };
       customers.Create(customer);

@@ -5,8 +5,7 @@ using TELRAVIK.Domain.DTO;
 using TELRAVIK.Domain.Enums;
 using TELRAVIK.Domain.Models;
 using TELRAVIK.Domain.Repository;
-using TELRAVIK.Domain.Repository.Implementation.SQLite;
-using TELRAVIK.Domain.Services.Implementation;
+using TELRAVIK.Domain.Services;
 using Xunit;
 
 namespace TELRAVIK.Tests
@@ -14,39 +13,6 @@ namespace TELRAVIK.Tests
   [Collection("Database")]
   public class SqliteRepositoryTests
   {
-    /// <summary>The SQLite repositories joined as the program's container joins them.</summary>
-    private sealed class Repositories
-    {
-      public readonly FoodRepository Food;
-      public readonly BlendRepository Blend;
-      public readonly MixerRepository Mixer;
-      public readonly FormulationnRepository Formulationn;
-      public readonly SupplementFormulationnRepository Supplement;
-      public readonly CustomerRepository Customer;
-
-      public Repositories()
-      {
-        var customer = new Lazy<ICustomerRepository>(() => Customer);
-        var formulationn = new Lazy<IFormulationnRepository>(() => Formulationn);
-        var foodAttribute = new FoodAttributeRepository();
-        var nutrient = new NutrientRepository();
-        var foodNutrient = new FoodNutrientRepository();
-        Blend = new BlendRepository(foodAttribute, nutrient, foodNutrient, new Lazy<IFoodRepository>(() => Food), formulationn, customer);
-        Food = new FoodRepository(foodAttribute, nutrient, foodNutrient, Blend);
-        Mixer = new MixerRepository(new MixerAttributeRepository(), Food, foodAttribute, formulationn, customer);
-        Formulationn = new FormulationnRepository(new FoodUserDefaultRepository(), Mixer);
-        var restriction = new RestrictionRepository();
-        Supplement = new SupplementFormulationnRepository(Formulationn, Food, restriction, Mixer, customer);
-        var diet = new DietFormulationnRepository(Formulationn, Food, restriction, foodAttribute, Mixer, customer);
-        var ration = new RationFormulationnRepository(Formulationn, Food, restriction, foodAttribute, Mixer, customer);
-        var address = new AddressRepository();
-        var farmAddress = new FarmAddressRepository();
-        var farm = new FarmRepository(address, farmAddress, ration, diet, Supplement, Formulationn, customer);
-        Customer = new CustomerRepository(new ContactRepository(), new CustomerContactRepository(), address,
-          new CustomerAddressRepository(), farm, farmAddress, diet, Supplement, ration);
-      }
-    }
-
     private static Food NewFood(string name, double percent)
     {
       return new Food
@@ -69,7 +35,7 @@ namespace TELRAVIK.Tests
     }
 
     /// <summary>A customer with its default farm, and a supplement with two foods (60% and 40%) on it.</summary>
-    private static SupplementFormulationn NewSupplement(Repositories repositories)
+    private static SupplementFormulationn NewSupplement()
     {
       var farm = new Farm { Name = "Fazenda", IsDefault = true };
       var customer = new Customer
@@ -79,7 +45,7 @@ namespace TELRAVIK.Tests
         Address = new Address { City = "Goiânia" },
         Farm = new List<Farm> { farm }
       };
-      repositories.Customer.Create(customer);
+      TestServices.Get<ICustomerRepository>().Create(customer);
 
       var supplement = new SupplementFormulationn
       {
@@ -92,7 +58,7 @@ namespace TELRAVIK.Tests
           { 2, new Restriction { Min = 12, Max = 18, RestrictionValueType = RestrictionValueTypeEnum.MinMax } }
         }
       };
-      repositories.Supplement.Create(supplement);
+      TestServices.Get<ISupplementFormulationnRepository>().Create(supplement);
       return supplement;
     }
 
@@ -100,7 +66,7 @@ namespace TELRAVIK.Tests
     public void ApplicationVersionRecordedAtStartIsReadBackAndReplacedByANewerOne()
     {
       TestDatabase.Reset();
-      var repository = new ApplicationUpdateRepository();
+      var repository = TestServices.Get<IApplicationUpdateRepository>();
       Assert.Null(repository.GetLastVersion(ApplicationEnum.Formulationn));
 
       repository.Create(new ApplicationUpdate(1, 2, 3, ApplicationEnum.Formulationn, new DateTime(2017, 10, 30), 0));
@@ -117,7 +83,7 @@ namespace TELRAVIK.Tests
     public void EachPostponedUpdateRaisesTheCountOfItsOwnVersion()
     {
       TestDatabase.Reset();
-      var service = new ApplicationUpdateService(new ApplicationUpdateRepository(), new ApplicationUpdateRequestRepository());
+      var service = TestServices.Get<IApplicationUpdateService>();
 
       Assert.Equal(1, service.IncreaseRequest(new ApplicationUpdate(2, 0, 0, ApplicationEnum.Formulationn, DateTime.Today, 0)));
       Assert.Equal(2, service.IncreaseRequest(new ApplicationUpdate(2, 0, 0, ApplicationEnum.Formulationn, DateTime.Today, 0)));
@@ -128,7 +94,7 @@ namespace TELRAVIK.Tests
     public void LanguagesAreListedWithTheIdsUsersStore()
     {
       TestDatabase.Reset();
-      var cultures = new LanguageService(new LanguageRepository()).GetCulturesNames().CulturesNames;
+      var cultures = TestServices.Get<ILanguageService>().GetCulturesNames().CulturesNames;
 
       Assert.Equal(new Dictionary<string, int> { { "pt-BR", 1 }, { "es-ES", 2 } }, cultures);
     }
@@ -137,9 +103,8 @@ namespace TELRAVIK.Tests
     public void DownloadedRestrictionsReplaceTheDefaultsAndRecordTheirVersion()
     {
       TestDatabase.Reset();
-      var versions = new NutritionalRestrictionsUpdateRepositorySQLite();
-      var service = new RestrictionDefaultService(new RestrictionDietDefaultRepository(), new RestrictionRationDefaultRepository(),
-        new RestrictionSupplementDefaultRepository(), new RestrictionDefaultRepository(), new ExcelService(), versions);
+      var versions = TestServices.Get<INutritionalRestrictionsUpdateRepositorySQLite>();
+      var service = TestServices.Get<IRestrictionDefaultService>();
 
       var restrictions = service.GetAll();
       restrictions.Single(r => r.RestrictionId == 2).Min = 0.5;
@@ -160,10 +125,10 @@ namespace TELRAVIK.Tests
     public void SupplementFormulationIsSavedAndReadBackWithItsFoodsAndRestrictions()
     {
       TestDatabase.Reset();
-      var repositories = new Repositories();
-      var created = NewSupplement(repositories);
+      var supplements = TestServices.Get<ISupplementFormulationnRepository>();
+      var created = NewSupplement();
 
-      var stored = repositories.Supplement.GetById(created.SupplementFormulationnId);
+      var stored = supplements.GetById(created.SupplementFormulationnId);
 
       Assert.Equal("Proteinado", stored.Name);
       Assert.Equal(SupplementCategoryEnum.Production, stored.SupplementCategory);
@@ -175,21 +140,21 @@ namespace TELRAVIK.Tests
       Assert.Equal(16, stored.Food.Single(f => f.Name == "Milho").Nutrient["Proteína Bruta (%)"].Quantity);
       Assert.Equal(12, stored.Restriction[2].Min);
       Assert.Equal(18, stored.Restriction[2].Max);
-      Assert.Equal("Proteinado", repositories.Supplement.GetByFarm(created.Farm.Id).Single().Name);
+      Assert.Equal("Proteinado", supplements.GetByFarm(created.Farm.Id).Single().Name);
     }
 
     [Fact]
     public void BlendIsCreatedFromStoredFoodsAndDeletedBackIntoThem()
     {
       TestDatabase.Reset();
-      var repositories = new Repositories();
-      var supplement = repositories.Supplement.GetById(NewSupplement(repositories).SupplementFormulationnId);
-      var blendService = new BlendService(repositories.Blend);
+      var supplements = TestServices.Get<ISupplementFormulationnRepository>();
+      var supplement = supplements.GetById(NewSupplement().SupplementFormulationnId);
+      var blendService = TestServices.Get<IBlendService>();
 
       var blend = new Blend { Name = "Mistura", Formulationn = supplement, Food = supplement.Food.ToDictionary(f => f.Unique()) };
       blendService.Create(blend);
 
-      var withBlend = repositories.Supplement.GetById(supplement.SupplementFormulationnId);
+      var withBlend = supplements.GetById(supplement.SupplementFormulationnId);
       var storedBlend = Assert.IsType<Blend>(Assert.Single(withBlend.Food));
       Assert.Equal("Mistura", storedBlend.ViewerName);
       Assert.Equal(100, storedBlend.FoodAttribute[FoodAttributeTypeEnum.SupplementPercent].Quantity);
@@ -197,7 +162,7 @@ namespace TELRAVIK.Tests
 
       blendService.Delete(storedBlend);
 
-      var foods = repositories.Supplement.GetById(supplement.SupplementFormulationnId).Food;
+      var foods = supplements.GetById(supplement.SupplementFormulationnId).Food;
       Assert.Equal(2, foods.Count);
       Assert.All(foods, f => Assert.False(f is Blend || f.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.BlendPercent)));
     }
@@ -206,9 +171,9 @@ namespace TELRAVIK.Tests
     public void MixerPlanIsSavedAndReadBackWithTheQuantitiesItComputed()
     {
       TestDatabase.Reset();
-      var repositories = new Repositories();
-      var supplement = repositories.Supplement.GetById(NewSupplement(repositories).SupplementFormulationnId);
-      var mixerService = new MixerService(repositories.Mixer);
+      var supplements = TestServices.Get<ISupplementFormulationnRepository>();
+      var supplement = supplements.GetById(NewSupplement().SupplementFormulationnId);
+      var mixerService = TestServices.Get<IMixerService>();
 
       mixerService.AddMixer(supplement, 500);
       foreach (var food in supplement.Food.ToList())
@@ -217,7 +182,7 @@ namespace TELRAVIK.Tests
       }
       mixerService.Save(supplement, false);
 
-      var stored = repositories.Supplement.GetById(supplement.SupplementFormulationnId);
+      var stored = supplements.GetById(supplement.SupplementFormulationnId);
       mixerService.GetByFormulationnId(stored);
       var mixer = Assert.Single(stored.Mixer.Values);
       Assert.Equal(500, mixer.MixerAttribute[MixerAttributeTypeEnum.Capacity].Quantity);
@@ -225,8 +190,8 @@ namespace TELRAVIK.Tests
       Assert.Equal(300, stored.Food.Single(f => f.Name == "Milho").FoodAttribute[FoodAttributeTypeEnum.MixerMN].Quantity.Value, 6);
 
       // Formulating again with the mixers cleared drops the plan while the foods still point at it.
-      new SupplementFormulationnService(repositories.Supplement).Formulate(stored, true, false);
-      var reformulated = repositories.Supplement.GetById(supplement.SupplementFormulationnId);
+      TestServices.Get<ISupplementFormulationnService>().Formulate(stored, true, false);
+      var reformulated = supplements.GetById(supplement.SupplementFormulationnId);
       Assert.Empty(reformulated.Mixer);
       Assert.All(reformulated.Food, f => Assert.Null(f.Mixer));
     }

@@ -127,9 +127,10 @@ namespace TELRAVIK.Domain.DTO
         /// </summary>
         private double CalcNutrient(NutrientTypeEnum nutrientType, Food food)
         {
-            // SingleOrDefault throws if two entries share the same nutrient type.
+            // Throws if a food holds two nutrients of the type. Among the formulation's totals, the
+            // restriction on the type (e.g. the diet's energy limit, in ELg or EM by profile) comes first.
             var foodNutrient = food.Nutrient.Values.SingleOrDefault(fn => fn.Nutrient.NutrientTypeEnum == nutrientType);
-            var nutrient = Nutrient.Values.SingleOrDefault(n => n.NutrientTypeEnum == nutrientType);
+            var nutrient = Nutrient.Values.Where(n => n.NutrientTypeEnum == nutrientType).OrderByDescending(n => n.IsRestriction).FirstOrDefault();
 
             //Cuidado:
             //Caso a formulação não obtenha esse nutriente esse item não entrará no gráfico
