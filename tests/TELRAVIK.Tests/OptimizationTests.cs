@@ -100,10 +100,11 @@ namespace TELRAVIK.Tests
       service.Formulate(ration, true, true);
 
       Assert.Equal(OptimizationQualityEnum.Optimal, optimization.Result.Quality);
-      double[] shares = Shares(TestServices.Get<IRationFormulationnRepository>().GetById(ration.RationFormulationnId));
-      Assert.Equal(75, shares[0], 9);
-      Assert.Equal(25, shares[1], 9);
-      Assert.Equal(0, shares[2]);
+      // The stored foods come back sorted by their shown names.
+      IDictionary<string, double> shares = TestServices.Get<IRationFormulationnRepository>().GetById(ration.RationFormulationnId).Food.ToDictionary(f => f.Name, f => f.FoodAttribute[FoodAttributeTypeEnum.RationPercent].Quantity.Value);
+      Assert.Equal(75, shares["Milho"], 9);
+      Assert.Equal(25, shares["Farelo de soja"], 9);
+      Assert.Equal(0, shares["Farelo de algodão"]);
     }
 
     [Fact]

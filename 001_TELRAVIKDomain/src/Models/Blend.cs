@@ -411,9 +411,9 @@ namespace TELRAVIK.Domain.Models
                 }
                 else
                 {
-                    // For rations and supplements, mix kilograms follow the same split as the
-                    // formulation quantity.
-                    food.FoodAttribute[FoodAttributeTypeEnum.MixKg].Quantity = blendPercentFormulationn * foodPercentInBlend;
+                    // For rations and supplements, the blend's mix kilograms are split the same
+                    // way as its formulation quantity.
+                    food.FoodAttribute[FoodAttributeTypeEnum.MixKg].Quantity = this.FoodAttribute[FoodAttributeTypeEnum.MixKg].Quantity * foodPercentInBlend;
                     food.FoodAttribute[FoodAttributeTypeEnum.MixKg].UpdateValue();
                 }
             }

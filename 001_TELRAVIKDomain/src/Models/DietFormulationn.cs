@@ -196,10 +196,10 @@ namespace TELRAVIK.Domain.Models {
             if (f.FoodAttribute.TryGetValue(FoodAttributeTypeEnum.NaturalMatterValue, out naturalMatterValue) &&
                 f.FoodAttribute.TryGetValue(FoodAttributeTypeEnum.DryMatter, out dryMatter)) {
                 double quantity = 0d;
-                if (dryMatter.Quantity > 0) {
+                if (dryMatter.Quantity > 0 && naturalMatterValue.Quantity.HasValue) {
                     // Price per unit of dry matter is the natural matter price divided by the dry
                     // matter percentage, e.g. 200 at 40% gives 500. A zero or missing dry matter
-                    // percentage gives 0.
+                    // percentage, or a price not typed yet, gives 0.
                     quantity = (((double)naturalMatterValue.Quantity / (double)dryMatter.Quantity) * 100d);
                 }
                 FoodAttribute dryMatterValue = new FoodAttribute(quantity);

@@ -32,10 +32,17 @@ namespace TELRAVIK.Domain.Models
         /// </summary>
         public string Number { get; set; }
 
+        private string _viewerName;
+
         /// <summary>
-        /// Name shown in the formulation; lists are sorted by it.
+        /// Name shown in the formulation; lists are sorted by it. A library food has none of its
+        /// own and shows its Name.
         /// </summary>
-        public string ViewerName { get; set; }
+        public string ViewerName
+        {
+            get { return _viewerName ?? Name; }
+            set { _viewerName = value; }
+        }
 
         public FoodCategory FoodCategory { get; set; }
 

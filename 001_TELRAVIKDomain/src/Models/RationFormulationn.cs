@@ -65,7 +65,7 @@ namespace TELRAVIK.Domain.Models
 
         /// <summary>
         /// Needs MixTotal set; an empty MixTotal throws. Example: 25 percent of a MixTotal of 1000
-        /// gives 250 MixKg.
+        /// gives 250 MixKg. A share left empty (a cleared cell) counts as 0.
         /// </summary>
         private void UpdateMixFood(Food f, int index, int? blendIndex)
         {
@@ -73,7 +73,7 @@ namespace TELRAVIK.Domain.Models
 
             if (f.FoodAttribute.TryGetValue(FoodAttributeTypeEnum.RationPercent, out foodAttribute))
             {
-                f.UpdateFoodAttribute(FoodAttributeTypeEnum.MixKg, new FoodAttribute(foodAttribute.Quantity.Value * this.MixTotal.Value / 100));
+                f.UpdateFoodAttribute(FoodAttributeTypeEnum.MixKg, new FoodAttribute(foodAttribute.Quantity.GetValueOrDefault() * this.MixTotal.Value / 100));
 
                 this.UpdateDryMatterMixKg(index, blendIndex);
             }
@@ -203,7 +203,9 @@ namespace TELRAVIK.Domain.Models
 
         /// <summary>
         /// Resets the natural matter limits to their defaults, or clears them when no default
-        /// exists, and always clears ReduceCost. Absent keys are left absent.
+        /// exists, and always clears ReduceCost. Absent keys are left absent. The defaults are the
+        /// library limits, given for a ration eaten at 2% of live weight, so they are scaled to
+        /// the consumption: a maximum of 3 becomes 4 at 1.5%.
         /// </summary>
         public override void SetFoodRestrictionDefaultFood(Food food)
         {
@@ -211,14 +213,14 @@ namespace TELRAVIK.Domain.Models
             {
                 FoodAttribute maxDefault = null;
                 food.FoodAttribute.TryGetValue(FoodAttributeTypeEnum.NaturalMatterMaxDefault, out maxDefault);
-                food.FoodAttribute[FoodAttributeTypeEnum.NaturalMatterMax].Quantity = maxDefault == null ? null : maxDefault.Quantity;
+                food.FoodAttribute[FoodAttributeTypeEnum.NaturalMatterMax].Quantity = maxDefault == null ? null : maxDefault.Quantity * 2 / this.Consumption;
             }
 
             if (food.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.NaturalMatterMin))
             {
                 FoodAttribute minDefault = null;
                 food.FoodAttribute.TryGetValue(FoodAttributeTypeEnum.NaturalMatterMinDefault, out minDefault);
-                food.FoodAttribute[FoodAttributeTypeEnum.NaturalMatterMin].Quantity = minDefault == null ? null : minDefault.Quantity;
+                food.FoodAttribute[FoodAttributeTypeEnum.NaturalMatterMin].Quantity = minDefault == null ? null : minDefault.Quantity * 2 / this.Consumption;
             }
 
             if (food.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.ReduceCost))

@@ -67,7 +67,7 @@ namespace TELRAVIK.Domain.Models
 
         /// <summary>
         /// Needs MixTotal set; an empty MixTotal throws. Example: 25 percent of a MixTotal of 1000
-        /// gives 250 MixKg.
+        /// gives 250 MixKg. A share left empty (a cleared cell) counts as 0.
         /// </summary>
         private void UpdateMixFood(Food f, int index, int? blendIndex)
         {
@@ -77,7 +77,7 @@ namespace TELRAVIK.Domain.Models
             {
                 // Integer division never occurs here because Quantity is a double, so 12.5 percent
                 // of 1000 stays 12.5 * 1000 / 100 = 125.
-                f.UpdateFoodAttribute(FoodAttributeTypeEnum.MixKg, new FoodAttribute(foodAttribute.Quantity.Value * this.MixTotal.Value / 100));
+                f.UpdateFoodAttribute(FoodAttributeTypeEnum.MixKg, new FoodAttribute(foodAttribute.Quantity.GetValueOrDefault() * this.MixTotal.Value / 100));
 
                 this.UpdateDryMatterMixKg(index, blendIndex);
             }

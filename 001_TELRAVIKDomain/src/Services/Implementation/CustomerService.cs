@@ -195,27 +195,18 @@ namespace TELRAVIK.Domain.Services.Implementation
 
         /// <summary>
         /// Full customers keyed by code, the key the import uses to find customers that already
-        /// exist. A customer without a code cannot be exported.
+        /// exist. A customer without a code is left out (the list page has warned about it).
         /// </summary>
         public IDictionary<string, Customer> Export(int[] id)
         {
-            IDictionary<string, Customer> customers;
             try
             {
-                customers = _customerRepository.GetById(id);
+                return _customerRepository.GetById(id);
             }
             catch (RepositoryException e)
             {
                 throw new ServiceException(e.Message, e);
             }
-
-            // The repository leaves out customers whose code is empty.
-            if (id != null && customers.Count < id.Distinct().Count())
-            {
-                throw new ValidationException(id.Length > 1 ? StringsWords.CodeExportationRequiredWithItems : StringsWords.CodeExportationRequired, "customer.Code");
-            }
-
-            return customers;
         }
 
         /// <summary>
@@ -466,13 +457,12 @@ namespace TELRAVIK.Domain.Services.Implementation
                 throw new ValidationException(StringsWords.MustMaxCharaterName, "customer.Name");
             }
 
-            // The code is the key of exported customers, so every customer needs one.
-            if (string.IsNullOrWhiteSpace(customer.Code))
+            // The code is optional: it is the key of exported customers, and the list page leaves
+            // customers without one out of an export.
+            if (customer.Code != null)
             {
-                throw new ValidationException(StringsWords.CodeExportationRequired, "customer.Code");
+                customer.Code = customer.Code.Trim();
             }
-
-            customer.Code = customer.Code.Trim();
 
             if (!string.IsNullOrEmpty(customer.Observation))
             {
@@ -496,7 +486,7 @@ namespace TELRAVIK.Domain.Services.Implementation
                 throw new ValidationException(StringsWords.NotSaveCustomer);
             }
 
-            Customer sameCode = _customerRepository.GetByCode(customer.User.Id, customer.Code);
+            Customer sameCode = string.IsNullOrEmpty(customer.Code) ? null : _customerRepository.GetByCode(customer.User.Id, customer.Code);
             if (sameCode != null && sameCode.Id != customer.Id)
             {
                 throw new ValidationException(StringsWords.CustomerExist, "customer.Code");
@@ -504,9 +494,9 @@ namespace TELRAVIK.Domain.Services.Implementation
         }
 
         /// <summary>
-        /// The repository writes a contact only by its RepositoryMethod: a filled contact is
-        /// created or updated, a stored contact left empty is deleted, and an empty new one is
-        /// skipped.
+        /// The repository writes a contact only by its RepositoryMethod: a stored contact is
+        /// updated and a new one created, even when left empty, since the formulation
+        /// repositories read a customer's formulations only together with its first contact.
         /// </summary>
         private void SetContactMethod(Customer customer)
         {
@@ -517,18 +507,7 @@ namespace TELRAVIK.Domain.Services.Implementation
 
             foreach (var contact in customer.Contact.Values)
             {
-                bool filled = !string.IsNullOrWhiteSpace(contact.Name)
-                              || !string.IsNullOrWhiteSpace(contact.PhoneNumber)
-                              || !string.IsNullOrWhiteSpace(contact.Email);
-
-                if (contact.Id > 0)
-                {
-                    contact.RepositoryMethod = filled ? RepositoryMethodEnum.Update : RepositoryMethodEnum.Delete;
-                }
-                else
-                {
-                    contact.RepositoryMethod = filled ? RepositoryMethodEnum.Create : RepositoryMethodEnum.Default;
-                }
+                contact.RepositoryMethod = contact.Id > 0 ? RepositoryMethodEnum.Update : RepositoryMethodEnum.Create;
             }
         }
 

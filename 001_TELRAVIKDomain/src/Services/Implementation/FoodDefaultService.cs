@@ -170,6 +170,16 @@ namespace TELRAVIK.Domain.Services.Implementation
 
             Food food = formulationn.ToFood(user, foodName.Trim());
             food.Number = string.Empty;
+            // A saved formulation gives its nutrients on natural matter (Nutrient.ConvertDryMatter),
+            // as a ration's or supplement's totals are; a diet's totals are on dry matter.
+            if (formulationn.GetFormulationnTypeEnum() == FormulationnEnum.Diet)
+            {
+                double dryMatter = food.FoodDefaultAttribute[FoodDefaultAttributeTypeEnum.DryMatter].Quantity ?? 0;
+                foreach (FoodNutrient foodNutrient in food.Nutrient.Values)
+                {
+                    foodNutrient.Quantity = foodNutrient.Quantity * dryMatter / 100;
+                }
+            }
             food.FoodCategory.FoodCategoryDefaultTypeEnum = food.FoodCategory.FoodCategoryTypeEnum;
 
             try
@@ -225,7 +235,8 @@ namespace TELRAVIK.Domain.Services.Implementation
         #region -> CSV <-
 
         /// <summary>
-        /// The header line and one line per library food, by name. The user's own foods
+        /// The header line and one line per library food, by name; nothing at all when the library
+        /// has no food, so an empty library is neither exported nor uploaded. The user's own foods
         /// (special products and formulations saved as foods) are not part of the library.
         /// </summary>
         public ICollection<string> ExportAllCSV(string separator)
@@ -233,7 +244,7 @@ namespace TELRAVIK.Domain.Services.Implementation
             var lines = new List<string>();
             try
             {
-                IDictionary<string, Nutrient> dicNutrient = _nutrientRepository.GetAll();
+                IDictionary<string, Nutrient> dicNutrient = GetLibraryNutrients();
 
                 var sb = new StringBuilder();
                 sb.Append(CSVUtil.WriteColumn(StringsWords.Code, separator));
@@ -252,6 +263,10 @@ namespace TELRAVIK.Domain.Services.Implementation
                 var foods = _foodDefaultRepository.List().Values
                     .Where(f => f.FoodCategory.FoodCategoryTypeEnum != FoodCategoryTypeEnum.Default)
                     .OrderBy(f => f.Name);
+                if (!foods.Any())
+                {
+                    return new List<string>();
+                }
                 foreach (var food in foods)
                 {
                     sb.Clear();
@@ -449,7 +464,7 @@ namespace TELRAVIK.Domain.Services.Implementation
             }
 
             var numberFormat = new NumberFormatInfo() { NumberDecimalSeparator = decimalSeparator, NumberGroupSeparator = groupSeparator };
-            IDictionary<string, Nutrient> dicNutrient = _nutrientRepository.GetAll();
+            IDictionary<string, Nutrient> dicNutrient = GetLibraryNutrients();
 
             // Each column after the fixed ones is either a default attribute (by description) or
             // a nutrient (by column name).
@@ -534,6 +549,18 @@ namespace TELRAVIK.Domain.Services.Implementation
                 throw parseException;
             }
             return dicFoodDefault;
+        }
+
+        /// <summary>
+        /// The nutrients a library food carries, by column name. Dry matter is the food's attribute
+        /// column of the same name, and NDT and moisture are worked out by the formulations from
+        /// each food's energy and dry matter, so a food carrying them would give them twice.
+        /// </summary>
+        private IDictionary<string, Nutrient> GetLibraryNutrients()
+        {
+            return _nutrientRepository.GetAll().Values
+                .Where(n => n.NutrientTypeEnum != NutrientTypeEnum.DryMatter && n.NutrientTypeEnum != NutrientTypeEnum.NDT && n.NutrientTypeEnum != NutrientTypeEnum.Humidity)
+                .ToDictionary(n => n.ColumnName);
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using Resources.Languages;
 using System.Collections.Generic;
+using System.Linq;
 using TELRAVIK.Domain.Enums;
 using TELRAVIK.Domain.Exceptions;
 using TELRAVIK.Domain.Models;
@@ -44,11 +45,23 @@ namespace TELRAVIK.Domain.Services.Implementation
             }
         }
 
+        /// <summary>
+        /// The repository lists every displayed nutrient. NDT and moisture are worked out by the
+        /// formulations from the food's energy and dry matter, so the food does not carry them.
+        /// </summary>
         public Food GetById(int id)
         {
             try
             {
-                return _foodRepository.GetById(id);
+                Food food = _foodRepository.GetById(id);
+                if (food != null && food.Nutrient != null)
+                {
+                    foreach (var derived in food.Nutrient.Where(n => n.Value.Nutrient.NutrientTypeEnum == NutrientTypeEnum.NDT || n.Value.Nutrient.NutrientTypeEnum == NutrientTypeEnum.Humidity).ToList())
+                    {
+                        food.Nutrient.Remove(derived.Key);
+                    }
+                }
+                return food;
             }
             catch (RepositoryException e)
             {

@@ -551,7 +551,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                                     // several JSON values one after another.
                                     jsonReader.SupportMultipleContent = true;
                                     JsonSerializer serializer = new JsonSerializer();
-                                    serializer.TypeNameHandling = TypeNameHandling.None;
+                                    serializer.TypeNameHandling = TypeNameHandling.All;
                                     while (jsonReader.Read())
                                     {
                                         // Each value holds a single customer; only the first entry
@@ -755,6 +755,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                         // the finally block deletes that whole folder.
                         backupPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "NI");
                         var fileToSave = System.IO.Path.Combine(backupPath, "backupNI.nie");
+                        Directory.CreateDirectory(backupPath);
                         CompressionUtil.CompressionFile(tempfile, fileToSave);
                         Backup backup = new Backup();
                         backup.User = MainWindow.User;
@@ -950,7 +951,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                         {
                             jsonReader.SupportMultipleContent = true;
                             JsonSerializer serializer = new JsonSerializer();
-                            serializer.TypeNameHandling = TypeNameHandling.None;
+                            serializer.TypeNameHandling = TypeNameHandling.All;
                             while (jsonReader.Read())
                             {
                                 dic = serializer.Deserialize<IDictionary<int, Customer>>(jsonReader);

@@ -488,7 +488,9 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
 
                 try
                 {
-                    DialogPage dialog = new DialogPage(dialogType, report.ShowMessage(), this._mainWindow);
+                    // The food report is only used for its error rows: a restrictions import that
+                    // went through is reported as the restrictions update.
+                    DialogPage dialog = new DialogPage(dialogType, report.Error.Count > 0 ? report.ShowMessage() : StringsWords.UpdatedVersionRestrictionBackup, this._mainWindow);
                     dialog.ShowDialog();
 
                 }

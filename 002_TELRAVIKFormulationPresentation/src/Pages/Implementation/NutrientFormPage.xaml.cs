@@ -205,6 +205,11 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             {
                 Nutrient nutrient = kvpNutrient.Value;
                 string key = kvpNutrient.Key;
+                // The dry matter row is the food's attribute, added after the loop.
+                if (nutrient.NutrientTypeEnum == NutrientTypeEnum.DryMatter)
+                {
+                    continue;
+                }
                 // Copy nutrient, to put IsEditable true or false, this is for not modify the nutrient DALHashtable
                 Nutrient _nutrient = new Nutrient
                 {

@@ -66,7 +66,8 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             ICollection<FoodNutrientDTO> foodNutrientList = new List<FoodNutrientDTO>();
             if (foodDefault != null && foodDefault.Nutrient != null)
             {
-                foreach (var foodNutrient in foodDefault.Nutrient.Values)
+                // The library's dry matter nutrient is left out: the row below shows the attribute.
+                foreach (var foodNutrient in foodDefault.Nutrient.Values.Where(n => n.Nutrient.NutrientTypeEnum != NutrientTypeEnum.DryMatter))
                 {
                     foodNutrientList.Add(new FoodNutrientDTO() { FoodNutrient = foodNutrient });
                 }

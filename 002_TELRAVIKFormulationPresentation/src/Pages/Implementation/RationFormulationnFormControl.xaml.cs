@@ -250,6 +250,9 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             _rationFormulationn = _rationFormulationnRepository.GetById(id);
             _rationFormulationn.Id = 0;
             _rationFormulationn.RationFormulationnId = 0;
+            // Creating a ration with restrictions points them to the gross-protein default of its
+            // customer's user profile; the customers listed are the logged-in user's.
+            _rationFormulationn.Farm.Customer.User = MainWindow.User;
             BindFormulationn();
         }
 

@@ -125,6 +125,9 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
         public Formulationn SetFormulationn(int id)
         {
             _clearMixer = false;
+            // The page is reused: the limits of the ration shown before must not be merged into
+            // this one's nutrients; ShowRestriction loads this ration's own.
+            _nutrientRestriction = null;
             // Resets footer colours and the status text before loading, so nothing from the
             // previous ration remains.
             PaintTotalRow(Brushes.Transparent, Brushes.Black);
@@ -191,15 +194,16 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                         food.UpdateFoodAttribute(FoodAttributeTypeEnum.DryMatter, new FoodAttribute());
                     }
 
-                    // The library limits are given for a ration eaten at 2% of live weight; they
-                    // become the food's limits, and the defaults the limits go back to, for this
-                    // ration's consumption.
+                    // The library limits are given for a ration eaten at 2% of live weight: the
+                    // food's limits are scaled to this ration's consumption, and the library values
+                    // are kept as the defaults, which SetFoodRestrictionDefaultFood scales again
+                    // when the limits go back to them.
                     FoodAttribute consummationKg = null;
                     if (food.FoodDefaultAttribute.TryGetValue(FoodDefaultAttributeTypeEnum.RationMin, out consummationKg))
                     {
                         //Mn
                         //Quantidade x2/consumo 
-                        food.UpdateFoodAttribute(FoodAttributeTypeEnum.NaturalMatterMinDefault, (consummationKg.Quantity.Value * 2) / _rationFormulationn.Consumption.Value);
+                        food.UpdateFoodAttribute(FoodAttributeTypeEnum.NaturalMatterMinDefault, consummationKg.Quantity.Value);
                         food.UpdateFoodAttribute(FoodAttributeTypeEnum.NaturalMatterMin, (consummationKg.Quantity.Value * 2) / _rationFormulationn.Consumption.Value);
                     }
                     else
@@ -211,7 +215,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                     if (food.FoodDefaultAttribute.TryGetValue(FoodDefaultAttributeTypeEnum.RationMax, out consumoMsKg))
                     {
                         //Quantidade x2/consumomn
-                        food.UpdateFoodAttribute(FoodAttributeTypeEnum.NaturalMatterMaxDefault, (consumoMsKg.Quantity.Value * 2) / _rationFormulationn.Consumption.Value);
+                        food.UpdateFoodAttribute(FoodAttributeTypeEnum.NaturalMatterMaxDefault, consumoMsKg.Quantity.Value);
                         food.UpdateFoodAttribute(FoodAttributeTypeEnum.NaturalMatterMax, (consumoMsKg.Quantity.Value * 2) / _rationFormulationn.Consumption.Value);
                     }
                     else

@@ -82,6 +82,9 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
         public Domain.Models.Formulationn SetFormulationn(int id)
         {
             _clearMixer = false;
+            // The page is reused: the limits of the supplement shown before must not be merged
+            // into this one's nutrients; ShowRestriction loads this supplement's own.
+            _nutrientRestriction = null;
 
             // The total row is reset to neutral and "waiting" before loading. The final
             // PaintTotalRow repaints it from the loaded status and totals.

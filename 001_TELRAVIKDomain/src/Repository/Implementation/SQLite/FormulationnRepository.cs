@@ -580,6 +580,14 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLite
                                             food.FoodAttribute = new Dictionary<FoodAttributeTypeEnum, FoodAttribute>();
                                             food.Nutrient = new Dictionary<string, FoodNutrient>();
                                             (food as Blend).Food = new Dictionary<string, Food>();
+                                            // Components read before this row wait in a blend
+                                            // that holds only the Id (see below).
+                                            var waiting = formulationn.Food.Where(fo => fo.Id == food.Id).FirstOrDefault() as Blend;
+                                            if (waiting != null)
+                                            {
+                                                (food as Blend).Food = waiting.Food;
+                                                formulationn.Food.Remove(waiting);
+                                            }
 
                                             formulationn.Food.Add(food as Blend);
                                         }
@@ -591,10 +599,18 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLite
                                     else if (reader["FoodAssociateId"] != DBNull.Value)
                                     {
                                         var foodBlendId = Convert.ToInt32(reader["FoodBlendId"]);
-                                        // The blend is found by Id among foods already added. This
-                                        // requires an earlier row to have created it; otherwise
-                                        // blend is null and the next line throws.
+                                        // The blend is found by Id among foods already added. The
+                                        // rows come unordered and a blend is stored after its
+                                        // foods, so a component read first is kept in a blend
+                                        // holding only the Id until the blend's own row comes.
                                         var blend = formulationn.Food.Where(fo => fo.Id == foodBlendId).FirstOrDefault() as Blend;
+                                        if (blend == null)
+                                        {
+                                            blend = new Blend();
+                                            blend.Id = foodBlendId;
+                                            blend.Food = new Dictionary<string, Food>();
+                                            formulationn.Food.Add(blend);
+                                        }
                                         if (!blend.Food.ContainsKey(food.Unique()))
                                         {
                                             food.FoodAttribute = new Dictionary<FoodAttributeTypeEnum, FoodAttribute>();
