@@ -1,7 +1,4 @@
 using System;
-using System.ComponentModel;
-using System.Linq;
-using System.Reflection;
 
 namespace TELRAVIK.Infrastructure.Enum
 {
@@ -22,18 +19,7 @@ where T : struct
                 throw new ArgumentException(String.Format("Must be of Enum type.", type.Name));
             }
 
-            MemberInfo[] memberInfo = type.GetMember(enumerationValue.ToString());
-            if (memberInfo.Length > 0)
-            {
-                object[] attrs = memberInfo[0].GetCustomAttributes(typeof(DescriptionAttribute), false);
-
-                if (attrs.Length > 0)
-                {
-                    return ((DescriptionAttribute)attrs[0]).Description;
-                }
-            }
-
-            return enumerationValue.ToString();
+            return ((System.Enum)(object)enumerationValue).GetDescription();
         }
     }
 }
