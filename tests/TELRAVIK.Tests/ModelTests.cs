@@ -115,5 +115,14 @@ namespace TELRAVIK.Tests
       Assert.False(local.IsOutdated(new FoodUpdate { MatrizVersion = 3, NutrientVersion = 5 }));
       Assert.False(local.IsOutdated(new FoodUpdate { MatrizVersion = 2, NutrientVersion = 9 }));
     }
+
+    // App.Version: the formulation program's own version is read from its build, so an offer of that same version is not newer.
+    [Fact]
+    public void FormulationProgramVersionIsReadFromItsBuild()
+    {
+      var version = new ApplicationUpdate(typeof(TELRAVIK.Formulation.Presentation.DomainContainer).Assembly, ApplicationEnum.Formulationn, DateTime.Today);
+
+      Assert.False(version.CheckNewUpdate(new ApplicationUpdate(1, 0, 0, ApplicationEnum.Formulationn, DateTime.Today, 0)));
+    }
   }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using MigraDocCore.DocumentObjectModel.IO;
 using PdfSharpCore.Pdf.IO;
 using Resources.Languages;
 using TELRAVIK.Domain.DTO;
@@ -112,6 +113,21 @@ namespace TELRAVIK.Tests
       var diet = StoreDiet(NewFarm(), "Dieta relatório", 300, 450);
 
       AssertExported(new DietFormulationnPDFReportDTO(diet, NutrientsOf(diet, FormulationnEnum.Diet), user), diet);
+    }
+
+    // The sections the PDF viewer offers and the diet's indication are named by their texts, not by [[member]].
+    [Fact]
+    public void DietReportShowsTheTextsOfItsEnumValues()
+    {
+      var diet = StoreDiet(NewFarm(), "Dieta textos", 300, 450);
+      var report = new DietFormulationnPDFReportDTO(diet, NutrientsOf(diet, FormulationnEnum.Diet), user);
+      report.ReportSection = TestServices.Get<IPDFService>().GetSections(diet);
+
+      string text = DdlWriter.WriteToString(report.CreateDocument());
+
+      Assert.Contains(string.Format("{0} - {1}", StringsWords.BreedTypeEnum_Bos_Indicus, StringsWords.PhaseEnum_Growth), text);
+      Assert.DoesNotContain("[[", text);
+      Assert.Equal(StringsWords.ReportSectionTypeEnum_Economic_Data, report.ReportSection[ReportSectionTypeEnum.Economic_Data].Name);
     }
 
     [Fact]

@@ -324,7 +324,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                     var itemPage = new FarmFormPage(_farmService, _farmRepository, Customer, _tableUtil);
                     itemPage.SetMainWindow(_mainWindow);
                     itemPage.SetSubTitleAdd();
-                    itemPage.ShowDialog();
+                    ((IFarmFormPage)itemPage).ShowDialog();
                 }
                 else
                 {
@@ -350,7 +350,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             Farm farm = ((FrameworkElement)sender).DataContext as Farm;
             itemPage.SetSubTitleUpdate();
             itemPage.GetFarm(farm.Id);
-            itemPage.ShowDialog();
+            ((IFarmFormPage)itemPage).ShowDialog();
         }
 
         private void SetSubTitle(string subTitle)

@@ -794,6 +794,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
 
             Food foodItem = _dietFormulationn.Food.ElementAt(position);
             foodItem.UpdateFoodAttribute(FoodAttributeTypeEnum.NaturalMatterValue, food.FoodAttribute[FoodAttributeTypeEnum.NaturalMatterValue]);
+            foodItem.UpdateFoodAttribute(FoodAttributeTypeEnum.DryMatter, food.FoodAttribute[FoodAttributeTypeEnum.DryMatter]);
             foodItem.Nutrient = food.Nutrient;
             foodItem.ViewerName = food.ViewerName;
             // The formulation is reordered because the display name may have changed.

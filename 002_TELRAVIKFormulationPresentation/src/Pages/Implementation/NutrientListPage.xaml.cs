@@ -67,7 +67,9 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             if (foodDefault != null && foodDefault.Nutrient != null)
             {
                 // The library's dry matter nutrient is left out: the row below shows the attribute.
-                foreach (var foodNutrient in foodDefault.Nutrient.Values.Where(n => n.Nutrient.NutrientTypeEnum != NutrientTypeEnum.DryMatter))
+                // NDT and moisture are worked out by the formulations, so library foods don't carry them.
+                foreach (var foodNutrient in foodDefault.Nutrient.Values.Where(n => n.Nutrient.NutrientTypeEnum != NutrientTypeEnum.DryMatter
+                    && n.Nutrient.NutrientTypeEnum != NutrientTypeEnum.NDT && n.Nutrient.NutrientTypeEnum != NutrientTypeEnum.Humidity))
                 {
                     foodNutrientList.Add(new FoodNutrientDTO() { FoodNutrient = foodNutrient });
                 }

@@ -131,7 +131,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             // Resets footer colours and the status text before loading, so nothing from the
             // previous ration remains.
             PaintTotalRow(Brushes.Transparent, Brushes.Black);
-            txt_formulationnEnum.Text = OptimizationStatus.Default.GetDisplayName();
+            txt_formulationnEnum.Text = OptimizationStatus.Default.GetDescription();
 
             _rationFormulationn = _rationFormulationnRepository.GetById(id);
             // Attributes are recalculated before UpdateFoodList parses them into row DTOs.
@@ -786,6 +786,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             }
             var foodFormulationn = _rationFormulationn.Food.ElementAt(count);
             foodFormulationn.UpdateFoodAttribute(FoodAttributeTypeEnum.NaturalMatterValue, food.FoodAttribute[FoodAttributeTypeEnum.NaturalMatterValue]);
+            foodFormulationn.UpdateFoodAttribute(FoodAttributeTypeEnum.DryMatter, food.FoodAttribute[FoodAttributeTypeEnum.DryMatter]);
             foodFormulationn.Nutrient = food.Nutrient;
             foodFormulationn.ViewerName = food.ViewerName;
             // Reorder, then recalculate, then rebuild the rows, so the row mapping follows the new

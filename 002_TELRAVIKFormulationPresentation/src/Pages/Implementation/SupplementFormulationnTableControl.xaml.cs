@@ -665,10 +665,11 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                     break;
                 }
             }
-            // Price, nutrients and display name are copied onto the formulation's own instance.
+            // Price, dry matter, nutrients and display name are copied onto the formulation's own instance.
             // The list is then re-sorted and everything recalculated.
             var tmp = _supplementFormulationn.Food.ElementAt(foodIndex);
             tmp.UpdateFoodAttribute(FoodAttributeTypeEnum.NaturalMatterValue, food.FoodAttribute[FoodAttributeTypeEnum.NaturalMatterValue]);
+            tmp.UpdateFoodAttribute(FoodAttributeTypeEnum.DryMatter, food.FoodAttribute[FoodAttributeTypeEnum.DryMatter]);
             tmp.Nutrient = food.Nutrient;
             tmp.ViewerName = food.ViewerName;
             _supplementFormulationn.FoodOrderBy();
