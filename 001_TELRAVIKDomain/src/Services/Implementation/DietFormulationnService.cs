@@ -252,12 +252,7 @@ namespace TELRAVIK.Domain.Services.Implementation
             }
 
             // The confinement days come from the weight gain, so equal weights give no period.
-            if (dietFormulationn.EndWeight == dietFormulationn.StartWeight)
-            {
-                throw new ValidationException(StringsWords.WeightEndMaiorInitialWeight, "df.EndWeight");
-            }
-
-            if (dietFormulationn.EndWeight < dietFormulationn.StartWeight)
+            if (dietFormulationn.EndWeight <= dietFormulationn.StartWeight)
             {
                 throw new ValidationException(StringsWords.WeightEndMaiorInitialWeight, "df.EndWeight");
             }
