@@ -1,8 +1,11 @@
 using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.IO;
 using System.Linq;
 using TELRAVIK.Domain.Enums;
 using TELRAVIK.Domain.Models;
 using TELRAVIK.Domain.Repository;
+using TELRAVIK.Domain.Repository.Implementation.SQLite;
 using Xunit;
 
 namespace TELRAVIK.Tests
@@ -34,6 +37,22 @@ namespace TELRAVIK.Tests
       Assert.Equal("Boa Vista", storedCustomer.Name);
       Assert.True(storedCustomer.Active);
       Assert.Equal("João", storedCustomer.Contact[1].Name);
+    }
+
+    [Fact]
+    public void EmptyDatabaseFileLeftByAConnectionIsGivenTheSchema()
+    {
+      TestDatabase.Reset();
+      var repository = TestServices.Get<ISQLiteRepository>();
+      repository.ClearDatabase(TestDatabase.ConnectionName);
+      var connectionString = new SQLiteRepository().GetConnectionString(TestDatabase.ConnectionName);
+      File.WriteAllBytes(new SqlConnectionStringBuilder(connectionString.Split(';')[0]).DataSource, new byte[0]);
+
+      repository.InitializeDatabase(TestDatabase.ConnectionName);
+
+      var users = TestServices.Get<IUserRepository>();
+      users.Create(new User { Id = 8, Username = "rui", Password = "x", FirstName = "Rui", LastName = "Sá", Profile = ProfileEnum.Coordinator, Status = StatusUserEnum.Active });
+      Assert.Equal("rui", users.GetById(8).Username);
     }
 
     [Fact]
