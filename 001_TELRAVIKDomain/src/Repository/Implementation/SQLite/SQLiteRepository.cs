@@ -21,7 +21,8 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLite
 
         /// <summary>
         /// Creates the folder and the database from the embedded Schema.sql when the file is
-        /// missing or empty (0 bytes, as a connection opened before the schema leaves it), then brings the file up to date with MigrateToV3. Progress goes to the log file;
+        /// missing or empty (0 bytes, as a connection opened before the schema leaves it), then
+        /// brings the file up to date with MigrateToV3. Progress goes to the log file;
         /// a failure throws, since nothing works without the database.
         /// </summary>
         public void InitializeDatabase(string connectionName)
