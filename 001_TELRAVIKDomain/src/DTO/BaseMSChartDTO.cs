@@ -395,9 +395,8 @@ namespace TELRAVIK.Domain.DTO
         {
             Chart chart = GetChart(title);
 
-            // One series is added per value, each bound to the full array, so n values give n
-            // identical stacked series.
-            for (int i = 0; i < kvpArray.Length; i++)
+            // A single series is added, bound to the full array of values.
+            if (kvpArray.Length > 0)
             {
                 //Create a new data series
                 Series series = new Series();
@@ -641,11 +640,10 @@ namespace TELRAVIK.Domain.DTO
                                 // Each ingredient taken out of a blend is given the blend's Mixer,
                                 // so the flattened list still tells which mixer it belongs to.
                                 f.Mixer = food.Mixer;
-                            }
 
-                            // A null entry is still added to the flat list, so the list can hold
-                            // nulls from blends.
-                            this.Food.Add(item.Value);
+                                // Only entries with a food object are added to the flat list.
+                                this.Food.Add(item.Value);
+                            }
                         }
                     }
                     else
