@@ -774,11 +774,11 @@ namespace TELRAVIK.Domain.DTO
                                 }
                                 // Components inherit the mixer of their blend.
                                 foodBlend.Mixer = foodAux.Mixer;
-                            }
 
-                            // Null components are still added, so the list may contain nulls and
-                            // the sort below would then fail on ViewerName.
-                            Food.Add(foodFormulation.Value);
+                                // Null components are skipped, so the list holds no nulls and
+                                // the sort below can read ViewerName.
+                                Food.Add(foodBlend);
+                            }
                         }
                     }
                     else
