@@ -216,7 +216,7 @@ namespace TELRAVIK.Domain.DTO
 
             d = new Dictionary<string, string>();
             d.Add(string.Format("{0} {1}:", Resources.Languages.StringsWords.GPD, Resources.Languages.StringsWords.Formulated.ToLower()), string.Format("{0} {1}", ConvertUtil.ToString(this.DietFormulationn.AverageDailyGain, 3), Resources.Languages.StringsWords.DayKg));
-            d.Add(string.Format("{0} {1}:", Resources.Languages.StringsWords.CMS, Resources.Languages.StringsWords.Formulated.ToLower()), string.Format("{0} {1} ({2}% PV)", ConvertUtil.ToString(this.DietFormulationn.DryMatterConsumption, 3), ConvertUtil.ToString(this.DietFormulationn.CalcDryMatterConsumptionPercent(), 3), Resources.Languages.StringsWords.DayKg));
+            d.Add(string.Format("{0} {1}:", Resources.Languages.StringsWords.CMS, Resources.Languages.StringsWords.Formulated.ToLower()), string.Format("{0} {1} ({2}% PV)", ConvertUtil.ToString(this.DietFormulationn.DryMatterConsumption, 3), Resources.Languages.StringsWords.DayKg, ConvertUtil.ToString(this.DietFormulationn.CalcDryMatterConsumptionPercent(), 3)));
             d.Add(string.Format("{0}:", char.ToUpper(Resources.Languages.StringsWords.DaysInConfinement[0]) + Resources.Languages.StringsWords.DaysInConfinement.Substring(1).ToLower()), ConvertUtil.ToString(this.DietFormulationn.CalcConfinementDay()));
             d.Add(string.Format("{0}:", Resources.Languages.StringsWords.CountAnimals), ConvertUtil.ToString(this.DietFormulationn.AnimalQuantity));
             d.Add(string.Format("{0}:", Resources.Languages.StringsWords.KgProducedCab), ConvertUtil.ToString(this.DietFormulationn.CalcArrobaProduced(), 3));
@@ -515,16 +515,16 @@ namespace TELRAVIK.Domain.DTO
                 {
                     d = new Dictionary<int, string>();
                     d.Add(0, food.ViewerName);
-                    d.Add(1, food.Mixer.Order.ToString());
+                    d.Add(1, food.Mixer != null ? food.Mixer.Order.ToString() : "-");
                     d.Add(2, ConvertUtil.ToString(food.FoodAttribute[FoodAttributeTypeEnum.NaturalMatterFormulationn].Quantity, 3));
                     // A positive MixerAdjust quantity takes precedence over MixerMN.
-                    if (food.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.MixerAdjust) && food.FoodAttribute[FoodAttributeTypeEnum.MixerAdjust].Quantity > 0)
+                    if (food.Mixer != null && food.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.MixerAdjust) && food.FoodAttribute[FoodAttributeTypeEnum.MixerAdjust].Quantity > 0)
                     {
                         // Mixer order n goes in column n + 2. For example, mixer 1 goes in column
                         // 3 and mixer 3 in column 5, which matches the headers built above.
                         d.Add(food.Mixer.Order + 2, ConvertUtil.ToString(food.FoodAttribute[FoodAttributeTypeEnum.MixerAdjust].Quantity, 3));
                     }
-                    else
+                    else if (food.Mixer != null)
                     {
                         d.Add(food.Mixer.Order + 2, ConvertUtil.ToString(food.FoodAttribute[FoodAttributeTypeEnum.MixerMN].Quantity, 3));
                     }
