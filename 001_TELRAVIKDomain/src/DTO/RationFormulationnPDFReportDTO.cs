@@ -590,15 +590,15 @@ namespace TELRAVIK.Domain.DTO
                     mapColumn.Add(0, food.ViewerName);
 
                     // Coluna 2 - Misturador do alimento
-                    mapColumn.Add(1, food.Mixer.Order.ToString());
+                    mapColumn.Add(1, food.Mixer != null ? food.Mixer.Order.ToString() : "-");
 
                     // Coluna 3 - Porcentagem da ração do alimento
                     mapColumn.Add(2, ConvertUtil.ToString(food.FoodAttribute[FoodAttributeTypeEnum.RationPercent].Quantity, 3));
 
                     // Coluna 4 - Porcentagem da ração do alimento no valor do misturador, se não, a quantidade MN do misturador
-                    if (food.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.MixerAdjust) && food.FoodAttribute[FoodAttributeTypeEnum.MixerAdjust].Quantity > 0)
+                    if (food.Mixer != null && food.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.MixerAdjust) && food.FoodAttribute[FoodAttributeTypeEnum.MixerAdjust].Quantity > 0)
                         mapColumn.Add(food.Mixer.Order + 2, ConvertUtil.ToString(food.FoodAttribute[FoodAttributeTypeEnum.MixerAdjust].Quantity, 3));
-                    else
+                    else if (food.Mixer != null)
                         mapColumn.Add(food.Mixer.Order + 2, ConvertUtil.ToString(food.FoodAttribute[FoodAttributeTypeEnum.MixerMN].Quantity, 3));
                     
                     mapLine.Add(mapLine.Count, mapColumn);
