@@ -457,21 +457,20 @@ namespace TELRAVIK.Domain.DTO
                     {
                         line = new Dictionary<int, string>();
                         line.Add(0, food.ViewerName);
-                        // This dereferences Mixer unconditionally, so every selected ingredient
-                        // with a positive supplement percent is expected to have a mixer assigned
-                        // at this point.
-                        line.Add(1, food.Mixer.Order.ToString());
+                        // An ingredient without a mixer assigned shows a dash in the mixer column
+                        // and no quantity in the mixer columns.
+                        line.Add(1, food.Mixer != null ? food.Mixer.Order.ToString() : "-");
                         line.Add(2, ConvertUtil.ToString(food.FoodAttribute[FoodAttributeTypeEnum.SupplementPercent].Quantity, 3));
                         // A positive mixer adjustment takes precedence over the plain natural
                         // matter quantity; a zero or absent adjustment falls back to MixerMN.
-                        if (food.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.MixerAdjust) && food.FoodAttribute[FoodAttributeTypeEnum.MixerAdjust].Quantity > 0)
+                        if (food.Mixer != null && food.FoodAttribute.ContainsKey(FoodAttributeTypeEnum.MixerAdjust) && food.FoodAttribute[FoodAttributeTypeEnum.MixerAdjust].Quantity > 0)
                         {
                             // Mixer order N puts the quantity in column N + 2, so mixers 1 to 3
                             // land in columns 3 to 5, which match the three mixer headers built
                             // above. The other mixer columns in this row stay unset.
                             line.Add(food.Mixer.Order + 2, ConvertUtil.ToString(food.FoodAttribute[FoodAttributeTypeEnum.MixerAdjust].Quantity, 3));
                         }
-                        else
+                        else if (food.Mixer != null)
                         {
                             line.Add(food.Mixer.Order + 2, ConvertUtil.ToString(food.FoodAttribute[FoodAttributeTypeEnum.MixerMN].Quantity, 3));
                         }
