@@ -78,17 +78,15 @@ namespace TELRAVIK.Domain.Models {
         }
 
         public double CalcArrobaProducedCostTotal() {
-            double otherCost = !OtherCost.HasValue ? (double)0.0 : OtherCost.Value;
-
             double arrobaProduced = CalcArrobaProduced();
             // A zero gain, including all yields or weights missing, returns 0 instead of dividing
             // by zero.
             if (arrobaProduced == 0d) {
                 return (double)0.0;
             }
-            // Other cost is added once here, although CalcDailyNutritionalCostTotal already
+            // Other cost is not added here, because CalcDailyNutritionalCostTotal already
             // spreads it over the confinement days.
-            return ((CalcDailyNutritionalCostTotal() * CalcConfinementDay()) + otherCost) / arrobaProduced;
+            return (CalcDailyNutritionalCostTotal() * CalcConfinementDay()) / arrobaProduced;
         }
 
         public double CalcArrobaProducedCost() {
