@@ -68,8 +68,8 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLServer
                             {
                                 // INSERT ... SELECT from dbo.User adds a row only when the user
                                 // exists and IsDeleted = 0. Otherwise no row is written,
-                                // SCOPE_IDENTITY() returns NULL, and Convert.ToInt32 turns that
-                                // into an Id of 0 while the delete still commits.
+                                // SCOPE_IDENTITY() returns NULL, and the save is refused so the
+                                // delete is rolled back.
                                 string strCmd = $@"INSERT INTO dbo.[FoodUpdate]
                                                             (UserId
                                                             ,ListSeparator
@@ -110,7 +110,10 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLServer
                                 // without being enlisted in it.
                                 cmd.Transaction = trans;
 
-                                foodUpdate.Id = Convert.ToInt32(cmd.ExecuteScalar());
+                                object newId = cmd.ExecuteScalar();
+                                if (newId == null || newId == DBNull.Value)
+                                    throw new ValidationException(Resources.Languages.StringsWords.UserWasDeleted);
+                                foodUpdate.Id = Convert.ToInt32(newId);
                             }
                             trans.Commit();
                         }
