@@ -1010,7 +1010,11 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLServer
 
                                 command.Transaction = transaction;
 
-                                command.ExecuteNonQuery();
+                                if (command.ExecuteNonQuery() == 0)
+                                {
+                                    transaction.Rollback();
+                                    throw new RepositoryException(Resources.Languages.StringsWords.IncorrectPassword, null);
+                                }
 
                                 _userPasswordHistoryRepository.PasswordHistory(userId, newPassword, false, connection, transaction);
 
