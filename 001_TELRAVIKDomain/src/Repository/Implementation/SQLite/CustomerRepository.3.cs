@@ -285,7 +285,7 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLite
 
 								if (contactId != 0)
 								{
-									if (customer.Contact.ContainsKey(contactId) == false)
+									if (customer.Contact.Values.Any(x => x.Id == contactId) == false)
 									{
 										Contact contact = new Contact();
 										contact.Id = contactId;
@@ -533,6 +533,63 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLite
                                 var foodBlendId = (reader["FoodBlendId"] == DBNull.Value) ? 0 : Convert.ToInt32(reader["FoodBlendId"].ToString());
 
                                 var foodCategoryTypeId = (reader["FoodCategoryTypeId"] == DBNull.Value) ? 0 : Convert.ToInt32(reader["FoodCategoryTypeId"].ToString());
+
+                                //FOOD RESTRICTION
+                                var restrictionDefaultId = (reader["RestrictionDefaultId"] == DBNull.Value) ? 0 : Convert.ToInt32(reader["RestrictionDefaultId"].ToString());
+                                // The SQL joins each kind of restriction default only when the
+                                // matching subtype row exists. The nutrient columns therefore
+                                // come from the list that matches this formulation's kind.
+                                if (restrictionDefaultId != 0 && formulationn != null && formulationn.Restriction != null)
+                                {
+                                    Restriction restrictionItem = null;
+                                    if (formulationn.Restriction.ContainsKey(restrictionDefaultId))
+                                    {
+                                        restrictionItem = formulationn.Restriction[restrictionDefaultId];
+                                    }
+                                    else
+                                    {
+                                        restrictionItem = new Restriction();
+                                        formulationn.Restriction.Add(restrictionDefaultId, restrictionItem);
+                                    }
+
+                                    restrictionItem.Id = restrictionDefaultId;
+
+                                    // A restriction id can arrive once as Max and once as Min,
+                                    // on different rows. The value type is reset from each
+                                    // row, and the check below turns it into MinMax once both
+                                    // bounds have been seen. For example, a Max 12 row
+                                    // followed by a Min 3 row gives Min 3, Max 12, MinMax.
+                                    restrictionItem.RestrictionValueType = ((reader["RestrictionValueTypeId"] == DBNull.Value) ? 0 : (RestrictionValueTypeEnum)Convert.ToInt32(reader["RestrictionValueTypeId"].ToString()));
+                                    if (restrictionItem.RestrictionValueType == RestrictionValueTypeEnum.Max)
+                                    {
+                                        restrictionItem.Max = (reader["RestrictionValue"] == DBNull.Value) ? (double?)0 : Convert.ToDouble(reader["RestrictionValue"].ToString());
+                                    }
+                                    else if (restrictionItem.RestrictionValueType == RestrictionValueTypeEnum.Min)
+                                    {
+                                        restrictionItem.Min = (reader["RestrictionValue"] == DBNull.Value) ? (double?)0 : Convert.ToDouble(reader["RestrictionValue"].ToString());
+                                    }
+
+                                    if (restrictionItem.Min.HasValue && restrictionItem.Max.HasValue)
+                                    {
+                                        restrictionItem.RestrictionValueType = RestrictionValueTypeEnum.MinMax;
+                                    }
+
+                                    if (restrictionItem.Nutrient == null)
+                                    {
+                                        restrictionItem.Nutrient = new Dictionary<string, Nutrient>();
+                                    }
+                                    // Restriction nutrients are keyed by name, so two
+                                    // nutrients with the same name are merged. The first one
+                                    // read keeps its id and type.
+                                    var iN = (reader["RestrictionNutrientName"] == DBNull.Value) ? null : reader["RestrictionNutrientName"].ToString();
+                                    if (iN != null && restrictionItem.Nutrient.ContainsKey(iN) == false)
+                                    {
+                                        Nutrient nutrient1 = new Nutrient();
+                                        nutrient1.Id = ((reader["RestrictionNutrientId"] == DBNull.Value) ? 0 : Convert.ToInt32(reader["RestrictionNutrientId"].ToString()));
+                                        nutrient1.NutrientTypeEnum = ((reader["RestrictionTypeNutrientId"] == DBNull.Value) ? 0 : (NutrientTypeEnum)Convert.ToInt32(reader["RestrictionTypeNutrientId"]));
+                                        restrictionItem.Nutrient[iN] = nutrient1;
+                                    }
+                                }
                                 if (foodId > 0)
                                 {
                                     Food food = null;
@@ -578,18 +635,6 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLite
                                                 mix.Order = mixOrder;
                                                 formulationn.Mixer[mixOrder] = mix;
                                                 mix.MixerAttribute = new Dictionary<MixerAttributeTypeEnum, MixerAttribute>();
-                                            }
-
-                                            // Mixer attributes are read only on the row that first
-                                            // builds the food, and the first quantity read for
-                                            // each attribute type is kept.
-                                            MixerAttributeTypeEnum mixerAttributeType = (reader["MixerAttributeTypeId"] == DBNull.Value) ? 0 : (MixerAttributeTypeEnum)Convert.ToInt32(reader["MixerAttributeTypeId"]);
-                                            if (!mix.MixerAttribute.ContainsKey(mixerAttributeType))
-                                            {
-                                                MixerAttribute mixerAttribute = new MixerAttribute();
-                                                mixerAttribute.MixerAttributeType = mixerAttributeType;
-                                                mixerAttribute.Quantity = (reader["MixerAttributeQuantity"] == DBNull.Value) ? (double?)0 : Convert.ToInt32(reader["MixerAttributeQuantity"]);
-                                                mix.MixerAttribute[mixerAttributeType] = mixerAttribute;
                                             }
 
                                         }
@@ -654,63 +699,21 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLite
                                         hash[formId].Add(foodId, food);
                                     }
 
-                                    //FOOD RESTRICTION
-                                    var restrictionDefaultId = (reader["RestrictionDefaultId"] == DBNull.Value) ? 0 : Convert.ToInt32(reader["RestrictionDefaultId"].ToString());
-                                    // The SQL joins each kind of restriction default only when the
-                                    // matching subtype row exists. The nutrient columns therefore
-                                    // come from the list that matches this formulation's kind.
-                                    if (restrictionDefaultId != 0 && formulationn.Restriction != null)
+                                    //MIXER ATTRIBUTE
+                                    Mixer foodMix = null;
+                                    // Mixer attributes are read on every row of the food, and
+                                    // the first quantity read for each attribute type is kept.
+                                    if (food.Mixer != null && formulationn.Mixer.TryGetValue(food.Mixer.Order, out foodMix))
                                     {
-                                        Restriction restrictionItem = null;
-                                        if (formulationn.Restriction.ContainsKey(restrictionDefaultId))
+                                        MixerAttributeTypeEnum mixerAttributeType = (reader["MixerAttributeTypeId"] == DBNull.Value) ? 0 : (MixerAttributeTypeEnum)Convert.ToInt32(reader["MixerAttributeTypeId"]);
+                                        if (!foodMix.MixerAttribute.ContainsKey(mixerAttributeType))
                                         {
-                                            restrictionItem = formulationn.Restriction[restrictionDefaultId];
-                                        }
-                                        else
-                                        {
-                                            restrictionItem = new Restriction();
-                                            formulationn.Restriction.Add(restrictionDefaultId, restrictionItem);
-                                        }
-
-                                        restrictionItem.Id = restrictionDefaultId;
-                                        
-                                        // A restriction id can arrive once as Max and once as Min,
-                                        // on different rows. The value type is reset from each
-                                        // row, and the check below turns it into MinMax once both
-                                        // bounds have been seen. For example, a Max 12 row
-                                        // followed by a Min 3 row gives Min 3, Max 12, MinMax.
-                                        restrictionItem.RestrictionValueType = ((reader["RestrictionValueTypeId"] == DBNull.Value) ? 0 : (RestrictionValueTypeEnum)Convert.ToInt32(reader["RestrictionValueTypeId"].ToString()));
-                                        if (restrictionItem.RestrictionValueType == RestrictionValueTypeEnum.Max)
-                                        {
-                                            restrictionItem.Max = (reader["RestrictionValue"] == DBNull.Value) ? (double?)0 : Convert.ToDouble(reader["RestrictionValue"].ToString());
-                                        }
-                                        else if (restrictionItem.RestrictionValueType == RestrictionValueTypeEnum.Min)
-                                        {
-                                            restrictionItem.Min = (reader["RestrictionValue"] == DBNull.Value) ? (double?)0 : Convert.ToDouble(reader["RestrictionValue"].ToString());
-                                        }
-
-                                        if (restrictionItem.Min.HasValue && restrictionItem.Max.HasValue)
-                                        {
-                                            restrictionItem.RestrictionValueType = RestrictionValueTypeEnum.MinMax;
-                                        }
-
-                                        if (restrictionItem.Nutrient == null)
-                                        {
-                                            restrictionItem.Nutrient = new Dictionary<string, Nutrient>();
-                                        }
-                                        // Restriction nutrients are keyed by name, so two
-                                        // nutrients with the same name are merged. The first one
-                                        // read keeps its id and type.
-                                        var iN = (reader["RestrictionNutrientName"] == DBNull.Value) ? null : reader["RestrictionNutrientName"].ToString();
-                                        if (restrictionItem.Nutrient.ContainsKey(iN) == false)
-                                        {
-                                            Nutrient nutrient1 = new Nutrient();
-                                            nutrient1.Id = ((reader["RestrictionNutrientId"] == DBNull.Value) ? 0 : Convert.ToInt32(reader["RestrictionNutrientId"].ToString()));
-                                            nutrient1.NutrientTypeEnum = ((reader["RestrictionTypeNutrientId"] == DBNull.Value) ? 0 : (NutrientTypeEnum)Convert.ToInt32(reader["RestrictionTypeNutrientId"]));
-                                            restrictionItem.Nutrient[iN] = nutrient1;
+                                            MixerAttribute mixerAttribute = new MixerAttribute();
+                                            mixerAttribute.MixerAttributeType = mixerAttributeType;
+                                            mixerAttribute.Quantity = (reader["MixerAttributeQuantity"] == DBNull.Value) ? (double?)0 : Convert.ToDouble(reader["MixerAttributeQuantity"]);
+                                            foodMix.MixerAttribute[mixerAttributeType] = mixerAttribute;
                                         }
                                     }
-
 
                                     //FOOD ATTRIBUTE
                                     var foodAttributeTypeId = (reader["FoodAttributeTypeId"] == DBNull.Value) ? 0 : Convert.ToInt32(reader["FoodAttributeTypeId"]);
