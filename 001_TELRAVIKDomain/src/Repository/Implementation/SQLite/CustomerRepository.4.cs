@@ -281,7 +281,7 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLite
 
                                 // A row with no contact gives 0 and adds nothing.
                                 int contactId = reader["ContactId"] == DBNull.Value ? 0 : Convert.ToInt32(reader["ContactId"]);
-                                if (contactId != 0 && !customerModel.Contact.ContainsKey(contactId))
+                                if (contactId != 0 && !customerModel.Contact.Values.Any(c => c.Id == contactId))
                                 {
                                     Contact contactModel = new Contact();
                                     contactModel.Id = contactId;
@@ -356,7 +356,7 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLite
                                 // The lookup uses the SupplementFormulationn table id, while Id
                                 // below takes the shared Formulationn id. The two are distinct
                                 // numbers.
-                                SupplementFormulationn supplementFormulationnModel = farmModel.SupplementFormulationn.Where(s => s.SupplementFormulationnId == supplementFormulationnId).FirstOrDefault();
+                                SupplementFormulationn supplementFormulationnModel = farmModel == null ? null : farmModel.SupplementFormulationn.Where(s => s.SupplementFormulationnId == supplementFormulationnId).FirstOrDefault();
                                 // A subtype row is present only when its table joined. A null id
                                 // becomes 0 and nothing is created.
                                 if (supplementFormulationnModel == null && supplementFormulationnId > 0)
@@ -395,7 +395,7 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLite
                                 int rationFormulationnId = reader["RationFormulationnId"] == DBNull.Value ? 0 : Convert.ToInt32(reader["RationFormulationnId"]);
                                 // Same pattern as the supplement block: matched on the ration
                                 // table id, while Id is the Formulationn id.
-                                RationFormulationn rationFormulationnModel = farmModel.RationFormulationn.Where(r => r.RationFormulationnId == rationFormulationnId).FirstOrDefault();
+                                RationFormulationn rationFormulationnModel = farmModel == null ? null : farmModel.RationFormulationn.Where(r => r.RationFormulationnId == rationFormulationnId).FirstOrDefault();
                                 if (rationFormulationnModel == null && rationFormulationnId > 0)
                                 {
                                     rationFormulationnModel = new RationFormulationn();
@@ -426,7 +426,7 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLite
                                 int dietFormulationnId = reader["DietFormulationnId"] == DBNull.Value ? 0 : Convert.ToInt32(reader["DietFormulationnId"]);
                                 // Same pattern again: matched on the diet table id, while Id is
                                 // the Formulationn id.
-                                DietFormulationn dietFormulationnModel = farmModel.DietFormulationn.Where(r => r.DietFormulationnId == dietFormulationnId).FirstOrDefault();
+                                DietFormulationn dietFormulationnModel = farmModel == null ? null : farmModel.DietFormulationn.Where(r => r.DietFormulationnId == dietFormulationnId).FirstOrDefault();
                                 if (dietFormulationnModel == null && dietFormulationnId > 0)
                                 {
                                     dietFormulationnModel = new DietFormulationn();
@@ -622,7 +622,7 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLite
                                         // Restricted nutrients are keyed by name. Repeated rows
                                         // for the same nutrient add nothing.
                                         string nutrientName = reader["RestrictionNutrientName"] == DBNull.Value ? null : reader["RestrictionNutrientName"].ToString();
-                                        if(!restrictionModel.Nutrient.ContainsKey(nutrientName)){
+                                        if(nutrientName != null && !restrictionModel.Nutrient.ContainsKey(nutrientName)){
                                             Nutrient nutrientModel = new Nutrient();
                                             // Only the id and the type are taken from the row. The
                                             // nutrient name is used only as the dictionary key.
