@@ -114,11 +114,11 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLite
 					// A customer is kept if its name, code, representative or any contact name
 					// contains the text. The result is re-sorted by name.
 					result = new List<Customer>((from Customer x in customers.Values
-												 where x.Name.ToLower().Contains(search)
-												 || x.Code.ToLower().Contains(search)
+												 where (x.Name != null && x.Name.ToLower().Contains(search))
+												 || (x.Code != null && x.Code.ToLower().Contains(search))
 												 || (x.Representative != null && x.Representative.ToLower().Contains(search))
 												 || (from Contact y in x.Contact.Values
-													 where y.Name.ToLower().Contains(search) select y).Count() > 0
+													 where y.Name != null && y.Name.ToLower().Contains(search) select y).Count() > 0
 												 orderby x.Name
 												 select x));
 				}
