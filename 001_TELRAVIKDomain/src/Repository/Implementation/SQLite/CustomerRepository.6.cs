@@ -210,12 +210,10 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLite
 
                                 if (vIdContact != 0)
                                 {
-                                    // This checks the dictionary by contact id, but entries are
-                                    // added under the contact's Order. The two keys only agree
-                                    // when Order equals the id, so a contact can be rebuilt on
-                                    // each repeated row. Only the first contact for each Order
-                                    // value is kept.
-                                    if (!vCustomer.Contact.ContainsKey(vIdContact))
+                                    // The dictionary is keyed by the contact's Order, so a
+                                    // contact repeated on later rows is found by its id among
+                                    // the values and built only once.
+                                    if (!vCustomer.Contact.Values.Any(c => c.Id == vIdContact))
                                     {
                                         Contact vContact = new Contact();
                                         vContact.Id = vIdContact;
