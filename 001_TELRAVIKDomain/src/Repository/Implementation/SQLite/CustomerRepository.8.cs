@@ -152,12 +152,12 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLite
                         {
                             while (reader.Read())
                             {
-                                // DBNull is mapped to null here and used as the dictionary key.
+                                // DBNull is mapped to null here; a null code is keyed as an empty string.
                                 var code = reader["Code"] == DBNull.Value ? null : reader["Code"].ToString();
                                 Customer customer;
                                 // A customer is created only on the first row for its code. Later
                                 // rows reuse it and only add children.
-                                if (!customerByCode.TryGetValue(code, out customer))
+                                if (!customerByCode.TryGetValue(code ?? string.Empty, out customer))
                                 {
                                     customer = new Customer();
 
@@ -185,16 +185,16 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLite
                                     // Codes are the dictionary key. Two customers of the same user
                                     // sharing a Code collapse into the first one read, and the
                                     // second customer's Id and fields never appear.
-                                    if (!customerByCode.ContainsKey(customer.Code))
+                                    if (!customerByCode.ContainsKey(customer.Code ?? string.Empty))
                                     {
-                                        customerByCode.Add(customer.Code, customer);
+                                        customerByCode.Add(customer.Code ?? string.Empty, customer);
                                     }
                                 }
 
                                 var contactId = reader["ContactId"] == DBNull.Value ? 0 : Convert.ToInt32(reader["ContactId"]);
                                 // Zero stands for a null ContactId from the LEFT JOIN, meaning the
                                 // customer has no contacts.
-                                if (contactId != 0 && !customer.Contact.ContainsKey(contactId))
+                                if (contactId != 0 && !customer.Contact.Values.Any(c => c.Id == contactId))
                                 {
                                     var contact = new Contact();
 
