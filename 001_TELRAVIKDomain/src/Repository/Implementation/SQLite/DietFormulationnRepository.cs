@@ -596,11 +596,11 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLite
                                 int foodBlendId = reader["FoodBlendId"] == DBNull.Value ? 0 : Convert.ToInt32(reader["FoodBlendId"].ToString());
                                 var food_Category_TypeEnum = (FoodCategoryTypeEnum)(reader["FoodCategoryTypeId"] == DBNull.Value ? 0 : Convert.ToInt32(reader["FoodCategoryTypeId"].ToString()));
                                 // Rows with no food still carry header and mixer data, but their
-                                // restrictions, attributes and nutrients are skipped, because all
-                                // of that is read inside this block.
+                                // attributes and nutrients are skipped, because those are read
+                                // only when a food is present.
+                                Food food = null;
                                 if (foodId > 0)
                                 {
-                                    Food food = null;
                                     // The null check is never true. The indexer either returns a
                                     // dictionary or throws when the key is missing.
                                     if (foodAll[formulationnId] != null && foodAll[formulationnId].ContainsKey(foodId))
@@ -682,54 +682,55 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLite
                                         // the same object.
                                         foodAll[formulationnId].Add(foodId, food);
                                     }
+                                }
 
-                                    // Restrictions are read only on rows that have a food. A
-                                    // formulation with restrictions but no foods comes back with
-                                    // an empty restriction map.
-                                    var restrictionDeafultId = reader["RestrictionDefaultId"] == DBNull.Value ? 0 : Convert.ToInt32(reader["RestrictionDefaultId"].ToString());
-                                    if (restrictionDeafultId != 0 && dietFormulationn.Restriction != null)
+                                // Restrictions are read on every row, with or without a food.
+                                var restrictionDeafultId = reader["RestrictionDefaultId"] == DBNull.Value ? 0 : Convert.ToInt32(reader["RestrictionDefaultId"].ToString());
+                                if (restrictionDeafultId != 0 && dietFormulationn.Restriction != null)
+                                {
+                                    Restriction restriction = null;
+
+                                    if (dietFormulationn.Restriction.ContainsKey(restrictionDeafultId))
                                     {
-                                        Restriction restriction = null;
-
-                                        if (dietFormulationn.Restriction.ContainsKey(restrictionDeafultId))
-                                        {
-                                            restriction = dietFormulationn.Restriction[restrictionDeafultId];
-                                        }
-                                        else
-                                        {
-                                            restriction = new Restriction();
-                                            dietFormulationn.Restriction.Add(restrictionDeafultId, restriction);
-                                        }
-
-                                        // Each restriction row carries either a Min or a Max
-                                        // value. Both rows for one RestrictionDefaultId fill the
-                                        // same object, and once both are present the type becomes
-                                        // MinMax.
-                                        restriction.Id = restrictionDeafultId;
-                                        restriction.RestrictionValueType = (RestrictionValueTypeEnum)(reader["RestrictionValueTypeId"] == DBNull.Value ? 0 : Convert.ToInt32(reader["RestrictionValueTypeId"].ToString()));
-
-                                        if (restriction.RestrictionValueType == RestrictionValueTypeEnum.Max)
-                                        {
-                                            restriction.Max = reader["RestrictionValue"] == DBNull.Value ? 0 : (double?)Convert.ToDouble(reader["RestrictionValue"].ToString());
-                                        }
-                                        else if (restriction.RestrictionValueType == RestrictionValueTypeEnum.Min)
-                                        {
-                                            restriction.Min = reader["RestrictionValue"] == DBNull.Value ? 0 : (double?)Convert.ToDouble(reader["RestrictionValue"].ToString());
-                                        }
-
-                                        // For example, a row with Min 2 and then a row with Max 5
-                                        // give Min 2, Max 5 and type MinMax. Because the type is
-                                        // set from each row, a later Max row alone switches it
-                                        // back to Max until this check runs again.
-                                        if (restriction.Min.HasValue)
-                                        {
-                                            if (restriction.Max.HasValue)
-                                            {
-                                                restriction.RestrictionValueType = RestrictionValueTypeEnum.MinMax;
-                                            }
-                                        }
+                                        restriction = dietFormulationn.Restriction[restrictionDeafultId];
+                                    }
+                                    else
+                                    {
+                                        restriction = new Restriction();
+                                        dietFormulationn.Restriction.Add(restrictionDeafultId, restriction);
                                     }
 
+                                    // Each restriction row carries either a Min or a Max
+                                    // value. Both rows for one RestrictionDefaultId fill the
+                                    // same object, and once both are present the type becomes
+                                    // MinMax.
+                                    restriction.Id = restrictionDeafultId;
+                                    restriction.RestrictionValueType = (RestrictionValueTypeEnum)(reader["RestrictionValueTypeId"] == DBNull.Value ? 0 : Convert.ToInt32(reader["RestrictionValueTypeId"].ToString()));
+
+                                    if (restriction.RestrictionValueType == RestrictionValueTypeEnum.Max)
+                                    {
+                                        restriction.Max = reader["RestrictionValue"] == DBNull.Value ? 0 : (double?)Convert.ToDouble(reader["RestrictionValue"].ToString());
+                                    }
+                                    else if (restriction.RestrictionValueType == RestrictionValueTypeEnum.Min)
+                                    {
+                                        restriction.Min = reader["RestrictionValue"] == DBNull.Value ? 0 : (double?)Convert.ToDouble(reader["RestrictionValue"].ToString());
+                                    }
+
+                                    // For example, a row with Min 2 and then a row with Max 5
+                                    // give Min 2, Max 5 and type MinMax. Because the type is
+                                    // set from each row, a later Max row alone switches it
+                                    // back to Max until this check runs again.
+                                    if (restriction.Min.HasValue)
+                                    {
+                                        if (restriction.Max.HasValue)
+                                        {
+                                            restriction.RestrictionValueType = RestrictionValueTypeEnum.MinMax;
+                                        }
+                                    }
+                                }
+
+                                if (foodId > 0)
+                                {
                                     int attributeType = reader["FoodAttributeTypeId"] == DBNull.Value ? 0 : Convert.ToInt32(reader["FoodAttributeTypeId"]);
                                     if (attributeType != 0)
                                     {
