@@ -140,9 +140,17 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLite
                             {
                                 // Update Address
                                 farm.Address.Farm = farm;
-                                // Only the address row is updated; no FarmAddress link is written,
-                                // so an address that was never linked stays unlinked.
-                                _addressRepository.UpdateCmd(farm.Address, conn);
+                                // An address without an id (a farm saved without one) is inserted
+                                // and linked; an existing one only has its row updated.
+                                if (farm.Address.Id == 0)
+                                {
+                                    _addressRepository.CreateCmd(farm.Address, conn);
+                                    _farmAddressRepository.CreateCmd(farm.Address, conn);
+                                }
+                                else
+                                {
+                                    _addressRepository.UpdateCmd(farm.Address, conn);
+                                }
                             }
 
                             _customerRepository.Value.SetLastUpdate(DateTime.Now, farm.Customer.Id, conn);
