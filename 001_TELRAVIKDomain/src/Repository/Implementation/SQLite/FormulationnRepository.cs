@@ -499,9 +499,9 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLite
 
                                     // Restriction nutrients are keyed by nutrient name. When the
                                     // default-nutrient joins find nothing, the name is null, and
-                                    // ContainsKey then throws ArgumentNullException.
+                                    // no nutrient is added for that row.
                                     var nutrientName = reader["RestrictionNutrientName"] == DBNull.Value ? null : reader["RestrictionNutrientName"].ToString();
-                                    if (!restriction.Nutrient.ContainsKey(nutrientName))
+                                    if (nutrientName != null && !restriction.Nutrient.ContainsKey(nutrientName))
                                     {
                                         var nutrient = new Nutrient();
                                         nutrient.Id = reader["RestrictionNutrientId"] == DBNull.Value ? 0 : Convert.ToInt32(reader["RestrictionNutrientId"].ToString());
