@@ -77,9 +77,9 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLite
                     // minute finds the file already there and File.Copy throws.
                     File.Copy(strPath, strNewFileName);
                     var fSecurity = File.GetAccessControl(strNewFileName);
-                    // Grants Everyone full control on the backup copy, so the ACL is replaced
-                    // before the file's existence is checked.
-                    fSecurity.SetAccessRule(new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null),
+                    // Grants the current account full control on the backup copy, so the ACL is
+                    // replaced before the file's existence is checked.
+                    fSecurity.SetAccessRule(new FileSystemAccessRule(WindowsIdentity.GetCurrent().User,
                         FileSystemRights.FullControl,
                         AccessControlType.Allow));
                     File.SetAccessControl(strNewFileName, fSecurity);
