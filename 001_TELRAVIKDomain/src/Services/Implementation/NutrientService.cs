@@ -63,7 +63,7 @@ namespace TELRAVIK.Domain.Services.Implementation
 
             // Except compares whole key/value pairs. A restriction whose pair already appears in
             // nutrient is skipped here because it was handled by the first loop.
-            foreach (KeyValuePair<string, Nutrient> n in nutrientRestriction.Except(nutrient))
+            foreach (KeyValuePair<string, Nutrient> n in nutrientRestriction?.Except(nutrient) ?? Enumerable.Empty<KeyValuePair<string, Nutrient>>())
             {
                 Nutrient nutr = n.Value;
                 string chave = n.Key;
