@@ -186,7 +186,7 @@ namespace TELRAVIK.Domain.Services.Implementation
             }
 
             // This reads every plan of the farm on each save, new or updated.
-            ICollection<RationFormulationn> currentFormulationns = _rationFormulationnRepository.GetByFarm(rationFormulationn.Farm.Id);
+            ICollection<RationFormulationn> currentFormulationns = rationFormulationn.Farm != null ? _rationFormulationnRepository.GetByFarm(rationFormulationn.Farm.Id) : new List<RationFormulationn>();
             // Duplicate names are detected case-insensitively within the same farm. The plan's own
             // Id is skipped, so an update may keep its name.
             string name = rationFormulationn.Name.ToLower();
