@@ -111,7 +111,7 @@ namespace TELRAVIK.Formulation.Presentation
 
             #region Page Blend
 
-            container.RegisterType<IBlendFormPage, IBlendFormPage>();
+            container.RegisterType<IBlendFormPage, BlendFormPage>();
 
             #endregion
 
