@@ -97,7 +97,7 @@ namespace TELRAVIK.Formulation.Presentation.Handlers
                     message = "Não foi possível concluir a operação. Verifique sua conexão com a internet e tente novamente. Se o problema persistir, entre em contato com o administrador do sistema.";
                 if (_exception is System.ServiceModel.ProtocolException)
                     message = "Não foi possível conectar com este recurso online. Sua interface de rede está habilitada, porém a sua conexão com a internet está inacessível.";
-                if (_exception is System.ServiceModel.CommunicationException)
+                if (_exception is System.ServiceModel.CommunicationException && !(_exception is System.ServiceModel.FaultException))
                     message = string.Format(
                         "O sistema não pode se conectar ao servidor. Possíveis problemas:" +
                         "{0}- O relógio do seu computador pode estar atrasado ou adiantado" +
@@ -118,8 +118,9 @@ namespace TELRAVIK.Formulation.Presentation.Handlers
             dlg.ShowDialog();
 
             // Runs only after the modal dialog closes. Any CommunicationException, including its
-            // subtypes, closes a secondary window and returns to the login page.
-            if (_exception is System.ServiceModel.CommunicationException)
+            // subtypes other than server faults, closes a secondary window and returns to the
+            // login page.
+            if (_exception is System.ServiceModel.CommunicationException && !(_exception is System.ServiceModel.FaultException))
             {
                 if (!(_window is MainWindow))
                 {
