@@ -39,7 +39,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Converter
             if (maskValue == null)
             {
                 textBox.ClearValue(MaskProperty);
-                textBox.ClearValue(MaskExpressionProperty);
+                textBox.ClearValue(_maskExpressionPropertyKey);
             }
             else
             {
@@ -83,7 +83,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Converter
 
             // Regex.ToString returns the pattern given to the constructor, so this yields the mask
             // name as it was set.
-            return textBox.GetValue(MaskExpressionProperty).ToString();
+            return textBox.GetValue(MaskExpressionProperty)?.ToString();
         }
 
         private static void SetMaskExpression(TextBox textBox, Regex regex)
