@@ -19,7 +19,10 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Converter
             var placeholderValue = e.NewValue as string;
 
             if (placeholderValue == null)
+            {
+                textBox.LostFocus -= LostFocus;
                 textBox.ClearValue(PlaceholderProperty);
+            }
             else
             {
                 textBox.SetValue(PlaceholderProperty, placeholderValue);
