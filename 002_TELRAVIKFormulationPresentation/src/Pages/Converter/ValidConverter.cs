@@ -25,12 +25,13 @@ using TELRAVIK.Domain.DTO;
 
             // Remove the handler first, so that we don't register more than once.
             textBox.PreviewTextInput -= textBox_PreviewTextInput;
+            textBox.TextChanged -= TextChanged;
             DataObject.RemovePastingHandler(textBox, Pasting);
 
             if (maskValue == null)
             {
                 textBox.ClearValue(MaskProperty);
-                textBox.ClearValue(MaskExpressionProperty);
+                textBox.ClearValue(_maskExpressionPropertyKey);
             }
             else
             {
