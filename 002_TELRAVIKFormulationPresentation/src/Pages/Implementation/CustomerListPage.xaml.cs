@@ -934,14 +934,11 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                         throw new ValidationException(StringsWords.NotExistBackupToRestore);
                     }
 
-                    // All of the user's customers are deleted only after the downloaded file has
-                    // been found to be non-empty, so a missing or empty backup leaves the current
-                    // data in place.
-                    _customerService.DeleteByUser(MainWindow.User);
-
-                    // Decompression runs after the delete, so a corrupt file raises
-                    // InvalidDataException once the old customers are already gone.
+                    // The file is decompressed and every record is read and validated before
+                    // anything is deleted, so a missing, empty, corrupt or invalid backup leaves
+                    // the current data in place.
                     string dec = CompressionUtil.DescompressionFile(tmpFileName);
+                    var restored = new List<Customer>();
 
                 IDictionary<int, Customer> dic = null;
                     using (StreamReader reader = new StreamReader(dec, Encoding.UTF8, false, 4096))
@@ -967,7 +964,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                                     // Unlike import, a validation or creation failure here stops
                                     // the whole restore and is shown as one error.
                                     _customerService.ValidateImport(parsedObject);
-                                    _customerService.Create(MainWindow.User, parsedObject);
+                                    restored.Add(parsedObject);
 
                                 //Importacao feita
 
@@ -977,6 +974,14 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                             }
                             ImproveProgress(dialogProgress, 100);
                         }
+                    }
+
+                    // All of the user's customers are deleted only after the whole backup has
+                    // been read and validated.
+                    _customerService.DeleteByUser(MainWindow.User);
+                    foreach (var restoredCustomer in restored)
+                    {
+                        _customerService.Create(MainWindow.User, restoredCustomer);
                     }
                 });
 
