@@ -271,20 +271,36 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             // If the row is not found the position stays 0, and the first entry's indices are then
             // used.
             int parentPosition = 0;
+            int position = 0;
             for (int j = 0; j < dg_food.Items.Count; j++)
             {
-                if (dg_food.Items[j] == food)
+                var row = dg_food.Items[j] as FoodDTO;
+                if (row == null || row.FoodBelongToBlend())
                 {
-                    parentPosition = j;
+                    continue;
+                }
+                if (row == food)
+                {
+                    parentPosition = position;
                     break;
+                }
+                position++;
+                if (row.FoodIsBlend)
+                {
+                    int childPosition = row.FoodBlend.ToList().IndexOf(food);
+                    if (childPosition >= 0)
+                    {
+                        parentPosition = position + childPosition;
+                        break;
+                    }
+                    position += row.FoodBlend.Count;
                 }
             }
 
             if (food.Food.FoodAttribute[foodAttribute].IsChanged)
             {
-                // The index comes from the row position in dg_food, which includes any blend items
-                // expanded by ShowBlend, so _childrenIndex must have been rebuilt by
-                // UpdateFoodList for the rows now shown.
+                // The index key counts each top-level entry and all of its blend items, shown or
+                // not, in the same way as _childrenIndex is built by UpdateFoodList.
                 int parent = _childrenIndex[parentPosition].Item1;
                 int? child = _childrenIndex[parentPosition].Item2;
                 _dietFormulationn.UpdateFoodAttributes(parent, child);
@@ -343,9 +359,8 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             _dietFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Not_Optmized;
             PaintTotalRow();
 
-            // The row is taken from the grid's selected index. This relies on the click on the
-            // checkbox having selected its row first.
-            int index = dg_food.SelectedIndex;
+            // The row is taken from the checkbox's own data context.
+            int index = _food.IndexOf((sender as FrameworkElement).DataContext as FoodDTO);
             var food = _food[index];
             food.UpdateColors();
 
@@ -907,14 +922,11 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                 _dietFormulationn.Food.Add(food);
             }
             _dietFormulationn.Food.Remove(blend);
-            // Uses the last positions of _childrenIndex, which was built before the blend's items
-            // were added back, to refresh the attributes of the entries at the end of the list
-            // before the list is reordered and the index rebuilt.
+            // Refreshes the attributes of the restored items, which are the last entries of the
+            // list, before the list is reordered and the index rebuilt.
             for (int i = 1; i <= blend.Food.Values.Count; i++)
             {
-                int parent = _childrenIndex[_dietFormulationn.Food.Count - i].Item1;
-                int? child = _childrenIndex[_dietFormulationn.Food.Count - i].Item2;
-                _dietFormulationn.UpdateFoodAttributes(parent, child);
+                _dietFormulationn.UpdateFoodAttributes(_dietFormulationn.Food.Count - i, null);
             }
             _dietFormulationn.FoodOrderBy();
             UpdateFoodList();
@@ -924,7 +936,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
 
         private void ShowBlend()
         {
-            int index = dg_food.SelectedIndex;
+            int index = _food.IndexOf((_myClickWaitTimer.Tag as FrameworkElement).DataContext as FoodDTO);
             var blend = _food[index].Food as Blend;
             if (blend != null)
             {
