@@ -582,23 +582,35 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                 Text = allDataJson
             };
 
-            using (NutritionalRestrictionsUpdateContractClient client = new NutritionalRestrictionsUpdateContractClient())
+            try
             {
-                // The service is called with the signed-in user's name and password as WCF
-                // username credentials.
-                client.ClientCredentials.UserName.UserName = MainWindow.User.Username;
-                client.ClientCredentials.UserName.Password = MainWindow.User.Password;
+                using (NutritionalRestrictionsUpdateContractClient client = new NutritionalRestrictionsUpdateContractClient())
+                {
+                    // The service is called with the signed-in user's name and password as WCF
+                    // username credentials.
+                    client.ClientCredentials.UserName.UserName = MainWindow.User.Username;
+                    client.ClientCredentials.UserName.Password = MainWindow.User.Password;
 
-                client.DoBackup(data);
-                // After the backup, the service's latest version is fetched, stamped with the
-                // current UTC time as DownloadDate, and stored locally as the local backup record.
-                data = client.GetLastVersion();
-                data.DownloadDate = DateTime.UtcNow;
-            }
+                    client.DoBackup(data);
+                    // After the backup, the service's latest version is fetched, stamped with the
+                    // current UTC time as DownloadDate, and stored locally as the local backup record.
+                    data = client.GetLastVersion();
+                    data.DownloadDate = DateTime.UtcNow;
+                }
 
             
 
-            this._nutritionalRestrictionsUpdateRepositorySQLite.DoBackup(data);
+                this._nutritionalRestrictionsUpdateRepositorySQLite.DoBackup(data);
+            }
+            catch (Exception ex)
+            {
+                ExceptionHandler handler = new ExceptionHandler(ex, this._mainWindow);
+                handler.ShowDialog();
+            }
+            finally
+            {
+                this._mainWindow.Opacity = 1;
+            }
         }
 
         private void upload_No(object sender, RoutedEventArgs e)
