@@ -164,6 +164,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                 if (this._foodSelected.ContainsKey(food.Unique()))
                 {
                     this._foodSelected.Remove(food.Unique());
+                    this._foodSelectedOld.Remove(food.Unique());
                     UpdateDatagridFoodSelected();
                     element.Style = this.FindResource("ListViewLabel") as System.Windows.Style;
                 }
