@@ -468,6 +468,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             if (result == true)
             {
                 var fileName = dialog.FileName;                
+                var bytesChanged = false;
 
                 try
                 {
@@ -479,6 +480,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                         // Export makes the same ChangeByteOfFile call after compressing, so it
                         // runs here before the file is decompressed.
                         CompressionUtil.ChangeByteOfFile(fileName, 0, 2);
+                        bytesChanged = true;
                         json = CompressionUtil.DescompressionFile(fileName);
                     }
                     catch (InvalidDataException)
@@ -594,10 +596,11 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                 {
                     try
                     {
-                        // The same call runs again on every exit from the import. A failure here
-                        // is ignored, so the progress dialog is still closed and the buttons are
-                        // re-enabled.
-                        CompressionUtil.ChangeByteOfFile(fileName, 0, 2);
+                        // The same call runs again on every exit from the import once the bytes
+                        // were changed. A failure here is ignored, so the progress dialog is still
+                        // closed and the buttons are re-enabled.
+                        if (bytesChanged)
+                            CompressionUtil.ChangeByteOfFile(fileName, 0, 2);
                     }
                     catch { }
 
@@ -905,31 +908,46 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
 
             // Each kind is deleted through its own service. The dictionary comes from
             // SetFormulationsSelected.
-            foreach (var formulationnByEnum in _formulationsSelectedToDelete)
+            try
             {
-                var formulationEnum = formulationnByEnum.Key;
-
-                switch (formulationEnum)
+                foreach (var formulationnByEnum in _formulationsSelectedToDelete)
                 {
-                    case FormulationnEnum.Diet:
-                        foreach (var idDiet in formulationnByEnum.Value)
-                        {
-                            _dietFormulationnService.Delete(idDiet);
-                        }
-                        break;
-                    case FormulationnEnum.Ration:
-                        foreach (var idDiet in formulationnByEnum.Value)
-                        {
-                            _rationFormulationnService.Delete(idDiet);
-                        }
-                        break;
-                    case FormulationnEnum.Supplement:
-                        foreach (var idDiet in formulationnByEnum.Value)
-                        {
-                            _supplementFormulationnService.Delete(idDiet);
-                        }
-                        break;
+                    var formulationEnum = formulationnByEnum.Key;
+
+                    switch (formulationEnum)
+                    {
+                        case FormulationnEnum.Diet:
+                            foreach (var idDiet in formulationnByEnum.Value)
+                            {
+                                _dietFormulationnService.Delete(idDiet);
+                            }
+                            break;
+                        case FormulationnEnum.Ration:
+                            foreach (var idDiet in formulationnByEnum.Value)
+                            {
+                                _rationFormulationnService.Delete(idDiet);
+                            }
+                            break;
+                        case FormulationnEnum.Supplement:
+                            foreach (var idDiet in formulationnByEnum.Value)
+                            {
+                                _supplementFormulationnService.Delete(idDiet);
+                            }
+                            break;
+                    }
                 }
+            }
+            catch (Exception ex)
+            {
+                ExceptionHandler handler = new ExceptionHandler(ex, _mainWindow);
+                handler.ShowDialog();
+                HideAll();
+                formulationnView.BindDataGrid(_customer);
+                return;
+            }
+            finally
+            {
+                _mainWindow.Opacity = 1;
             }
             // Clears the selection and hides the bulk-action buttons before the grid reloads.
             HideAll();
