@@ -169,6 +169,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                 chart.Height = (int)mixer_1.ActualHeight;
                 chart.Width = (int)mixer_1.ActualWidth;
                 chart.SaveImage(memoryStream, ChartImageFormat.Bmp);
+                memoryStream.Position = 0;
 
                 var bitmap = new BitmapImage();
                 bitmap.BeginInit();
@@ -656,7 +657,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                     var parse = MixerFoodDTOParser.Parse(mixerFoodDTO.Food, _formulationn);
                     parse.IsReadOnly = false;
                     parse.FoodBlend = mixerFoodDTO.FoodBlend;
-                    _foodList.Insert(indexFood, mixerFoodDTO);
+                    _foodList.Insert(indexFood, parse);
                 }
                 else
                 {
