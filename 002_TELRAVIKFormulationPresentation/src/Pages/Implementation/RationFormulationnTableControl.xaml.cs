@@ -897,9 +897,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
 
             for (int i = 1; i <= blend.Food.Values.Count; i++)
             {
-                int foodIndex = _childrenIndex[i].Item1;
-                int? blendIndex = _childrenIndex[i].Item2;
-                _rationFormulationn.UpdateFoodAttributes(foodIndex, blendIndex);
+                _rationFormulationn.UpdateFoodAttributes(_rationFormulationn.Food.Count - i, null);
             }
 
             _rationFormulationn.FoodOrderBy();
