@@ -145,6 +145,8 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             tbx_sf_endWeight.Text = string.Empty;
             tbx_sf_confinementDay.Text = string.Empty;
             tbx_sf_animalQuantity.Text = string.Empty;
+            tbx_sf_mixTotal.Text = string.Empty;
+            tbx_sf_bagTotal.Text = string.Empty;
             cbx_sf_consumption.Text = string.Empty;
             cbx_sf_period.Text = string.Empty;
             tbx_sf_product_type.Text = string.Empty;
