@@ -205,12 +205,29 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             var foodDTO = (sender as FrameworkElement).DataContext as FoodDTO;
 
             int index = 0;
-            for (int i = 0; i < dg_food.Items.Count; i++)
+            int row = 0;
+            for (int i = 0; i < _food.Count; i++)
             {
-                if (dg_food.Items[i] == foodDTO)
+                if (_food[i] == foodDTO)
                 {
-                    index = i;
+                    index = row;
                     break;
+                }
+                row++;
+                if (_food[i].FoodIsBlend)
+                {
+                    var children = _food[i].FoodBlend.ToList();
+                    int sub = children.IndexOf(foodDTO);
+                    if (sub >= 0)
+                    {
+                        index = row + sub;
+                        break;
+                    }
+                    row += children.Count;
+                    if (_food[i].IsShow)
+                    {
+                        i += children.Count;
+                    }
                 }
             }
             // Recalculation runs only when the edited attribute reports a change, so tabbing
@@ -500,6 +517,10 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                 PaintTotalRow(Brushes.Transparent, Brushes.Black);
                 _supplementFormulationn.Food.Remove(_foodSelected);
                 UpdateFoodList();
+                UpdateTotals();
+                UpdateNutrientsList();
+                _supplementFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Not_Optmized;
+                PaintTotalRow();
                 // Removing a food rebuilds the rows, so any blend being built in the form page is
                 // cleared.
                 _formulationnFormPage.ClearBlend();
@@ -784,11 +805,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             _supplementFormulationn.Food.Remove(blend);
             for (int i = 1; i <= blend.Food.Values.Count; i++)
             {
-                int index = _supplementFormulationn.Food.Count - i;
-                int foodIndex = _childrenIndex[index].Item1;
-                int? subIndex = _childrenIndex[index].Item2;
-
-                _supplementFormulationn.UpdateFoodAttributes(foodIndex, subIndex);
+                _supplementFormulationn.UpdateFoodAttributes(_supplementFormulationn.Food.Count - i, null);
             }
             _supplementFormulationn.FoodOrderBy();
 
@@ -800,7 +817,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
 
         private void ShowBlend()
         {
-            int index = dg_food.SelectedIndex;
+            int index = _food.IndexOf(((FrameworkElement)_myClickWaitTimer.Tag).DataContext as FoodDTO);
 
             var blend = _food[index].Food as Blend;
             if (blend != null)
