@@ -168,7 +168,8 @@ namespace TELRAVIK.Infrastructure.Convert
       value = RemoveCharacters(value);
 
       if (System.Convert.ToDouble(value) > 999)
-        value = $"{value.Substring(0, value.Length - 3)}{groupseparator}{value.Substring(value.Length - 3, 3)}";
+        for (var pos = value.Length - 3; pos > 0; pos -= 3)
+          value = value.Insert(pos, groupseparator);
 
       return value;
     }
