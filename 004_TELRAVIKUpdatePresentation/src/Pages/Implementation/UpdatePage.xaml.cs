@@ -120,7 +120,7 @@ namespace TELRAVIK.Update.Presentation.Pages.Implementation
                     _newFoodUpdate = service.GetVersion();
                 }
 
-                if ((lastVersion == null) || _newFoodUpdate != null && lastVersion.IsOutdated(_newFoodUpdate))
+                if (_newFoodUpdate != null && ((lastVersion == null) || lastVersion.IsOutdated(_newFoodUpdate)))
                 {
                     message.AppendLine(_newFoodUpdate.GetName());
 
@@ -141,7 +141,7 @@ namespace TELRAVIK.Update.Presentation.Pages.Implementation
                     _newNutritionalRestrictionsUpdate = service.GetLastVersion();
                 }
 
-                if ((lastVersionNutritionalRestrictions == null) || _newNutritionalRestrictionsUpdate != null && lastVersionNutritionalRestrictions.IsOutdated(_newNutritionalRestrictionsUpdate))
+                if (_newNutritionalRestrictionsUpdate != null && ((lastVersionNutritionalRestrictions == null) || lastVersionNutritionalRestrictions.IsOutdated(_newNutritionalRestrictionsUpdate)))
                 {
                     message.AppendLine(_newNutritionalRestrictionsUpdate.GetName());
 
