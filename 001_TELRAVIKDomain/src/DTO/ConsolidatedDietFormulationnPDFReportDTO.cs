@@ -170,7 +170,7 @@ namespace TELRAVIK.Domain.DTO
 
             d = new Dictionary<string, string>();
             d.Add(string.Format("{0} {1}:", Resources.Languages.StringsWords.GPD, Resources.Languages.StringsWords.Formulated.ToLower()), string.Format("{0} {1}", ConvertUtil.ToString(this.ConsolidatedDietFormulationn.AverageDailyGain, 3), Resources.Languages.StringsWords.DayKg));
-            d.Add(string.Format("{0} {1}:", Resources.Languages.StringsWords.CMS, Resources.Languages.StringsWords.Formulated.ToLower()), string.Format("{0} {1} ({2}% PV)", ConvertUtil.ToString(this.ConsolidatedDietFormulationn.DryMatterConsumption, 3), ConvertUtil.ToString(this.ConsolidatedDietFormulationn.CalcDryMatterConsumptionPercent(), 3), Resources.Languages.StringsWords.DayKg));
+            d.Add(string.Format("{0} {1}:", Resources.Languages.StringsWords.CMS, Resources.Languages.StringsWords.Formulated.ToLower()), string.Format("{0} {1} ({2}% PV)", ConvertUtil.ToString(this.ConsolidatedDietFormulationn.DryMatterConsumption, 3), Resources.Languages.StringsWords.DayKg, ConvertUtil.ToString(this.ConsolidatedDietFormulationn.CalcDryMatterConsumptionPercent(), 3)));
             d.Add(string.Format("{0}:", char.ToUpper(Resources.Languages.StringsWords.DaysInConfinement[0]) + Resources.Languages.StringsWords.DaysInConfinement.Substring(1).ToLower()), ConvertUtil.ToString(this.ConsolidatedDietFormulationn.CalcConfinementDay()));
             d.Add(string.Format("{0}:", Resources.Languages.StringsWords.CountAnimals), ConvertUtil.ToString(this.ConsolidatedDietFormulationn.AnimalQuantity));
             d.Add(string.Format("{0}:", Resources.Languages.StringsWords.KgProducedCab), ConvertUtil.ToString(this.ConsolidatedDietFormulationn.CalcArrobaProduced(), 3));
