@@ -53,10 +53,12 @@ namespace TELRAVIK.Domain.Models
             Food food = this.Food.ElementAt(index);
             if (food is Blend)
             {
+                int itemIndex = 0;
                 foreach (var foodItem in ((Blend)food).Food)
                 {
                     Food item = foodItem.Value;
-                    this.UpdateMixFood(item, index, blendIndex);
+                    this.UpdateMixFood(item, index, itemIndex);
+                    itemIndex++;
                 }
             }
 
