@@ -557,7 +557,7 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLite
                                         {
                                             MixerAttribute mixerAttribute = new MixerAttribute();
                                             mixerAttribute.MixerAttributeType = mixerAttributeType;
-                                            mixerAttribute.Quantity = (reader["MixerAttributeQuantity"] == DBNull.Value ? 0 : Convert.ToInt32(reader["MixerAttributeQuantity"]));
+                                            mixerAttribute.Quantity = (reader["MixerAttributeQuantity"] == DBNull.Value ? 0 : Convert.ToDouble(reader["MixerAttributeQuantity"]));
                                             mixer.MixerAttribute[mixerAttributeType] = mixerAttribute;
                                         }
                                     }
