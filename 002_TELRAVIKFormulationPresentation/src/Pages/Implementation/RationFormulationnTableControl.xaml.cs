@@ -373,9 +373,8 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
         {
             _rationFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Not_Optmized;
             PaintTotalRow();
-            // Relies on the clicked row being the selected one. SelectedIndex is used directly as
-            // an index into _food.
-            var var = dg_food.SelectedIndex;
+            // The row is taken from the checkbox's own data context.
+            var var = _food.IndexOf((sender as FrameworkElement).DataContext as FoodDTO);
             FoodDTO foodMultiple = _food[var];
             foodMultiple.UpdateColors();
 
@@ -926,7 +925,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
 
         private void ShowBlend()
         {
-            var index = dg_food.SelectedIndex;
+            var index = _food.IndexOf((_myClickWaitTimer.Tag as FrameworkElement).DataContext as FoodDTO);
             var blend = _food[index].Food as Blend;
             if (blend != null)
             {

@@ -271,9 +271,8 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             _supplementFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Not_Optmized;
             PaintTotalRow();
 
-            // SelectedIndex is used as the row index, so this relies on the click having selected
-            // the row whose box was clicked.
-            int index = dg_food.SelectedIndex;
+            // The row is taken from the checkbox's own data context.
+            int index = _food.IndexOf((sender as FrameworkElement).DataContext as FoodDTO);
             var dto = _food[index];
             dto.UpdateColors();
             if (dto.Food is Blend && dto.FoodBlend != null)
