@@ -624,6 +624,10 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                 // construction is cleared because row positions may have changed.
                 _dietFormulationn.Food.Remove(_foodSelected);
                 UpdateFoodList();
+                UpdateTotals();
+                UpdateNutrientsList();
+                _dietFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Not_Optmized;
+                PaintTotalRow();
 
                 _formulationnFormPage.ClearBlend();
 

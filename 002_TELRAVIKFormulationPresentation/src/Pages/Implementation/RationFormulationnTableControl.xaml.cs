@@ -631,6 +631,8 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
                 // Removed by reference; the blend grouping in the form page is then reset.
                 _rationFormulationn.Food.Remove(_foodSelected);
                 UpdateFoodList();
+                _rationFormulationn.FormulationnStatusType = FormulationnStatusTypeEnum.Not_Optmized;
+                PaintTotalRow();
                 _formulationnFormPage.ClearBlend();
                 DialogPage dpl = new DialogPage(DialogTypeEnum.Success, StringsWords.SuccessFoodDelete, _mainWindow);
                 dpl.ShowDialog();
