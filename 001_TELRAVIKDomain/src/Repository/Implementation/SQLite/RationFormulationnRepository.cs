@@ -531,9 +531,9 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLite
                                 int foodBlendId = reader["FoodBlendId"] == DBNull.Value ? 0 : Convert.ToInt32(reader["FoodBlendId"].ToString());
                                 FoodCategoryTypeEnum fType = (FoodCategoryTypeEnum)(reader["FoodCategoryTypeId"] == DBNull.Value ? 0 : Convert.ToInt32(reader["FoodCategoryTypeId"].ToString()));
 
+                                Food food = null;
                                 if (foodId > 0)
                                 {
-                                    Food food = null;
                                     // A food is built only on the first row carrying its Id. Later
                                     // rows only add attributes, nutrients and restrictions to it.
                                     if (dictFoodsByFormulaion[formulationnId] != null && dictFoodsByFormulaion[formulationnId].ContainsKey(foodId))
@@ -617,56 +617,57 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLite
                                         // that its later rows find it and do not rebuild it.
                                         dictFoodsByFormulaion[formulationnId].Add(foodId, food);
                                     }
+                                }
 
-                                    #region Restriction
-                                    // Restrictions are read only inside the food branch. A ration
-                                    // whose rows all lack a food therefore loads with an empty
-                                    // Restriction dictionary.
-                                    int restrictionDefaultId = reader["RestrictionDefaultId"] == DBNull.Value ? 0 : Convert.ToInt32(reader["RestrictionDefaultId"].ToString());
+                                #region Restriction
+                                // Restrictions are read on every row, with or without a food.
+                                int restrictionDefaultId = reader["RestrictionDefaultId"] == DBNull.Value ? 0 : Convert.ToInt32(reader["RestrictionDefaultId"].ToString());
 
-                                    if (restrictionDefaultId != 0 && rationFormulationn.Restriction != null)
+                                if (restrictionDefaultId != 0 && rationFormulationn.Restriction != null)
+                                {
+                                    Restriction restriction = null;
+
+                                    if (rationFormulationn.Restriction.ContainsKey(restrictionDefaultId))
                                     {
-                                        Restriction restriction = null;
+                                        restriction = rationFormulationn.Restriction[restrictionDefaultId];
+                                    }
+                                    else
+                                    {
+                                        restriction = new Restriction();
+                                        rationFormulationn.Restriction.Add(restrictionDefaultId, restriction);
+                                    }
 
-                                        if (rationFormulationn.Restriction.ContainsKey(restrictionDefaultId))
-                                        {
-                                            restriction = rationFormulationn.Restriction[restrictionDefaultId];
-                                        }
-                                        else
-                                        {
-                                            restriction = new Restriction();
-                                            rationFormulationn.Restriction.Add(restrictionDefaultId, restriction);
-                                        }
+                                    // Min and max for the same default arrive on separate
+                                    // rows. Each row sets one bound on the shared Restriction
+                                    // object. Example: a row with Min 12 and a later row with
+                                    // Max 18 give Min=12, Max=18, type MinMax.
+                                    restriction.Id = restrictionDefaultId;
+                                    restriction.RestrictionValueType = (RestrictionValueTypeEnum)(reader["RestrictionValueTypeId"] == DBNull.Value ? 0 : Convert.ToInt32(reader["RestrictionValueTypeId"].ToString()));
 
-                                        // Min and max for the same default arrive on separate
-                                        // rows. Each row sets one bound on the shared Restriction
-                                        // object. Example: a row with Min 12 and a later row with
-                                        // Max 18 give Min=12, Max=18, type MinMax.
-                                        restriction.Id = restrictionDefaultId;
-                                        restriction.RestrictionValueType = (RestrictionValueTypeEnum)(reader["RestrictionValueTypeId"] == DBNull.Value ? 0 : Convert.ToInt32(reader["RestrictionValueTypeId"].ToString()));
+                                    if (restriction.RestrictionValueType == RestrictionValueTypeEnum.Max)
+                                    {
+                                        restriction.Max = reader["RestrictionValue"] == DBNull.Value ? 0 : Convert.ToDouble(reader["RestrictionValue"].ToString());
+                                    }
+                                    else if (restriction.RestrictionValueType == RestrictionValueTypeEnum.Min)
+                                    {
+                                        restriction.Min = reader["RestrictionValue"] == DBNull.Value ? 0 : Convert.ToDouble(reader["RestrictionValue"].ToString());
+                                    }
 
-                                        if (restriction.RestrictionValueType == RestrictionValueTypeEnum.Max)
+                                    // Once both bounds are present the type stays MinMax. A
+                                    // later Min or Max row overwrites the type first, and this
+                                    // check then restores it.
+                                    if (restriction.Min.HasValue)
+                                    {
+                                        if (restriction.Max.HasValue)
                                         {
-                                            restriction.Max = reader["RestrictionValue"] == DBNull.Value ? 0 : Convert.ToDouble(reader["RestrictionValue"].ToString());
-                                        }
-                                        else if (restriction.RestrictionValueType == RestrictionValueTypeEnum.Min)
-                                        {
-                                            restriction.Min = reader["RestrictionValue"] == DBNull.Value ? 0 : Convert.ToDouble(reader["RestrictionValue"].ToString());
-                                        }
-
-                                        // Once both bounds are present the type stays MinMax. A
-                                        // later Min or Max row overwrites the type first, and this
-                                        // check then restores it.
-                                        if (restriction.Min.HasValue)
-                                        {
-                                            if (restriction.Max.HasValue)
-                                            {
-                                                restriction.RestrictionValueType = RestrictionValueTypeEnum.MinMax;
-                                            }
+                                            restriction.RestrictionValueType = RestrictionValueTypeEnum.MinMax;
                                         }
                                     }
-                                    #endregion
+                                }
+                                #endregion
 
+                                if (foodId > 0)
+                                {
                                     #region FoodAttribute
                                     int foodAttributeTypeId = reader["FoodAttributeTypeId"] == DBNull.Value ? 0 : Convert.ToInt32(reader["FoodAttributeTypeId"]);
 
