@@ -98,7 +98,7 @@ namespace TELRAVIK.Update.Presentation.Handlers
                 {
                     message = "Não foi possível conectar com este recurso online. Sua interface de rede está habilitada, porém a sua conexão com a internet está inacessível.";
                 }
-                if (_exception is CommunicationException)
+                if (_exception is CommunicationException && !(_exception is FaultException))
                 {
                     message = $"O sistema não pode se conectar ao servidor. Possíveis problemas:{Environment.NewLine}- O relógio do seu computador pode estar atrasado ou adiantado{Environment.NewLine}- Falha na comunicação com o servidor{Environment.NewLine}- Servidor indisponível{Environment.NewLine}Se o problema persistir contate o administrador do sistema.";
                 }
