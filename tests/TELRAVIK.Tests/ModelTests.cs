@@ -49,6 +49,19 @@ namespace TELRAVIK.Tests
     }
 
     [Fact]
+    public void DietCostPerArrobaCountsTheOtherCostOnce()
+    {
+      // 150 kg at 1.5 kg a day gives 100 days; each day costs 2 operational plus 300 / 100 other.
+      var diet = new DietFormulationn
+      {
+        Food = new List<Food>(), DryMatterConsumption = 10, StartWeight = 350, EndWeight = 500, AverageDailyGain = 1.5,
+        InputYield = 50, OutYield = 54, OperationalCost = 2, OtherCost = 300
+      };
+
+      Assert.Equal(500 / diet.CalcArrobaProduced(), diet.CalcArrobaProducedCostTotal(), 9);
+    }
+
+    [Fact]
     public void DietEnergyRestrictionReadsTheGainEnergyOfItsFoods()
     {
       var diet = new DietFormulationn

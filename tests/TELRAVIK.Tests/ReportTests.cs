@@ -11,6 +11,7 @@ using TELRAVIK.Domain.Exceptions;
 using TELRAVIK.Domain.Models;
 using TELRAVIK.Domain.Repository;
 using TELRAVIK.Domain.Services;
+using TELRAVIK.Infrastructure.Convert;
 using Xunit;
 
 namespace TELRAVIK.Tests
@@ -115,17 +116,23 @@ namespace TELRAVIK.Tests
       AssertExported(new DietFormulationnPDFReportDTO(diet, NutrientsOf(diet, FormulationnEnum.Diet), user), diet);
     }
 
-    // The sections the PDF viewer offers and the diet's indication are named by their texts, not by [[member]].
+    // The sections the PDF viewer offers and the diet's indication are named by their texts, not by [[member]];
+    // the intake shows its unit before the percent of live weight, and foods not yet in a mixer still get their row.
     [Fact]
-    public void DietReportShowsTheTextsOfItsEnumValues()
+    public void DietReportShowsItsTextsAndFoodsNotYetInAMixer()
     {
       var diet = StoreDiet(NewFarm(), "Dieta textos", 300, 450);
+      // A mixer is set up, and the foods are not loaded in it yet.
+      diet.MixerIsOnReport = true;
+      diet.Mixer = new Dictionary<int, Mixer> { { 1, new Mixer { Order = 1, MixerAttribute = new Dictionary<MixerAttributeTypeEnum, MixerAttribute>
+        { { MixerAttributeTypeEnum.Capacity, new MixerAttribute(1000) }, { MixerAttributeTypeEnum.MixerAdjust, new MixerAttribute(100) } } } } };
       var report = new DietFormulationnPDFReportDTO(diet, NutrientsOf(diet, FormulationnEnum.Diet), user);
       report.ReportSection = TestServices.Get<IPDFService>().GetSections(diet);
 
       string text = DdlWriter.WriteToString(report.CreateDocument());
 
       Assert.Contains(string.Format("{0} - {1}", StringsWords.BreedTypeEnum_Bos_Indicus, StringsWords.PhaseEnum_Growth), text);
+      Assert.Contains(string.Format("{0} {1} (", ConvertUtil.ToString(9.0, 3), StringsWords.DayKg), text);
       Assert.DoesNotContain("[[", text);
       Assert.Equal(StringsWords.ReportSectionTypeEnum_Economic_Data, report.ReportSection[ReportSectionTypeEnum.Economic_Data].Name);
     }

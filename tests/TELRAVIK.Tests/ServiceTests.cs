@@ -105,10 +105,15 @@ namespace TELRAVIK.Tests
     }
 
     [Fact]
-    public void FarmIsCreatedAndDeleted()
+    public void FarmIsCreatedEditedAndDeleted()
     {
       Customer customer = NewCustomerInNewDatabase();
       var farms = Get<IFarmService>();
+
+      // The default farm is made without an address; the form then sends a new one on edit.
+      var defaultFarm = Get<IFarmRepository>().GetDefaultByCustomerId(customer.Id);
+      farms.Update(new Farm { Id = defaultFarm.Id, Name = defaultFarm.Name, Customer = customer, Address = new Address { City = "Jataí" } });
+      Assert.Equal("Jataí", Get<IFarmRepository>().GetById(defaultFarm.Id).Address.City);
 
       var farm = new Farm { Name = "Retiro", Customer = customer, Address = new Address { City = "Rio Verde" } };
       farms.Create(farm);
@@ -227,6 +232,19 @@ namespace TELRAVIK.Tests
       Assert.Equal("Dieta engorda", food.Name);
       Assert.Equal(FoodCategoryTypeEnum.Rations_Supplements, food.FoodCategory.FoodCategoryTypeEnum);
       Assert.Single(library.List("engorda"));
+    }
+
+    [Fact]
+    public void DietSavedWithRestrictionsBeforeItsFoodsKeepsThem()
+    {
+      Customer customer = NewCustomerInNewDatabase();
+      DietFormulationn diet = NewDiet(customer);
+      diet.Food = new List<Food>();
+      int restrictionId = Get<IRestrictionDietDefaultRepository>().List(user.Profile, diet).Keys.First();
+      diet.Restriction = new Dictionary<int, Restriction> { { restrictionId, new Restriction { Min = 2.5, RestrictionValueType = RestrictionValueTypeEnum.Min } } };
+      Get<IDietFormulationnService>().Create(diet);
+
+      Assert.Equal(2.5, Get<IDietFormulationnRepository>().GetById(diet.DietFormulationnId).Restriction[restrictionId].Min);
     }
 
     [Fact]
