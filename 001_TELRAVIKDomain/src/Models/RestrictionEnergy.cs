@@ -1,4 +1,5 @@
 using TELRAVIK.Domain.Enums;
+using TELRAVIK.Infrastructure.Config;
 using System; using System.Collections.Generic; using System.Linq; using System.Text;
 namespace TELRAVIK.Domain.Models
 {   public class RestrictionEnergy : Restriction{
@@ -116,7 +117,7 @@ namespace TELRAVIK.Domain.Models
             EnergyAttribute[EnergyAttributeTypeEnum.DMI] = DMI;
 
             // SMW is fixed at 611. It is not taken from the animal.
-            var SMW = 611;
+            var SMW = ConfigValues.SMW;
             EnergyAttribute[EnergyAttributeTypeEnum.SMW] = SMW;
 
 
@@ -135,8 +136,7 @@ namespace TELRAVIK.Domain.Models
             EnergyAttribute[EnergyAttributeTypeEnum.EBG] = EBG;
 
             // The divisor is read back from the dictionary as a double, so 478/611 is not integer
-            // division. Using the int local instead would give 0. For example, 478/611*450 ≈
-            // 352.05.
+            // division. For example, 478/611*450 ≈ 352.05.
             var EQSBW = 478 / EnergyAttribute[EnergyAttributeTypeEnum.SMW] * SBW;
             EnergyAttribute[EnergyAttributeTypeEnum.EQSBW] = EQSBW;
 
@@ -218,7 +218,7 @@ namespace TELRAVIK.Domain.Models
             double DMI = (double)consolidatedDietFormulationn.DryMatterConsumption;
             EnergyAttribute[EnergyAttributeTypeEnum.DMI] = DMI;
 
-            var SMW = 611;
+            var SMW = ConfigValues.SMW;
             EnergyAttribute[EnergyAttributeTypeEnum.SMW] = SMW;
 
 
