@@ -2,6 +2,7 @@ using TELRAVIK.Domain.Enums;
 using TELRAVIK.Domain.Models;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 
 namespace TELRAVIK.Domain.DTO
 {
@@ -87,6 +88,38 @@ namespace TELRAVIK.Domain.DTO
         public bool FoodBelongToBlend()
         {
             return BlendParent != null;
+        }
+
+        /// <summary>
+        /// Key of food in a formulation table's row index: each top-level row counts one, then
+        /// each of its blend items, shown or not; rows of expanded blend items are counted through
+        /// their blend. 0 when food is not among the rows.
+        /// </summary>
+        public static int RowIndexKey(IEnumerable<FoodDTO> rows, FoodDTO food)
+        {
+            int position = 0;
+            foreach (var row in rows)
+            {
+                if (row.FoodBelongToBlend())
+                {
+                    continue;
+                }
+                if (row == food)
+                {
+                    return position;
+                }
+                position++;
+                if (row.FoodIsBlend)
+                {
+                    int childPosition = row.FoodBlend.ToList().IndexOf(food);
+                    if (childPosition >= 0)
+                    {
+                        return position + childPosition;
+                    }
+                    position += row.FoodBlend.Count;
+                }
+            }
+            return 0;
         }
 
         /// <summary>

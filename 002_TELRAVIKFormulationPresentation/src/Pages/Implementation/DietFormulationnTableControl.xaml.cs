@@ -270,32 +270,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             var food = (sender as FrameworkElement).DataContext as FoodDTO;
             // If the row is not found the position stays 0, and the first entry's indices are then
             // used.
-            int parentPosition = 0;
-            int position = 0;
-            for (int j = 0; j < dg_food.Items.Count; j++)
-            {
-                var row = dg_food.Items[j] as FoodDTO;
-                if (row == null || row.FoodBelongToBlend())
-                {
-                    continue;
-                }
-                if (row == food)
-                {
-                    parentPosition = position;
-                    break;
-                }
-                position++;
-                if (row.FoodIsBlend)
-                {
-                    int childPosition = row.FoodBlend.ToList().IndexOf(food);
-                    if (childPosition >= 0)
-                    {
-                        parentPosition = position + childPosition;
-                        break;
-                    }
-                    position += row.FoodBlend.Count;
-                }
-            }
+            int parentPosition = FoodDTO.RowIndexKey(_food, food);
 
             if (food.Food.FoodAttribute[foodAttribute].IsChanged)
             {

@@ -290,35 +290,9 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
             FoodAttributeTypeEnum foodAttributeFormulateEnum = (FoodAttributeTypeEnum)Convert.ToInt32((sender as TextBox).Tag);
             FoodDTO foodMultiple = (sender as FrameworkElement).DataContext as FoodDTO;
 
-            int rowParent = 0;
-            int position = 0;
             // Finds the edited row by reference. If the item is not found, rowParent stays 0 and
-            // the mapping for the first row is used. The key counts each top-level entry and all
-            // of its blend items, shown or not, as _childrenIndex is built by UpdateFoodList.
-            for (int i = 0; i < dg_food.Items.Count; i++)
-            {
-                var row = dg_food.Items[i] as FoodDTO;
-                if (row == null || row.FoodBelongToBlend())
-                {
-                    continue;
-                }
-                if (row == foodMultiple)
-                {
-                    rowParent = position;
-                    break;
-                }
-                position++;
-                if (row.FoodIsBlend)
-                {
-                    int childPosition = row.FoodBlend.ToList().IndexOf(foodMultiple);
-                    if (childPosition >= 0)
-                    {
-                        rowParent = position + childPosition;
-                        break;
-                    }
-                    position += row.FoodBlend.Count;
-                }
-            }
+            // the mapping for the first row is used.
+            int rowParent = FoodDTO.RowIndexKey(_food, foodMultiple);
 
             // Only recalculate when the attribute reports an edit, so leaving a cell without
             // changes does not mark the ration as not optimized.

@@ -204,32 +204,7 @@ namespace TELRAVIK.Formulation.Presentation.Pages.Implementation
 
             var foodDTO = (sender as FrameworkElement).DataContext as FoodDTO;
 
-            int index = 0;
-            int row = 0;
-            for (int i = 0; i < _food.Count; i++)
-            {
-                if (_food[i] == foodDTO)
-                {
-                    index = row;
-                    break;
-                }
-                row++;
-                if (_food[i].FoodIsBlend)
-                {
-                    var children = _food[i].FoodBlend.ToList();
-                    int sub = children.IndexOf(foodDTO);
-                    if (sub >= 0)
-                    {
-                        index = row + sub;
-                        break;
-                    }
-                    row += children.Count;
-                    if (_food[i].IsShow)
-                    {
-                        i += children.Count;
-                    }
-                }
-            }
+            int index = FoodDTO.RowIndexKey(_food, foodDTO);
             // Recalculation runs only when the edited attribute reports a change, so tabbing
             // through without editing does nothing.
             if (foodDTO.Food.FoodAttribute[foodAttributeTypeId].IsChanged)
