@@ -93,6 +93,12 @@ namespace TELRAVIK.Tests
     }
 
     [Fact]
+    public void NumberIsFormattedWithTheDecimalsAskedFor()
+    {
+      Assert.Equal(1234.0.ToString("N2"), TELRAVIK.Infrastructure.Convert.ConvertUtil.FormatDouble("1234", 2));
+    }
+
+    [Fact]
     public void ExportedFormulationsComeBackGroupedByKindWithUniqueNames()
     {
       var export = new FormulationnImportDTO();

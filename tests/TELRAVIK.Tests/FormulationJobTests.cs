@@ -235,6 +235,45 @@ namespace TELRAVIK.Tests
     }
 
     [Fact]
+    public void GrossProteinRestrictionsTakeTheProfilesDefaultForTheirRationsCategoryAndConsumption()
+    {
+      Farm farm = NewFarm();
+      // Gross-protein defaults of the TradeRepresentative (12 to 14) and the Coordinator (10 and 11), who has none for a consumption of 3.
+      using (var conn = new System.Data.SQLite.SQLiteConnection(new Domain.Repository.Implementation.SQLite.SQLiteRepository().GetConnectionString(TestDatabase.ConnectionName)))
+      using (var cmd = conn.CreateCommand())
+      {
+        conn.Open();
+        cmd.CommandText = @"INSERT INTO RestrictionDefault (Id, ProfileId, Name) VALUES (10, 3, 'PB'), (11, 3, 'PB'), (12, 4, 'PB'), (13, 4, 'PB'), (14, 4, 'PB');
+          INSERT INTO RestrictionRationDefault (Id, RestrictionDefaultId, RationCategoryId, Consumption) VALUES (10, 10, 1, 1), (11, 11, 2, 2), (12, 12, 1, 1), (13, 13, 2, 2), (14, 14, 1, 3);
+          INSERT INTO RestrictionRationDefaultNutrient (RestrictionRationDefaultId, NutrientId, Orderr) VALUES (10, 2, 1), (11, 2, 1), (12, 2, 1), (13, 2, 1), (14, 2, 1);";
+        cmd.ExecuteNonQuery();
+      }
+      var rations = Get<IRationFormulationnRepository>();
+      user.Profile = ProfileEnum.TradeRepresentative;
+      Get<IUserRepository>().Update(user);
+      farm.Customer.User = user;
+      Func<RationCategoryEnum, double, int, RationFormulationn> create = (category, consumption, restriction) =>
+      {
+        var ration = new RationFormulationn { Name = "Ração", Farm = farm, RationCategoryEnum = category, Consumption = consumption, MixTotal = 1000, ExpirationDate = DateTime.Today,
+          Food = new List<Food>(), Restriction = new Dictionary<int, Restriction> { { restriction, new Restriction { Min = 12, RestrictionValueType = RestrictionValueTypeEnum.Min } } } };
+        rations.Create(ration);
+        return ration;
+      };
+      RationFormulationn calf = create(RationCategoryEnum.Calf, 1, 12), fattening = create(RationCategoryEnum.ReproductionFattening, 2, 13), calfOf3 = create(RationCategoryEnum.Calf, 3, 14);
+
+      // The user logs in as a Coordinator: each ration takes that profile's default for its own category and consumption, or keeps its own.
+      user.Profile = ProfileEnum.Coordinator;
+      user.CurrentLicense = new License { StartDate = DateTime.UtcNow, FinishDate = DateTime.UtcNow.AddDays(60), CreatedDate = DateTime.UtcNow, LicenseStatusTypeEnum = LicenseStatusTypeEnum.Active };
+      Get<IHistoryService>().CreateHistory(user);
+      Assert.Equal(10, rations.GetById(calf.RationFormulationnId).Restriction.Keys.Single());
+      Assert.Equal(11, rations.GetById(fattening.RationFormulationnId).Restriction.Keys.Single());
+      Assert.Equal(14, rations.GetById(calfOf3.RationFormulationnId).Restriction.Keys.Single());
+
+      // A Coordinator's copy of the last ration keeps its restriction too.
+      Assert.Equal(14, rations.GetById(create(RationCategoryEnum.Calf, 3, 14).RationFormulationnId).Restriction.Keys.Single());
+    }
+
+    [Fact]
     public void SupplementTakesItsProductTypeAndIsFormulatedUpdatedAndDeleted()
     {
       Farm farm = NewFarm();

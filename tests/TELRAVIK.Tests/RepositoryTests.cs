@@ -30,8 +30,13 @@ namespace TELRAVIK.Tests
       var boaVista = NewCustomer("Boa Vista", "C1", "João");
       customers.Create(boaVista);
       customers.Create(NewCustomer("Santa Fé", "C2", "Maria"));
+      // Another user's customer on the same machine is neither listed nor counted.
+      var other = new User { Id = 8, Username = "bia", Password = "x", Profile = ProfileEnum.Coordinator, Status = StatusUserEnum.Active };
+      TestServices.Get<IUserRepository>().Create(other);
+      customers.Create(new Customer { Name = "Santa Rita", Code = "C3", Active = true, User = other, Contact = new Dictionary<int, Contact>() });
 
       Assert.Equal("Boa Vista", customers.List(user, "JOÃO").Single().Name);
+      Assert.Equal(1, customers.Count(user, "Santa"));
       Assert.Equal(new[] { "C1", "C2" }, customers.GetAllCodeOfCustomerByUser(user).OrderBy(c => c));
 
       customers.Delete(customers.GetById(boaVista.Id));

@@ -63,6 +63,25 @@ namespace TELRAVIK.Tests
     }
 
     [Fact]
+    public void LibraryFoodIsCreatedWithItsAttributesAndNutrients()
+    {
+      TestDatabase.Reset();
+      var foods = TestServices.Get<IFoodDefaultRepository>();
+      var protein = TestServices.Get<INutrientRepository>().GetAll()["Proteína Bruta (%)"];
+      var food = new Food
+      {
+        Name = "Milho", Number = "01", FoodCategory = new FoodCategory { FoodCategoryTypeEnum = FoodCategoryTypeEnum.Energy_Concentrates },
+        FoodDefaultAttribute = new Dictionary<FoodDefaultAttributeTypeEnum, FoodAttribute> { { FoodDefaultAttributeTypeEnum.DryMatter, new FoodAttribute(88) { FoodDefaultAttributeType = FoodDefaultAttributeTypeEnum.DryMatter } } },
+        Nutrient = new Dictionary<string, FoodNutrient> { { protein.ColumnName, new FoodNutrient { Nutrient = protein, Quantity = 9 } } }
+      };
+      foods.Create(food);
+
+      Food stored = foods.GetById(food.Id);
+      Assert.Equal(88, stored.FoodDefaultAttribute[FoodDefaultAttributeTypeEnum.DryMatter].Quantity);
+      Assert.Equal(9, stored.Nutrient[protein.ColumnName].Quantity);
+    }
+
+    [Fact]
     public void ApplicationVersionRecordedAtStartIsReadBackAndReplacedByANewerOne()
     {
       TestDatabase.Reset();

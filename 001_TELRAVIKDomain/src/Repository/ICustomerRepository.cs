@@ -23,7 +23,7 @@ namespace TELRAVIK.Domain.Repository
         IDictionary<int, Customer> GetByIds(int[] id);
         ICollection<Customer> List(User user, string search);
         Customer GetAllLevelById(int id);
-        int Count(string search);
+        int Count(User user, string search);
         IDictionary<int, Customer> GetAllLevelById(User user);
         IDictionary<string, Customer> GetAllLevelByCode(User user);
         /// <summary>

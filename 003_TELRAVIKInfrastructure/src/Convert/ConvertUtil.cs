@@ -126,7 +126,7 @@ namespace TELRAVIK.Infrastructure.Convert
 
     public static string FormatDouble(string value, int decimalQuantity)
     {
-      value = RemoveCharacters(value);
+      value = RemoveCharacters(ToDouble(value).Value.ToString(string.Format("N{0}", decimalQuantity)));
 
       double Value = System.Convert.ToDouble(value);
       

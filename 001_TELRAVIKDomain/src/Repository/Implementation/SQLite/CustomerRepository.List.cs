@@ -133,7 +133,7 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLite
 			}
 		}
 
-		public int Count(String search)
+		public int Count(TELRAVIK.Domain.Models.User user, String search)
 		{
 			int count = 0;
 			using (SQLiteConnection conn = new SQLiteConnection(GetConnectionString(_connectionName)))
@@ -146,13 +146,15 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLite
 					    String sql = @"SELECT 
                                                 COUNT(*) AS Total
                                             FROM Customer c
-                                            WHERE (c.Name LIKE @search
+                                            WHERE c.UserId = @userId
+                                            AND (c.Name LIKE @search
                                             OR c.Code LIKE @search
                                             OR c.Representative LIKE @search)";
 					    command.CommandText = sql;
 					    // Wrapping the text in % makes LIKE match it anywhere in the value, so
 					    // "ab" becomes "%ab%".
 					    command.Parameters.AddWithValue("search", string.Format("%{0}%", search));
+					    command.Parameters.AddWithValue("userId", user.Id);
 
 					    using (SQLiteDataReader reader = command.ExecuteReader())
 					    {

@@ -124,12 +124,13 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLite
 
                             CreateCmd(food, conn);
 
-                            // Attributes are written as they come; unlike Create(Food,
-                            // SQLiteConnection), their Food reference is not reset to this food.
+                            // As in Create(Food, SQLiteConnection), each attribute is pointed at
+                            // this food so that it is written with the id CreateCmd has just assigned.
                             if (food.FoodDefaultAttribute != null)
                             {
                                 foreach (var foodDefaultAttribute in food.FoodDefaultAttribute.Values)
                                 {
+                                    foodDefaultAttribute.Food = food;
                                     _foodDefaultAttributeRepository.CreateCmd(foodDefaultAttribute, conn);
                                 }
                             }

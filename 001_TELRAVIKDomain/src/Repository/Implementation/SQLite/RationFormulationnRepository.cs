@@ -1058,12 +1058,12 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLite
                     using (SQLiteCommand cmd = conn.CreateCommand())
                     {
                         // Resets every gross-protein restriction, across all formulations of all
-                        // customers owned by this user, to the default for the user's profile. It
-                        // opens no transaction, so it is a single statement run on its own. The
-                        // unqualified RationCategoryId and Consumption are resolved by SQLite
-                        // against the tables in scope of each subquery.
+                        // customers owned by this user, to the default for the user's profile and
+                        // the ration's category and consumption; with no such default a restriction
+                        // keeps its own. It opens no transaction, so it is a single statement run
+                        // on its own.
                         string cmdText = @"UPDATE Restriction SET 
-                                    RestrictionDefaultId = 
+                                    RestrictionDefaultId = COALESCE(
                                                             (SELECT
                                                                 r.Id
                                                             FROM RestrictionDefault r
@@ -1073,11 +1073,13 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLite
                                                                 ON rd.Id = rdn.RestrictionRationDefaultId
                                                             INNER JOIN Nutrient n
                                                                 ON rdn.NutrientId = n.Id
+                                                            INNER JOIN RationFormulationn rf
+                                                                ON rf.FormulationnId = Restriction.FormulationnId
                                                             WHERE
                                                                 r.ProfileId = @profileId
-                                                                AND rd.RationCategoryId = RationCategoryId
-                                                                AND rd.Consumption = Consumption
-                                                                    AND n.TypeNutrientId = @typeNutrientId)
+                                                                AND rd.RationCategoryId = rf.RationCategoryEnum
+                                                                AND rd.Consumption = rf.Consumption
+                                                                    AND n.TypeNutrientId = @typeNutrientId), RestrictionDefaultId)
                                 WHERE 
                                     Id IN
                                         (SELECT
@@ -1097,10 +1099,12 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLite
                                             ON fa.Id = f.FarmId
                                         INNER JOIN Customer c
                                             ON c.Id = fa.CustomerId
+                                        INNER JOIN RationFormulationn rf
+                                            ON rf.FormulationnId = f.Id
                                         WHERE 
                                             c.UserId = @userId
-                                            AND rd.RationCategoryId = RationCategoryId
-                                            AND rd.Consumption = Consumption
+                                            AND rd.RationCategoryId = rf.RationCategoryEnum
+                                            AND rd.Consumption = rf.Consumption
                                             AND n.TypeNutrientId = @typeNutrientId)";
 
                         cmd.CommandText = cmdText;
@@ -1160,9 +1164,15 @@ namespace TELRAVIK.Domain.Repository.Implementation.SQLite
                 cmd.Parameters.AddWithValue("profileId", profile);
 
                 // ExecuteScalar returns null when no default matches, and Convert.ToInt32(null)
-                // gives 0. In that case 0 is written as RestrictionDefaultId below. If several
-                // defaults match, only the first row's Id is used.
+                // gives 0. If several defaults match, only the first row's Id is used.
                 id = Convert.ToInt32(cmd.ExecuteScalar());
+            }
+
+            // With no default for this profile, category and consumption, the restrictions keep
+            // the default they point to.
+            if (id == 0)
+            {
+                return;
             }
 
             // The update touches only this formulation's restrictions that point to a
