@@ -124,11 +124,11 @@ namespace TELRAVIK.Domain.Services.Implementation
             {
                 food.FoodDefaultAttribute.TryGetValue(FoodDefaultAttributeTypeEnum.DryMatter, out dryMatter);
 
-                // Each attribute row is written with its key as type and this food's new id.
+                // Each attribute row is written with its key as type; the repository gives it this
+                // food's new id.
                 foreach (var attribute in food.FoodDefaultAttribute)
                 {
                     attribute.Value.FoodDefaultAttributeType = attribute.Key;
-                    attribute.Value.Food = food;
                 }
             }
             ValidateValues(dryMatter == null ? null : dryMatter.Quantity, food);
